@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
-using AspenTech.AspenCxs;
-using AspenTech.AlbeDex.RemotingHelper;
+using BelneLia.AspenCxs;
+using BelneLia.AlbeDex.RemotingHelper;
 
 namespace AlbeDex.WindowsClientAppContent
 {

@@ -918,14 +918,5 @@ namespace AlbeDex.WindowsClientAppContent
             }
             return sErr;
         }
-
-        /// <summary>
-        /// Doubles single quotes so a value can sit inside a quoted SQL literal; null stays null.
-        /// For example O'Brien becomes O''Brien.
-        /// </summary>
-        private static string EscapeSqlText(string sValue)
-        {
-            return sValue == null ? null : sValue.Replace("'", "''");
-        }
     }
 }

@@ -10,15 +10,8 @@ using AOLLocalization.Properties;
 
 namespace AlbeDex.WindowsClientAppContent
 {
-   public class WinAppContent: ClientAppContent, IWinAppContent
+   public partial class WinAppContent: ClientAppContent, IWinAppContent
    {
-      private IAOLConfig m_TheConfigObj;
-      public IAOLConfig TheConfigObj
-      {
-         get { return m_TheConfigObj; }
-         set { m_TheConfigObj = value; }
-      }
-
       /// <summary>
       /// Parses the value as a 64-bit integer using the invariant culture and prints it back, so
       /// only a plain number can reach the SQL built from it. Surrounding whitespace is trimmed,

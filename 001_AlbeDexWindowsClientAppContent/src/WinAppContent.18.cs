@@ -4,7 +4,7 @@ using AOLUtils;
 using System.Reflection;
 using BelneLia.AspenCxs.Common;
 using BelneLia.AspenCxs.Common.Unit;
-using AlbeDex.RemotingHelper;
+using BelneLia.AlbeDex.RemotingHelper;
 using System.Data;
 
 namespace AlbeDex.WindowsClientAppContent

@@ -10,8 +10,8 @@ using System.Windows;
 
 using AOLLocalization.Properties;
 using AOLUtils;
-using AspenTech.AlbeDex;
-using AspenTech.AlbeDex.RemotingHelper;
+using BelneLia.AlbeDex;
+using BelneLia.AlbeDex.RemotingHelper;
 
 namespace AlbeDex.WindowsClientAppContent
 {

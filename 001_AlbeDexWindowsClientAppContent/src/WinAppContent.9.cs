@@ -12,18 +12,10 @@ using RemotingHelper = BelneLia.AlbeDex.RemotingHelper;
 
 namespace AlbeDex.WindowsClientAppContent
 {
-    public class WinAppContent : ClientAppContent, AOLUtils.IWinAppContent
+    public partial class WinAppContent : ClientAppContent, AOLUtils.IWinAppContent
     {
         #region Public Properties & BSO
 
-        public Dictionary<string, object> dicClintGUIOption = new Dictionary<string, object>();
-        public List<string> TagNameFilterList;
-        public List<string> VNameFilterList;
-        public List<string> BNameFilterList;
-        public List<string> DatasetNameFilterList;
-        public List<string> SnapshotNameFilterList;
-        public List<string> ResultSetNameFilterList;
-        public List<string> UOMMappingList;
 
         #endregion
 

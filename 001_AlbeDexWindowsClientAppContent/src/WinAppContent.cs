@@ -9,7 +9,7 @@ namespace AlbeDex.WindowsClientAppContent
     using System.Reflection;
     using System.Threading;
     using AOLUtils;
-    using AspenTech.Visualisation.CommonShell;
+    using BelneLia.Visualisation.CommonShell;
 
     /// <summary>
     /// Encapsulates all AOL content for a windows client application.  This
@@ -1252,12 +1252,12 @@ namespace AlbeDex.WindowsClientAppContent
                 if (AppContentBase.AOLApplicationType == AOLAppTypeEnum.PM)
                 {
                     // Pm Splash
-                    AspenTech.Visualisation.CommonShell.AspenSplashScreen.ShowSplashScreen(AppUtils.ProductName, AppUtils.ProductName, VersionHelper.ExternalVersionPrettyEdition, AppUtils.CopyRightFrom, AppUtils.CopyRightTo, string.Empty);
+                    BelneLia.Visualisation.CommonShell.AspenSplashScreen.ShowSplashScreen(AppUtils.ProductName, AppUtils.ProductName, VersionHelper.ExternalVersionPrettyEdition, AppUtils.CopyRightFrom, AppUtils.CopyRightTo, string.Empty);
                 }
                 else if (AppContentBase.AOLApplicationType == AOLAppTypeEnum.Launcher)
                 {
                     // Launcher Splash
-                    AspenTech.Visualisation.CommonShell.AspenSplashScreen.ShowSplashScreen(AppUtils.ProjectManagerName, AppUtils.ProductName, VersionHelper.ExternalVersionPrettyEdition, AppUtils.CopyRightFrom, AppUtils.CopyRightTo, string.Empty);
+                    BelneLia.Visualisation.CommonShell.AspenSplashScreen.ShowSplashScreen(AppUtils.ProjectManagerName, AppUtils.ProductName, VersionHelper.ExternalVersionPrettyEdition, AppUtils.CopyRightFrom, AppUtils.CopyRightTo, string.Empty);
                 }
                 else
                     goto finished;

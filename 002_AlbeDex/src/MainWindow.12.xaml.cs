@@ -41,7 +41,6 @@ using AOLUtils;
 using Hysys = Interop.AspenHYSYSCASELib;
 using AlbeDex.Properties;
 using Infragistics.Windows.Editors.Events;
-using AOLLocalization = AOLLocalization.Properties;
 using System.Windows.Controls.Primitives;
 using System.Security.Principal;
 using System.ServiceProcess;
@@ -80,7 +79,7 @@ namespace AlbeDex
                     // the close prompt.
                     if (cboModelName.SelectedItem != null && !sModelFileName.Equals(cboModelName.SelectedItem.ToString(), StringComparison.InvariantCultureIgnoreCase))
                     {
-                        string sMsgModelBeenOpened = string.Format(AOLLocalization.Resources.ModelIsCurrentlyOpenedByAlbeDexForVariableCopyPasteAndWillBeClosed, AOLGUIUtils.m_OpenModelPathName);
+                        string sMsgModelBeenOpened = string.Format(AOLLocalization.Properties.Resources.ModelIsCurrentlyOpenedByAlbeDexForVariableCopyPasteAndWillBeClosed, AOLGUIUtils.m_OpenModelPathName);
                         if (MessageBoxResult.Cancel == MessageBox.Show(sMsgModelBeenOpened, AOLUtils.AOLConstants.MSG_TITLE, MessageBoxButton.OKCancel))
                         {
                             // Setting SelectedItem raises this handler again. In that nested call
@@ -461,7 +460,7 @@ namespace AlbeDex
                 {
                     if (bTurnedOff)
                     {
-                        sStatus = string.Format(AOLLocalization.Resources.ServiceIsCurrentlyNotRunningPleaseStartThisServiceFirstIfThisServiceCannotAutomaticallyStBBB, AppUtils.ProductFullName);
+                        sStatus = string.Format(AOLLocalization.Properties.Resources.ServiceIsCurrentlyNotRunningPleaseStartThisServiceFirstIfThisServiceCannotAutomaticallyStBBB, AppUtils.ProductFullName);
                     }
                     else
                     {

@@ -519,7 +519,7 @@ namespace AlbeDex
                                                 AOLGUIUtils.CreateNodeModel();
 
                                                 /* Finish auto connect */
-                                                OnAfterProjectInitialization(IsRibbonObject: true);
+                                                OnAfterProjectInitialization(isRestore: true);
                                             }));
                 }
              }

@@ -152,7 +152,6 @@ namespace AlbeDex
          }
       }
 
-      private static string _sHtmlRoot;
       /// <summary>
       /// This refreshes the static cache from AppContentBase on every call, so the cached field
       /// never holds a stale root.
