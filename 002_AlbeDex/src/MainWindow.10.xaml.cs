@@ -3,7 +3,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Threading;
 using System.ComponentModel;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Composite.Events;
 using BelneLia.Visualisation.CommonShell;
 using BelneLia.AlbeDex.UI.Infrastructure;
@@ -241,13 +241,13 @@ namespace AlbeDex
             }
             // The cursor is saved so that every exit path, including errors and unknown report
             // keys, can put it back at the label below.
-            Cursor SavedCursor = Application.Current.MainWindow.Cursor;
+            Cursor SavedCursor = System.Windows.Application.Current.MainWindow.Cursor;
 
             string strReportName = "";
 
             try
             {
-                Application.Current.MainWindow.Cursor = Cursors.Wait;
+                System.Windows.Application.Current.MainWindow.Cursor = Cursors.Wait;
 
                 strReportName = e.Item.Key;
                 // Each gallery item key picks one database report. An unknown key leaves with no
@@ -358,7 +358,7 @@ namespace AlbeDex
             }
 
             L0:
-            Application.Current.MainWindow.Cursor = SavedCursor;
+            System.Windows.Application.Current.MainWindow.Cursor = SavedCursor;
 
             if (strErr.Length > 0)
             {

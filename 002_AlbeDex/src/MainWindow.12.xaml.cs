@@ -483,15 +483,15 @@ namespace AlbeDex
                 sStatus = sStatus + "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
                 AOLMessage.Show(this, sStatus, MessageLevelEnum.Severe, false);
                 m_ServiceCheckFailed = true;
-                Application.Current.Shutdown();
+                System.Windows.Application.Current.Shutdown();
             }
             else
             {
                 if (sMsg != "")
                 {
-                    AOLMessage.Show(Application.Current.MainWindow, sMsg, MessageLevelEnum.Severe, true, nErrcode);
+                    AOLMessage.Show(System.Windows.Application.Current.MainWindow, sMsg, MessageLevelEnum.Severe, true, nErrcode);
                     m_ServiceCheckFailed = true;
-                    Application.Current.Shutdown();
+                    System.Windows.Application.Current.Shutdown();
                 }
             }
 
@@ -500,7 +500,7 @@ namespace AlbeDex
             if (!bOK)
             {
                 m_ServiceCheckFailed = true;
-                Application.Current.Shutdown();
+                System.Windows.Application.Current.Shutdown();
             }
         }
 

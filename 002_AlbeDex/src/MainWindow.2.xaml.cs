@@ -675,7 +675,7 @@ namespace AlbeDex
             if (error.Length > 0)
             {
                 error = error + "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
-                AOLMessage.Show(Application.Current.MainWindow, error, false);
+                AOLMessage.Show(System.Windows.Application.Current.MainWindow, error, false);
             }
         }
 
@@ -759,7 +759,7 @@ namespace AlbeDex
             if (errorMessage.Length > 0)
             {
                 errorMessage = errorMessage + "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
-                AOLMessage.Show(Application.Current.MainWindow, errorMessage, false);
+                AOLMessage.Show(System.Windows.Application.Current.MainWindow, errorMessage, false);
             }
         }
 
@@ -868,7 +868,7 @@ namespace AlbeDex
             if (errorMessage.Length > 0)
             {
                 errorMessage = errorMessage + "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
-                AOLMessage.Show(Application.Current.MainWindow, errorMessage, false);
+                AOLMessage.Show(System.Windows.Application.Current.MainWindow, errorMessage, false);
             }
         }
         #endregion
@@ -902,7 +902,7 @@ namespace AlbeDex
             if (errorMessage.Length > 0)
             {
                 errorMessage = errorMessage + "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
-                AOLMessage.Show(Application.Current.MainWindow, errorMessage, false);
+                AOLMessage.Show(System.Windows.Application.Current.MainWindow, errorMessage, false);
             }
         }
         #endregion

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.Remoting.Channels;
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using System.Windows;
 using System.Windows.Controls;
@@ -76,10 +76,10 @@ namespace AlbeDex
             {
                 sErrMsg = sErrMsg + "\r\n" + "Routine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." +
                     MethodBase.GetCurrentMethod().ToString();
-                // Application.Current.MainWindow is used as the owner here, while most commands
+                // System.Windows.Application.Current.MainWindow is used as the owner here, while most commands
                 // use Window.GetWindow(this); both give the shell window when this window is the
                 // main window.
-                AOLMessage.Show(Application.Current.MainWindow, sErrMsg);
+                AOLMessage.Show(System.Windows.Application.Current.MainWindow, sErrMsg);
             }
         }
         #endregion
@@ -661,7 +661,7 @@ namespace AlbeDex
             {
                 sErrMsg = sErrMsg + "\r\n" + "Routine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." +
                     MethodBase.GetCurrentMethod().ToString();
-                AOLMessage.Show(Application.Current.MainWindow, sErrMsg);
+                AOLMessage.Show(System.Windows.Application.Current.MainWindow, sErrMsg);
             }
         }
         #endregion
@@ -699,7 +699,7 @@ namespace AlbeDex
             {
                 sErrMsg = sErrMsg + "\r\n" + "Routine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." +
                     MethodBase.GetCurrentMethod().ToString();
-                AOLMessage.Show(Application.Current.MainWindow, sErrMsg);
+                AOLMessage.Show(System.Windows.Application.Current.MainWindow, sErrMsg);
             }
         }
         #endregion

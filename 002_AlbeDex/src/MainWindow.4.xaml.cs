@@ -22,7 +22,7 @@ namespace AlbeDex
     using Infragistics.Windows.Ribbon;
     using Microsoft.Practices.Composite.Presentation.Commands;
     using Microsoft.Practices.ObjectBuilder2;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Microsoft.Win32;
     using Microsoft.Practices.Composite.UnityExtensions;
     using BelneLia.Visualisation.CommonShell;
@@ -181,9 +181,9 @@ namespace AlbeDex
                 if (ansExecuteCommandRoutine_.Length > 0)
                     goto LEnd;
 
-                // The rebuild is called with r_AddClientUID set to false, the same as in the
+                // The rebuild is called with both flags false, the same as in the
                 // all-models switch below.
-                ansExecuteCommandRoutine_ = AOLGUIUtils.theWinAppContent.InitCache(r_AddClientUID: false);
+                ansExecuteCommandRoutine_ = AOLGUIUtils.theWinAppContent.InitCache(false, false);
                 if (ansExecuteCommandRoutine_.Length > 0)
                     goto LEnd;
 
@@ -330,7 +330,7 @@ namespace AlbeDex
                     goto LEnd;
                 }
 
-                ansExecuteCommandRoutine_ = AOLGUIUtils.theWinAppContent.InitCache(r_AddClientUID: false);
+                ansExecuteCommandRoutine_ = AOLGUIUtils.theWinAppContent.InitCache(false, false);
                 if (ansExecuteCommandRoutine_.Length > 0)
                 {
                     goto LEnd;
@@ -688,7 +688,7 @@ namespace AlbeDex
             try
             {
                 // Unlike most commands in this window, this one has no design-mode guard, and its
-                // errors are shown over Application.Current.MainWindow rather than the window that
+                // errors are shown over System.Windows.Application.Current.MainWindow rather than the window that
                 // owns this control.
                 ansExecuteCommandRoutine_ = AOLwnNamedPanes.ShowStartPage(this.EventAggregator);
             }
@@ -704,7 +704,7 @@ namespace AlbeDex
                     System.Reflection.MethodBase.GetCurrentMethod().ReflectedType.Name + "." +
                     System.Reflection.MethodBase.GetCurrentMethod().ToString();
 
-                AOLMessage.Show(Application.Current.MainWindow, ansExecuteCommandRoutine_);
+                AOLMessage.Show(System.Windows.Application.Current.MainWindow, ansExecuteCommandRoutine_);
                 return;
             }
         }
@@ -746,7 +746,7 @@ namespace AlbeDex
                     System.Reflection.MethodBase.GetCurrentMethod().ReflectedType.Name + "." +
                     System.Reflection.MethodBase.GetCurrentMethod().ToString();
 
-                AOLMessage.Show(Application.Current.MainWindow, ansExecuteCommandRoutine_);
+                AOLMessage.Show(System.Windows.Application.Current.MainWindow, ansExecuteCommandRoutine_);
                 return;
             }
         }
@@ -791,7 +791,7 @@ namespace AlbeDex
                     System.Reflection.MethodBase.GetCurrentMethod().ReflectedType.Name + "." +
                     System.Reflection.MethodBase.GetCurrentMethod().ToString();
 
-                AOLMessage.Show(Application.Current.MainWindow, ansExecuteCommandRoutine_);
+                AOLMessage.Show(System.Windows.Application.Current.MainWindow, ansExecuteCommandRoutine_);
                 return;
             }
         }

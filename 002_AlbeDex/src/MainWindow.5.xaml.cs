@@ -27,7 +27,7 @@ using Microsoft.Practices.Composite.Presentation.Commands;
 
 
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Composite.UnityExtensions;
 using Microsoft.Practices.Composite.Presentation.Regions;
 
@@ -62,7 +62,6 @@ using BelneLia.HtmlHelp;
 using BelneLia.Visualisation.CommonShell.Wpf.Regions;
 using System.Xml.Serialization;
 using BelneLia.AlbeDex.AOLControls.Helpers;
-using AOLControls;
 
 namespace AlbeDex
 {
@@ -378,10 +377,10 @@ namespace AlbeDex
                 return;
             // Saved before the try block so that every exit, including an exception, can restore
             // it at OnError.
-            Cursor oldCursor = Application.Current.MainWindow.Cursor;
+            Cursor oldCursor = System.Windows.Application.Current.MainWindow.Cursor;
             try
             {
-                Application.Current.MainWindow.Cursor = Cursors.Wait;
+                System.Windows.Application.Current.MainWindow.Cursor = Cursors.Wait;
                 if (AOLGUIUtils.theWinAppContent.TheConfigObj == null)
                 {
 
@@ -404,7 +403,7 @@ namespace AlbeDex
         OnError:
 
 
-            Application.Current.MainWindow.Cursor = oldCursor;
+            System.Windows.Application.Current.MainWindow.Cursor = oldCursor;
 
             if (strError.Length > 0)
             {
@@ -599,7 +598,7 @@ namespace AlbeDex
             String strError = "";
             if (DesignerProperties.GetIsInDesignMode(this))
                 return;
-            Cursor oldCursor = Application.Current.MainWindow.Cursor;
+            Cursor oldCursor = System.Windows.Application.Current.MainWindow.Cursor;
             try
             {
                 if (AOLGUIUtils.theWinAppContent.TheConfigObj == null)
@@ -618,7 +617,7 @@ namespace AlbeDex
 
                 // Set only after the checks pass. The early exits restore a cursor that was never
                 // changed.
-                Application.Current.MainWindow.Cursor = Cursors.Wait;
+                System.Windows.Application.Current.MainWindow.Cursor = Cursors.Wait;
 
                 frmImport projImportForm = new frmImport(tmpEventAggregator, UnityContainer);
                 projImportForm.InitialActiveTab = AOLImportTabEnum.AOLImportTabConnectivity;
@@ -642,7 +641,7 @@ namespace AlbeDex
             }
         OnError:
 
-            Application.Current.MainWindow.Cursor = oldCursor;
+            System.Windows.Application.Current.MainWindow.Cursor = oldCursor;
             if (strError.Length > 0)
             {
                 strError = strError + "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
@@ -669,7 +668,7 @@ namespace AlbeDex
             String strError = "";
             if (DesignerProperties.GetIsInDesignMode(this))
                 return;
-            Cursor oldCursor = Application.Current.MainWindow.Cursor;
+            Cursor oldCursor = System.Windows.Application.Current.MainWindow.Cursor;
             try
             {
                 if (AOLGUIUtils.theWinAppContent.TheConfigObj == null)
@@ -685,7 +684,7 @@ namespace AlbeDex
                 }
                 IEventAggregator tmpEventAggregator = UnityContainer.Resolve<IEventAggregator>();
 
-                Application.Current.MainWindow.Cursor = Cursors.Wait;
+                System.Windows.Application.Current.MainWindow.Cursor = Cursors.Wait;
 
                 frmImport projImportForm = new frmImport(tmpEventAggregator, UnityContainer);
                 projImportForm.InitialActiveTab = AOLImportTabEnum.AOLImportTabVariable;
@@ -711,7 +710,7 @@ namespace AlbeDex
 
 
 
-            Application.Current.MainWindow.Cursor = oldCursor;
+            System.Windows.Application.Current.MainWindow.Cursor = oldCursor;
             if (strError.Length > 0)
             {
                 strError = strError + "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();

@@ -782,7 +782,7 @@ namespace AlbeDex
                 {
                     // Finds the navigation area by its template part name. If it is absent or
                     // empty, nothing is changed.
-                    GroupsPresenter _groupsPresenter = Utilities.GetDescendantFromName(NavigatorBar, "PART_NavigationArea") as GroupsPresenter;
+                    GroupsPresenter _groupsPresenter = Infragistics.Windows.Utilities.GetDescendantFromName(NavigatorBar, "PART_NavigationArea") as GroupsPresenter;
                     if (_groupsPresenter != null)
                     {
                         if ((_groupsPresenter.Items.Count == 0))

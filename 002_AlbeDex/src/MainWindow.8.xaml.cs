@@ -14,7 +14,7 @@ using Infragistics.Windows.Ribbon;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using MarketplaceModule;
 using MarketplaceModule.Screens;
 using MarketplaceModule.ViewService;
@@ -649,7 +649,7 @@ namespace AlbeDex
             {
                // The object is resolved and set up once, and the context-changed handler is
                // attached only on that first creation, so it is never attached twice.
-               _productCommunication = UnityContainer.Resolve<ProductCommunication>();
+               _productCommunication = UnityContainer.Resolve<MarketplaceModule.ProductCommunication>();
 
                //Get production information
                _productCommunication.ProductName = "Aspen OnLine";
@@ -682,7 +682,7 @@ namespace AlbeDex
          }
       }
 
-      private void _ProductInforCom_OnContextChanged(object sender, ContextChangedExtArgs e)
+      private void _ProductInforCom_OnContextChanged(object sender, MarketplaceModule.ContextChangedExtArgs e)
       {
          // Context changes with no earlier context, or where the earlier context has no purpose
          // name, are ignored. This stops a reload during the first setup.
@@ -692,11 +692,11 @@ namespace AlbeDex
          if (String.IsNullOrEmpty(e.OldContext.PurposeDisplayName))
             return;
 
-         (sender as ProductCommunication).SearchStartingContext = e.NewContext;
-         (sender as ProductCommunication).IsLoadingDataCompleted = false;
-         (sender as ProductCommunication).RaisePropertyChanged("IsLoadingDataCompleted");
-         (sender as ProductCommunication).IsJustRefreshSearch = true;
-         (sender as ProductCommunication).OnReload();
+         (sender as MarketplaceModule.ProductCommunication).SearchStartingContext = e.NewContext;
+         (sender as MarketplaceModule.ProductCommunication).IsLoadingDataCompleted = false;
+         (sender as MarketplaceModule.ProductCommunication).RaisePropertyChanged("IsLoadingDataCompleted");
+         (sender as MarketplaceModule.ProductCommunication).IsJustRefreshSearch = true;
+         (sender as MarketplaceModule.ProductCommunication).OnReload();
       }
 
 

@@ -599,11 +599,11 @@ namespace AlbeDex
         {
             if (NavigatorBar != null)
             {
-                var navigationArea = Utilities.GetDescendantFromName(NavigatorBar, "PART_NavigationArea") as GroupsPresenter;
+                var navigationArea = Infragistics.Windows.Utilities.GetDescendantFromName(NavigatorBar, "PART_NavigationArea") as GroupsPresenter;
                 if (navigationArea != null)
                     navigationArea.Visibility = System.Windows.Visibility.Collapsed;
 
-                var overflowArea = Utilities.GetDescendantFromName(NavigatorBar, "PART_OverflowArea") as GroupOverflowArea;
+                var overflowArea = Infragistics.Windows.Utilities.GetDescendantFromName(NavigatorBar, "PART_OverflowArea") as GroupOverflowArea;
                 if (overflowArea != null)
                     overflowArea.Visibility = System.Windows.Visibility.Collapsed;
             }

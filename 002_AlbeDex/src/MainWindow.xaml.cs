@@ -21,7 +21,7 @@ using BelneLia.Visualisation.Controls.Support.Commands;
 using Infragistics.Windows.Ribbon;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using MarketplaceModule;
-using Microsoft.Practices.Unity;
+using Unity;
 using BelneLia.Exchange.Launcher;
 using AOLControls = BelneLia.AlbeDex.AOLControls;
 
@@ -118,8 +118,8 @@ namespace AlbeDex
         private DelegateCommand<object> _ShowExamplesCommand;
         private DelegateCommand<object> _showExchangeCommand;
 
-        private ProductCommunication _productCommunication;
-        private MarketplaceLauncher _launcher;
+        private MarketplaceModule.ProductCommunication _productCommunication;
+        private MarketplaceModule.MarketplaceLauncher _launcher;
         private ICommand _showLinkedInPageCommand;
         private ICommand _showSupportCenterCommand;
         private DelegateCommand<object> _ViewUpdateReadmeCommand;
@@ -188,7 +188,7 @@ namespace AlbeDex
 
                     // if there is only one window initially, simulate the case where
                     // the initial empty screen is closed by the user at startup 
-                    if (Application.Current.Windows.Count == 1)
+                    if (System.Windows.Application.Current.Windows.Count == 1)
                     {
                         // InitialScreenDisplayAction is only assigned when this is the first
                         // window of the application, so a second MainWindow never runs
