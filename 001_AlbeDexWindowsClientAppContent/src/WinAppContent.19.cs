@@ -36,7 +36,7 @@ namespace AlbeDex.WindowsClientAppContent
                     case "TAGS":
                         hashKey = sTableName + "_" + sFieldName + "_" + sID;
                         xObj = base.TheProjInfo.thePChangeGroup.GetValByKey(hashKey);
-                        if(xObj == null)
+                        if(xObj == null || xObj == DBNull.Value)
                         {
                             functionReturnValue = base.TheProjInfo.theTagGroup.GetProp(sID, sFieldName, out xObj);
                             if (functionReturnValue.Length > 0)
@@ -48,7 +48,7 @@ namespace AlbeDex.WindowsClientAppContent
                     case "VARIABLES":
                         hashKey = sTableName + "_" + sFieldName + "_" + sID;
                         xObj = base.TheProjInfo.thePChangeGroup.GetValByKey(hashKey);
-                        if(xObj == null)
+                        if(xObj == null || xObj == DBNull.Value)
                         {
                             functionReturnValue = base.TheProjInfo.theVarGroup.GetProp(sID, sFieldName, out xObj);
                             if (functionReturnValue.Length > 0)

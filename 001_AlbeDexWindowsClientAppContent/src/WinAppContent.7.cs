@@ -895,12 +895,12 @@ namespace AlbeDex.WindowsClientAppContent
                         keySuffix = "_" + varId;
                         for (int fieldIndex = 1; fieldIndex <= 31; fieldIndex++)
                         {
-                            // The pending-change key is "Variable_" + field name + "_" + ID.
-                            key = "Variable_" + AOLConstants.garrVTLinkFldName[fieldIndex] + keySuffix;
+                            // The pending-change key is "Variables_" + field name + "_" + ID.
+                            key = "Variables_" + AOLConstants.garrVTLinkFldName[fieldIndex] + keySuffix;
                             value = thePChangeGroup.GetValByKey(key);
                             // With no pending value, the field is read from the variable's
                             // property of the same name.
-                            if (value == null)
+                            if (value == null || value == DBNull.Value)
                             {
                                 propName = AOLConstants.garrVTLinkFldName[fieldIndex];
                                 // The Step field is exposed as the Step_Renamed property, so its
