@@ -692,7 +692,7 @@ namespace AlbeDex.WindowsClientAppContent
                     aTag.IsSet = theIsSets[iTags];
                 }
 
-                arrTemp3 = sTemp.Split(AOLConstants.StringArrayNewLine, StringSplitOptions.RemoveEmptyEntries);
+                arrTemp3 = sTemp.Split(AOLConstants.StringArrayNewLine, StringSplitOptions.None);
 
                 m_RTProjInfo.ServerTime = double.Parse(arrTemp3[0], NumberStyles.Any, AOLConstants.Culture_enUS);
 

@@ -60,6 +60,11 @@ namespace BelneLia.AlbeDex.RemotingHelper
 
                 RegisterChannel();
 
+                // This machine's own names reach its server through the loopback name.
+                bool bLocal;
+                if (NetUtils.IsLocalHost(sServerName.Trim(), out bLocal).Length == 0 && bLocal)
+                    sServerName = "localhost";
+
                 string sUrl = "tcp://" + sServerName.Trim() + ":" + GetAOLServerPort().ToString(CultureInfo.InvariantCulture) + "/" + AOLDComObjectUri;
                 IAOLDCom xDCom = (IAOLDCom)Activator.GetObject(typeof(IAOLDCom), sUrl);
                 try
