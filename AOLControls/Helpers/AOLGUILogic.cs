@@ -1,0 +1,441 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Xml;
+using AOLUtils;
+
+namespace BelneLia.AlbeDex.AOLControls.Helpers
+{
+    /// <summary>
+    /// The logic of AOLGUIUtils that needs no WPF type: text tables, names, SQL of form cloning and
+    /// tag validation, report and import parsing, the AI block variables. Methods return an error
+    /// string, "" meaning success.
+    /// </summary>
+    public static class AOLGUILogic
+    {
+        #region Members
+        /// <summary>Tags.Validated: the tag's value was read through its CIM-IO device.</summary>
+        public const short TagValidatedOK = 1;
+        /// <summary>Tags.Validated: the read through the tag's CIM-IO device failed.</summary>
+        public const short TagValidatedFailed = 0;
+        /// <summary>Tags.Validated: the tag has no CIM-IO device (nothing to validate).</summary>
+        public const short TagValidatedNoDevice = 2;
+        /// <summary>Tags.Validated: the tag has a CIM-IO device and waits for validation.</summary>
+        public const short TagValidatedPending = 3;
+
+        /// <summary>The tables of a graphic (form) that are keyed by its FID, copied by CloneAForm.</summary>
+        public static readonly string[] FormDisplayTables = new string[]
+        {
+            "TagDisplay", "LabelDisplay", "ImageDisplay", "ButtonDisplay", "GridDisplay",
+            "TagLabelCondDisp", "TagUnitsCondDisp", "TagValueCondDisp"
+        };
+
+        /// <summary>The Forms columns a clone takes over from its source (all but FID and FormName).</summary>
+        public static readonly string[] FormAttributeColumns = new string[]
+        {
+            "Description", "BackColor", "Left", "Top", "Width", "Height", "WindowState"
+        };
+
+        /// <summary>The Tags columns an imported tag table may set (besides TagName).</summary>
+        public static readonly string[] ImportableTagColumns = new string[]
+        {
+            "Description", "CIMIODevice", "CIMIOSource", "CIMIOUnit", "CIMIOFormat", "DataSource"
+        };
+
+        /// <summary>The file of the AlbeDex service log, under the system work folder.</summary>
+        public const string ServiceLogFileName = "AOLService.log";
+        #endregion
+
+        private static string Routine(string sErr, MethodBase xMethod)
+        {
+            if (sErr.Length > 0)
+                sErr += "\r\nRoutine=" + xMethod.ReflectedType.Name + "." + xMethod.ToString();
+            return sErr;
+        }
+
+        #region Text tables
+        /// <summary>
+        /// Splits one line of a cSep-separated text into its fields; a field in double quotes may hold
+        /// the separator, and a doubled quote inside stands for one quote.
+        /// </summary>
+        public static List<string> SplitDelimitedLine(string sLine, char cSep)
+        {
+            List<string> lst = new List<string>();
+            StringBuilder sb = new StringBuilder();
+            bool bQuoted = false;
+            string s = sLine ?? "";
+            for (int i = 0; i < s.Length; i++)
+            {
+                char c = s[i];
+                if (bQuoted)
+                {
+                    if (c == '"' && i + 1 < s.Length && s[i + 1] == '"') { sb.Append('"'); i++; }
+                    else if (c == '"') bQuoted = false;
+                    else sb.Append(c);
+                }
+                else if (c == '"') bQuoted = true;
+                else if (c == cSep) { lst.Add(sb.ToString().Trim()); sb.Clear(); }
+                else sb.Append(c);
+            }
+            lst.Add(sb.ToString().Trim());
+            return lst;
+        }
+
+        /// <summary>
+        /// A DataTable (string columns) of a cSep-separated text whose first non-empty line is the
+        /// header. A row with more fields than the header is an error; missing fields are "".
+        /// </summary>
+        public static string ParseDelimitedText(string sText, char cSep, out DataTable dt)
+        {
+            string sErr = "";
+            dt = new DataTable();
+            try
+            {
+                string[] arrLine = (sText ?? "").Split(AOLConstants.StringArrayNewLine, StringSplitOptions.RemoveEmptyEntries);
+                bool bHeader = true;
+                int iLine = 0;
+                foreach (string sLine in arrLine)
+                {
+                    iLine++;
+                    if (sLine.Trim().Length == 0) continue;
+                    List<string> lst = SplitDelimitedLine(sLine, cSep);
+                    if (bHeader)
+                    {
+                        foreach (string sCol in lst)
+                        {
+                            string sName = sCol.Length > 0 ? sCol : "Column" + (dt.Columns.Count + 1).ToString();
+                            while (dt.Columns.Contains(sName)) sName += "_";
+                            dt.Columns.Add(sName, typeof(string));
+                        }
+                        bHeader = false;
+                        continue;
+                    }
+                    if (lst.Count > dt.Columns.Count)
+                    {
+                        sErr = "Line " + iLine.ToString() + " has " + lst.Count.ToString() + " fields, the header " + dt.Columns.Count.ToString() + ".";
+                        goto Done;
+                    }
+                    DataRow dr = dt.NewRow();
+                    for (int i = 0; i < dt.Columns.Count; i++) dr[i] = i < lst.Count ? lst[i] : "";
+                    dt.Rows.Add(dr);
+                }
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message + "\r\n" + ex.StackTrace;
+            }
+        Done:
+            return Routine(sErr, MethodBase.GetCurrentMethod());
+        }
+        #endregion
+
+        #region Names
+        /// <summary>
+        /// A name for a copy of sName that none of lstExisting has (case-blind): "Copy of X",
+        /// then "Copy (2) of X", "Copy (3) of X" ...
+        /// </summary>
+        public static string GetCopyName(string sName, IEnumerable<string> lstExisting)
+        {
+            HashSet<string> hs = new HashSet<string>(lstExisting ?? new string[0], StringComparer.OrdinalIgnoreCase);
+            string sCopy = "Copy of " + sName;
+            for (int i = 2; hs.Contains(sCopy); i++) sCopy = "Copy (" + i.ToString() + ") of " + sName;
+            return sCopy;
+        }
+
+        /// <summary>A name "sBase", "sBase2", "sBase3" ... that none of lstExisting has (case-blind).</summary>
+        public static string GetNewName(string sBase, IEnumerable<string> lstExisting)
+        {
+            HashSet<string> hs = new HashSet<string>(lstExisting ?? new string[0], StringComparer.OrdinalIgnoreCase);
+            string sName = sBase;
+            for (int i = 2; hs.Contains(sName); i++) sName = sBase + i.ToString();
+            return sName;
+        }
+
+        /// <summary>The full path of a model file: its folder (sModelPath, else sProjectTopDir\OffLine) and its name.</summary>
+        public static string GetModelFilePath(string sModelPath, string sModelName, string sProjectTopDir)
+        {
+            string sDir = string.IsNullOrEmpty(sModelPath) ? Path.Combine(sProjectTopDir ?? "", "OffLine") : sModelPath;
+            return Path.Combine(sDir, sModelName ?? "");
+        }
+
+        /// <summary>Whether the open model file sOpenPath is the model sModelName (its file name, case-blind).</summary>
+        public static bool IsOpenModel(string sOpenPath, string sModelName)
+        {
+            if (string.IsNullOrEmpty(sOpenPath) || string.IsNullOrEmpty(sModelName)) return false;
+            return string.Equals(Path.GetFileName(sOpenPath), sModelName, StringComparison.OrdinalIgnoreCase);
+        }
+        #endregion
+
+        #region SQL
+        private static string Q(string s)
+        {
+            return (s ?? "").Replace("'", "''");
+        }
+
+        /// <summary>
+        /// The SQL that copies graphic iOldFID into the new graphic iNewFID: the Forms attributes and
+        /// the rows of every FormDisplayTables table (identity columns left to the database), using
+        /// the project schema (AOLSystemHelper.dicAOLTableInfo).
+        /// </summary>
+        public static string BuildCloneFormSQL(int iOldFID, int iNewFID, out List<string> lstSQL)
+        {
+            string sErr = "";
+            lstSQL = new List<string>();
+            try
+            {
+                if (AOLSystemHelper.dicAOLTableInfo.Count == 0 && (sErr = AOLSystemHelper.InitializeSchema()).Length > 0) goto Done;
+                List<string> lstSet = new List<string>();
+                foreach (string sCol in FormAttributeColumns)
+                    lstSet.Add("[" + sCol + "]=(SELECT [" + sCol + "] FROM Forms WHERE FID=" + iOldFID.ToString() + ")");
+                lstSQL.Add("UPDATE Forms SET " + string.Join(", ", lstSet) + " WHERE FID=" + iNewFID.ToString());
+                foreach (string sTable in FormDisplayTables)
+                {
+                    AOLTableInfo xInfo;
+                    if (!AOLSystemHelper.dicAOLTableInfo.TryGetValue(sTable.ToUpper(), out xInfo))
+                    {
+                        sErr = "The project schema has no table " + sTable + ".";
+                        goto Done;
+                    }
+                    List<string> lstCol = new List<string>();
+                    List<string> lstVal = new List<string>();
+                    foreach (AOLFieldInfo xFld in xInfo.dicAOLFieldInfo.Values)
+                    {
+                        string sFld = xFld.AttributeName;
+                        if (IsIdentity(sTable, sFld)) continue;
+                        lstCol.Add("[" + sFld + "]");
+                        lstVal.Add(string.Equals(sFld, "FID", StringComparison.OrdinalIgnoreCase) ? iNewFID.ToString() : "[" + sFld + "]");
+                    }
+                    lstSQL.Add("INSERT INTO " + xInfo.Name + " (" + string.Join(", ", lstCol) + ") SELECT " + string.Join(", ", lstVal)
+                        + " FROM " + xInfo.Name + " WHERE FID=" + iOldFID.ToString());
+                }
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message + "\r\n" + ex.StackTrace;
+            }
+        Done:
+            return Routine(sErr, MethodBase.GetCurrentMethod());
+        }
+
+        /// <summary>The auto-numbered key column of a form display table (none for TagDisplay).</summary>
+        private static bool IsIdentity(string sTable, string sField)
+        {
+            switch (sTable.ToUpper())
+            {
+                case "LABELDISPLAY": return sField.Equals("LabelID", StringComparison.OrdinalIgnoreCase);
+                case "IMAGEDISPLAY": return sField.Equals("ImageID", StringComparison.OrdinalIgnoreCase);
+                case "BUTTONDISPLAY": return sField.Equals("ButtonID", StringComparison.OrdinalIgnoreCase);
+                case "GRIDDISPLAY": return sField.Equals("GridID", StringComparison.OrdinalIgnoreCase);
+                case "TAGLABELCONDDISP":
+                case "TAGUNITSCONDDISP":
+                case "TAGVALUECONDDISP": return sField.Equals("CondID", StringComparison.OrdinalIgnoreCase);
+            }
+            return false;
+        }
+
+        /// <summary>The tags to validate: those waiting for it (Validated = 3), or with bAll every tag with a CIM-IO device.</summary>
+        public static string GetTagsToValidateSQL(bool bAll)
+        {
+            string sSQL = "SELECT TID, TagName, ValueDataType, CIMIODevice, CIMIOSource, CIMIOUnit, CIMIOFormat, DataSource, UseDSForOnline FROM Tags WHERE ";
+            if (bAll)
+                sSQL += "NOT CIMIODevice IS NULL AND CIMIODevice <> '' AND CIMIODevice <> 'None' AND CIMIODevice <> '(None)'";
+            else
+                sSQL += "Validated = " + TagValidatedPending.ToString();
+            return sSQL + " ORDER BY TagName";
+        }
+
+        /// <summary>The Validated code of a device read: OK when it gave no error, no failure code and a good quality (0).</summary>
+        public static short GetValidatedCode(string sReadErr, short iRet, short iQual)
+        {
+            return (string.IsNullOrEmpty(sReadErr) && iRet == 0 && iQual == 0) ? TagValidatedOK : TagValidatedFailed;
+        }
+
+        /// <summary>One UPDATE per Validated code, setting it for the TIDs of dicTIDCode (in groups of at most iBatch).</summary>
+        public static List<string> BuildValidatedUpdateSQL(Dictionary<int, short> dicTIDCode, int iBatch)
+        {
+            List<string> lstSQL = new List<string>();
+            if (dicTIDCode == null) return lstSQL;
+            if (iBatch <= 0) iBatch = 500;
+            foreach (IGrouping<short, int> grp in dicTIDCode.GroupBy(kv => kv.Value, kv => kv.Key).OrderBy(g => g.Key))
+            {
+                List<int> lstTID = grp.OrderBy(i => i).ToList();
+                for (int i = 0; i < lstTID.Count; i += iBatch)
+                {
+                    string sIn = string.Join(",", lstTID.Skip(i).Take(iBatch).Select(t => t.ToString(CultureInfo.InvariantCulture)));
+                    lstSQL.Add("UPDATE Tags SET Validated = " + grp.Key.ToString() + ", ValidatedUserEntered = 0 WHERE TID IN (" + sIn + ")");
+                }
+            }
+            return lstSQL;
+        }
+
+        /// <summary>The SQL that makes sServerName the latest entry of the recent servers (RecentComputerNames).</summary>
+        public static List<string> BuildRecentServerSQL(string sServerName)
+        {
+            return new List<string>
+            {
+                "DELETE FROM RecentComputerNames WHERE Name = N'" + Q(sServerName) + "'",
+                "INSERT INTO RecentComputerNames (Name) VALUES (N'" + Q(sServerName) + "')"
+            };
+        }
+        #endregion
+
+        #region Imports
+        /// <summary>
+        /// The tags of an imported tag table (first line the header, one tag a line, cSep-separated):
+        /// a TagName column is required; the other columns must be among ImportableTagColumns
+        /// (case-blind; they come back spelled as there). Rows with a blank name are skipped; a name
+        /// given twice is an error.
+        /// </summary>
+        public static string ParseTagImport(string sText, char cSep, out List<string> lstColumn, out List<KeyValuePair<string, string[]>> lstTag)
+        {
+            string sErr = "";
+            DataTable dt = null;
+            lstColumn = new List<string>();
+            lstTag = new List<KeyValuePair<string, string[]>>();
+            try
+            {
+                if ((sErr = ParseDelimitedText(sText, cSep, out dt)).Length > 0) goto Done;
+                int iName = -1;
+                List<int> lstIndex = new List<int>();
+                for (int i = 0; i < dt.Columns.Count; i++)
+                {
+                    string sCol = dt.Columns[i].ColumnName.Trim();
+                    if (sCol.Equals("TagName", StringComparison.OrdinalIgnoreCase)) { iName = i; continue; }
+                    string sKnown = ImportableTagColumns.FirstOrDefault(c => c.Equals(sCol, StringComparison.OrdinalIgnoreCase));
+                    if (sKnown == null)
+                    {
+                        sErr = "The column " + sCol + " cannot be imported; the known columns are TagName, " + string.Join(", ", ImportableTagColumns) + ".";
+                        goto Done;
+                    }
+                    lstColumn.Add(sKnown);
+                    lstIndex.Add(i);
+                }
+                if (iName < 0)
+                {
+                    sErr = "The file has no TagName column.";
+                    goto Done;
+                }
+                HashSet<string> hs = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                foreach (DataRow dr in dt.Rows)
+                {
+                    string sName = dr[iName].ToString().Trim();
+                    if (sName.Length == 0) continue;
+                    if (!hs.Add(sName))
+                    {
+                        sErr = "The tag " + sName + " is given more than once.";
+                        goto Done;
+                    }
+                    lstTag.Add(new KeyValuePair<string, string[]>(sName, lstIndex.Select(i => dr[i].ToString()).ToArray()));
+                }
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message + "\r\n" + ex.StackTrace;
+            }
+        Done:
+            SQLDBUtils.ClearDataTable(ref dt);
+            return Routine(sErr, MethodBase.GetCurrentMethod());
+        }
+
+        /// <summary>
+        /// The variables of an AI block configuration file (sXml) of block sBlock: "block.name" of each
+        /// element below the root that has a Name attribute, in document order, without repeats.
+        /// </summary>
+        public static string GetAIBlockVariables(string sBlock, string sXml, List<string> lstVariable)
+        {
+            string sErr = "";
+            try
+            {
+                XmlDocument xDoc = new XmlDocument();
+                xDoc.LoadXml(sXml ?? "");
+                HashSet<string> hs = new HashSet<string>(lstVariable, StringComparer.OrdinalIgnoreCase);
+                foreach (XmlNode xNode in xDoc.DocumentElement.SelectNodes(".//*[@Name]"))
+                {
+                    string sName = sBlock + "." + xNode.Attributes["Name"].Value.Trim();
+                    if (xNode.Attributes["Name"].Value.Trim().Length > 0 && hs.Add(sName)) lstVariable.Add(sName);
+                }
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message + "\r\n" + ex.StackTrace;
+            }
+            return Routine(sErr, MethodBase.GetCurrentMethod());
+        }
+
+        /// <summary>The schema.ini and the data of a one-column (Name) variable list for IAOLConfig.AddVariables.</summary>
+        public static void BuildVariableListFile(List<string> lstVariable, string sFileName, out string sSchemaIni, out string sContent)
+        {
+            sSchemaIni = string.Join("\r\n", new string[]
+            {
+                "[" + sFileName + "]", "ColNameHeader = True", "Format = Delimited(" + AOLConstants.StringSemicolon + ")",
+                "CharacterSet = Unicode", "Col1=Name Text"
+            });
+            StringBuilder sb = new StringBuilder("Name");
+            foreach (string s in lstVariable) sb.Append("\r\n" + StringUtils.AddDoubleQuoteToLeftAndRight(s.Replace("\"", AOLConstants.DoubleQuoteReplacement)));
+            sContent = sb.ToString();
+        }
+        #endregion
+
+        #region Reports
+        /// <summary>A report of names: one column sHeader, one row per name.</summary>
+        public static string BuildNameReport(string sHeader, IEnumerable<string> lstName)
+        {
+            StringBuilder sb = new StringBuilder(sHeader);
+            foreach (string s in lstName) sb.Append("\r\n" + s);
+            return sb.ToString();
+        }
+
+        /// <summary>The IDs of a ';'-separated ID list.</summary>
+        public static List<string> SplitIDs(string sIDs)
+        {
+            return (sIDs ?? "").Split(AOLConstants.CharArraySemicolon, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()).Where(s => s.Length > 0).ToList();
+        }
+        #endregion
+
+        #region Page tables
+        /// <summary>
+        /// A table (string columns arrColumn) of the records fnFind gives for the IDs of sIDs
+        /// (';'-separated), in that order; a missing field is "", an unknown ID skipped. A column
+        /// whose name is in arrTagLink holds a TID and is shown as the tag's name (fnTagName).
+        /// </summary>
+        public static DataTable BuildRecordTable(string sIDs, string[] arrColumn, Func<string, ProjRecord> fnFind, string[] arrTagLink, Func<string, string> fnTagName)
+        {
+            DataTable dt = new DataTable();
+            foreach (string sCol in arrColumn) dt.Columns.Add(sCol, typeof(string));
+            HashSet<string> hsLink = new HashSet<string>(arrTagLink ?? new string[0], StringComparer.OrdinalIgnoreCase);
+            foreach (string sID in SplitIDs(sIDs))
+            {
+                ProjRecord x = fnFind(sID);
+                if (x == null) continue;
+                DataRow dr = dt.NewRow();
+                for (int i = 0; i < arrColumn.Length; i++)
+                {
+                    object xVal;
+                    string sVal = x.GetProp(arrColumn[i], out xVal).Length == 0 && xVal != null && xVal != DBNull.Value ? Convert.ToString(xVal, CultureInfo.InvariantCulture) : "";
+                    if (hsLink.Contains(arrColumn[i]) && fnTagName != null) sVal = sVal.Length == 0 || sVal == "0" ? "" : fnTagName(sVal);
+                    dr[i] = sVal;
+                }
+                dt.Rows.Add(dr);
+            }
+            return dt;
+        }
+
+        /// <summary>The Tags columns of a grid view specification (names separated by ';' or ','; TagName always first).</summary>
+        public static string[] ParseGridViewSpec(string sSpec)
+        {
+            List<string> lst = new List<string> { "TagName" };
+            foreach (string s in (sSpec ?? "").Split(new char[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string sCol = s.Trim();
+                if (sCol.Length > 0 && !lst.Contains(sCol, StringComparer.OrdinalIgnoreCase)) lst.Add(sCol);
+            }
+            return lst.ToArray();
+        }
+        #endregion
+    }
+}
