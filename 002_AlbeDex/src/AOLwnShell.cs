@@ -5,7 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.IO;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Composite.Modularity;
 
 using BelneLia.Visualisation.CommonShell;

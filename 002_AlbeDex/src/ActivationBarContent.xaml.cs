@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using BelneLia.Visualisation.CommonShell;
-using Microsoft.Practices.Unity;
+using Unity;
 using BelneLia.AlbeDex.UI.Infrastructure;
 using BelneLia.AlbeDex.AOLControls;
 

@@ -15,7 +15,7 @@ using AOLUtils;
 
 using System.Reflection;
 using BelneLia.Visualisation.CommonShell;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Composite.Events;
 
 using BelneLia.AlbeDex.UI.Infrastructure;

@@ -5,7 +5,7 @@ using System.Reflection;
 using AOLLocalization;
 using AlbeDex.WindowsClientAppContent;
 using BelneLia.Exchange.Launcher;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace AlbeDex
 {

@@ -1,7 +1,7 @@
 using System.Reflection;
 using AOLLocalization;
 using BelneLia.Visualisation.CommonShell;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace AlbeDex
 {

@@ -1,6 +1,6 @@
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using BelneLia.Visualisation.CommonShell;
 using BelneLia.AlbeDex.UI.Infrastructure;
