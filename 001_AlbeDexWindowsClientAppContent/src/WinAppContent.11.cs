@@ -300,7 +300,7 @@ namespace AlbeDex.WindowsClientAppContent
 
                 sErr = LogChange(string.Format(Properties.Resources.RenameFormTo, sFormNameOld, sFormNameNew));
                 if (sErr.Length > 0) goto EndRoutine;
-                FormGroupChanged(this, EventArgs.Empty);
+                if (FormGroupChanged != null) FormGroupChanged(this, EventArgs.Empty);
             }
             catch (Exception e)
             {

@@ -206,8 +206,8 @@ namespace AlbeDex.WindowsClientAppContent
                int iCount;
                string sColName;
                // Each application type keeps its widths in its own column of the same per-machine
-               // row. Anything other than EO or HYSYS falls through to the Aspen Plus column.
-               if (AOLApplicationType == AOLAppTypeEnum.EO)
+               // row. Anything other than AlbeDex or HYSYS falls through to the Aspen Plus column.
+               if (AOLApplicationType == AOLAppTypeEnum.AlbeDex)
                {
                   sColName = "ColumnWidthInAlbeDex";
                }

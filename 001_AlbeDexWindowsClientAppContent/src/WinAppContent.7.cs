@@ -829,7 +829,7 @@ namespace AlbeDex.WindowsClientAppContent
                         if (value == DBNull.Value)
                             formula = tag.Formula.GetStringValue();
                         else
-                            formula = ((int)value).ToString();
+                            formula = value.ToString();
                         if (EncryptUtils.isProtectedFormula(formula))
                         {
                             bRet = true;
