@@ -1,0 +1,99 @@
+using System;
+using AlbeDex.WindowsClientAppContent;
+using AOLUtils;
+using Xunit;
+
+namespace AlbeDex.Tests
+{
+    /// <summary>Connecting to a project, its setup, and committing changes (at once, pending, logged).</summary>
+    [Collection("Server")]
+    public class ProjectTests
+    {
+        private readonly ServerFixture m_x;
+        private WinAppContent W { get { return m_x.Content; } }
+
+        public ProjectTests(ServerFixture x)
+        {
+            m_x = x;
+        }
+
+        [Fact]
+        public void ConnectReadsTheProjectSetup()
+        {
+            Assert.Equal(ServerFixture.Project, AppContentBase.ProjectName);
+            Assert.Equal(ServerFixture.Project, m_x.Config.ProjectName);
+            Assert.StartsWith(m_x.DataDir, AppContentBase.ProjectTopDir);
+            m_x.Exec("UPDATE Setup SET StartCycDataSource=3");
+            Assert.Equal(3, Convert.ToInt32(W.GetSetupProp("StartCycDataSource")));
+            Assert.Equal(m_x.Scalar("SELECT ID FROM Setup"), Convert.ToString(W.GetSetupProp("ID")));
+        }
+
+        [Fact]
+        public void CommitChangeAtOnceWritesTheDatabaseAndTheCache()
+        {
+            int iTID = m_x.AddTag("COMMIT-NOW");
+            W.dicClintGUIOption["CFGDBUPDATE"] = true;
+            Assert.Equal("", W.CommitChange("Tags", "Description", iTID.ToString(), "", "at once"));
+            Assert.Equal("at once", m_x.Scalar("SELECT Description FROM Tags WHERE TID=" + iTID));
+            Assert.Equal("True", m_x.Scalar("SELECT DescriptionUserEntered FROM Tags WHERE TID=" + iTID));
+            object xVal;
+            Assert.Equal("", W.TheProjInfo.theTagGroup.GetProp(iTID.ToString(), "Description", out xVal));
+            Assert.Equal("at once", Convert.ToString(xVal));
+            Assert.Empty(W.TheProjInfo.thePChangeGroup.dicPChange);
+        }
+
+        [Fact]
+        public void PendingChangeIsCommittedByCommitChangesToDB()
+        {
+            int iTID = m_x.AddTag("COMMIT-LATER");
+            W.dicClintGUIOption["CFGDBUPDATE"] = false;
+            try
+            {
+                Assert.Equal("", W.CommitChange("Tags", "Description", iTID.ToString(), "", "later"));
+                Assert.Equal("", m_x.Scalar("SELECT Description FROM Tags WHERE TID=" + iTID));
+                Assert.Single(W.TheProjInfo.thePChangeGroup.dicPChange);
+                object xVal;
+                Assert.Equal("", W.GetValFromPendingAndCache("Tags", "Description", iTID.ToString(), "", out xVal));
+                Assert.Equal("later", Convert.ToString(xVal));
+
+                int nCount;
+                Assert.Equal("", W.CommitChangesToDB(out nCount));
+                Assert.Equal(1, nCount);
+                Assert.Empty(W.TheProjInfo.thePChangeGroup.dicPChange);
+                Assert.Equal("later", m_x.Scalar("SELECT Description FROM Tags WHERE TID=" + iTID));
+            }
+            finally
+            {
+                m_x.EndPending();
+            }
+        }
+
+        [Fact]
+        public void ChangeLogListsTheChangesOfAPMClientUntilCleared()
+        {
+            int iTID = m_x.AddTag("LOGGED");
+            AOLAppTypeEnum iAppType = AppContentBase.AOLApplicationType;
+            AppContentBase.AOLApplicationType = AOLAppTypeEnum.PM; // only the PM client logs its changes
+            try
+            {
+                Assert.Equal("", W.ClearChangeLog());
+                W.dicClintGUIOption["CFGDBUPDATE"] = true;
+                Assert.Equal("", W.CommitChange("Tags", "Description", iTID.ToString(), "", "logged text"));
+                string sLog;
+                Assert.Equal("", W.GetChangeLog(out sLog));
+                string[] arrLine = sLog.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
+                Assert.Equal(2, arrLine.Length); // header and the one change
+                Assert.Contains("logged text", arrLine[1]);
+                Assert.Contains(AppContentBase.CurrentMachineName, arrLine[1]);
+
+                Assert.Equal("", W.ClearChangeLog());
+                Assert.Equal("", W.GetChangeLog(out sLog));
+                Assert.DoesNotContain("logged text", sLog);
+            }
+            finally
+            {
+                AppContentBase.AOLApplicationType = iAppType;
+            }
+        }
+    }
+}
