@@ -37,6 +37,8 @@ namespace AlbeDex
         {
             //  register shell application
             _container.RegisterType<IShellApplication, AOLwnApplication>(new ContainerControlledLifetimeManager());
+            // register the navigation center's view, which the shell window shows in its navigator
+            _container.RegisterType<TreeNavigatorView, PSVTreeNavigatorView>("PSVPlus");
          
             // Start and recent screens register by type under their own FactoryKey, while the
             // browser screen registers a delegate factory that calls BrowserScreen.CreateScreen.
