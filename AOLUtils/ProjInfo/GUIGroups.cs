@@ -24,16 +24,7 @@ namespace AOLUtils
 
         internal string SetRows(DataTable dt, MethodBase xMethod)
         {
-            string sErr = "";
-            try
-            {
-                Replace(dt);
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, xMethod);
+            return ProjRecord.Routine(Replace(dt), xMethod);
         }
     }
 

@@ -247,16 +247,7 @@ namespace AOLUtils
         /// <summary>Refills the forms from the whole Forms table.</summary>
         public string SetForms(DataTable dt, bool[] arrChanged)
         {
-            string sErr = "";
-            try
-            {
-                Replace(dt);
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return Replace(dt);
         }
 
         /// <summary>Refills the forms from a text table (FID and FormName columns at least).</summary>

@@ -304,13 +304,22 @@ namespace AOLUtils
             Changed(bListChanged);
         }
 
-        /// <summary>Refills the whole cache from dt.</summary>
-        internal void Replace(DataTable dt)
+        /// <summary>Refills the whole cache from dt; returns the error text, "" on success.</summary>
+        internal string Replace(DataTable dt)
         {
-            if (dt == null)
-                ClearRecords();
-            else
-                Merge(dt, true, true);
+            string sErr = "";
+            try
+            {
+                if (dt == null)
+                    ClearRecords();
+                else
+                    Merge(dt, true, true);
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message + "\r\n" + ex.StackTrace;
+            }
+            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
         }
 
         /// <summary>True when the changed flags announce added or deleted records (flags 0 and 1), so the rows are the whole list.</summary>

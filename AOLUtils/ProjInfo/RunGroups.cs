@@ -28,16 +28,7 @@ namespace AOLUtils
         /// <summary>Refills the snapshots from the whole Snapshots table.</summary>
         public string SetSnapshots(DataTable dt)
         {
-            string sErr = "";
-            try
-            {
-                Replace(dt);
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return Replace(dt);
         }
 
         public bool NameExists(string sName)
@@ -84,16 +75,7 @@ namespace AOLUtils
         /// <summary>Refills the result sets from the whole ResultSets table.</summary>
         public string SetResultSets(DataTable dt)
         {
-            string sErr = "";
-            try
-            {
-                Replace(dt);
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return Replace(dt);
         }
 
         public bool ResultSetNameExists(string sName)
@@ -156,16 +138,7 @@ namespace AOLUtils
         /// <summary>Refills the run sequences from the whole RunSequences table.</summary>
         public string SetRunSequences(DataTable dt)
         {
-            string sErr = "";
-            try
-            {
-                Replace(dt);
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return Replace(dt);
         }
 
         public bool RunSeqNameExists(string sName)
@@ -227,16 +200,7 @@ namespace AOLUtils
         /// <summary>Refills the runs from the whole DCRuns table.</summary>
         public string SetDCRuns(DataTable dt)
         {
-            string sErr = "";
-            try
-            {
-                Replace(dt);
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return Replace(dt);
         }
 
         public string NameExists(string sName, out bool bExists)
@@ -286,16 +250,7 @@ namespace AOLUtils
         /// <summary>Refills the plots from the whole ResultsPlots table.</summary>
         public string SetResultsPlots(DataTable dt)
         {
-            string sErr = "";
-            try
-            {
-                Replace(dt);
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return Replace(dt);
         }
 
         public bool ResultsPlotNameExist(string sName)
@@ -361,16 +316,7 @@ namespace AOLUtils
         /// <summary>Refills the inputs from the whole ModelRunInputs table.</summary>
         public string SetModelRunInputs(DataTable dt)
         {
-            string sErr = "";
-            try
-            {
-                Replace(dt);
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return Replace(dt);
         }
     }
     #endregion
@@ -391,16 +337,7 @@ namespace AOLUtils
         /// <summary>Refills the slices from the whole BadDataSlices table.</summary>
         public string SetBadDataSlices(DataTable dt)
         {
-            string sErr = "";
-            try
-            {
-                Replace(dt);
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return Replace(dt);
         }
 
         /// <summary>Sets fields of slice sAutoID from the values written to the database.</summary>
@@ -461,7 +398,7 @@ namespace AOLUtils
                 }
                 else
                 {
-                    Replace(dt);
+                    sErr = Replace(dt);
                 }
             }
             catch (Exception ex)

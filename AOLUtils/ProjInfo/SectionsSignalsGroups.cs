@@ -28,16 +28,7 @@ namespace AOLUtils
         /// <summary>Refills the sections from the whole Sections table.</summary>
         public string SetSections(DataTable dt)
         {
-            string sErr = "";
-            try
-            {
-                Replace(dt);
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return Replace(dt);
         }
 
         public bool NameExists(string sName)
@@ -141,8 +132,8 @@ namespace AOLUtils
             string sErr = "";
             try
             {
-                Replace(dt);
-                SortStorage(m_sNameFld);
+                if ((sErr = Replace(dt)).Length == 0)
+                    SortStorage(m_sNameFld);
             }
             catch (Exception ex)
             {
@@ -215,8 +206,8 @@ namespace AOLUtils
             string sErr = "";
             try
             {
-                Replace(dt);
-                SortStorage(m_sNameFld);
+                if ((sErr = Replace(dt)).Length == 0)
+                    SortStorage(m_sNameFld);
             }
             catch (Exception ex)
             {

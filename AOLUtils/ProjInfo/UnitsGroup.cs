@@ -53,7 +53,7 @@ namespace AOLUtils
             string sErr = "";
             try
             {
-                if (dt != null) m_xUnits.Replace(dt);
+                if (dt != null) sErr = m_xUnits.Replace(dt);
                 m_dicUnitsOrder.Clear();
             }
             catch (Exception ex)
