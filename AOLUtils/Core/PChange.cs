@@ -6,8 +6,9 @@ namespace AOLUtils
 {
     /// <summary>
     /// A pending (not yet committed) change of one field of one record. Its key is
-    /// StringUtils.GetKey(TableName, FieldName) + "_" + ID, plus "_" + ID2 when the record has a second
-    /// id, e.g. "TAGS_AVERAGETAG_15"; keys compare case-blind.
+    /// StringUtils.GetKey(TableName, FieldName) + "_" + ID (nothing for the id-less Setup row, e.g.
+    /// "SETUP_MISCELLANEOUS"), plus "_" + ID2 when the record has a second id, e.g. "TAGS_AVERAGETAG_15";
+    /// keys compare case-blind.
     /// </summary>
     public class PChange : IComparable<PChange>
     {
@@ -51,7 +52,8 @@ namespace AOLUtils
 
         internal static string MakeKey(string sTableName, string sFieldName, string sID, string sID2)
         {
-            string sKey = StringUtils.GetKey(sTableName, sFieldName) + "_" + (sID ?? "");
+            string sKey = StringUtils.GetKey(sTableName, sFieldName);
+            if (!string.IsNullOrEmpty(sID)) sKey += "_" + sID;
             if (!string.IsNullOrEmpty(sID2)) sKey += "_" + sID2;
             return sKey;
         }

@@ -60,12 +60,6 @@ namespace AOLUtils
             return ToDouble(m_xValue, out d) && d != 0;
         }
 
-        internal double GetDoubleValue()
-        {
-            double d;
-            return ToDouble(m_xValue, out d) ? d : 0;
-        }
-
         public override string ToString()
         {
             return GetStringValue();

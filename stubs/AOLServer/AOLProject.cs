@@ -151,9 +151,6 @@ namespace AOLServer
         /// <summary>True while the data server runs.</summary>
         internal bool SSDRunning { get { lock (m_xLock) return m_SSD != null && m_bSSDStarted; } }
 
-        /// <summary>The data server when loaded, else null (used by the engine to read values).</summary>
-        internal DataServer TheSSD { get { lock (m_xLock) return m_SSD; } }
-
         public string GetParams(ref short[] arrInfoType, ref string[] arrInfoValues)
         {
             string sErr = "";

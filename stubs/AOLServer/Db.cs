@@ -22,14 +22,11 @@ namespace AOLServer
         #region Members
         private readonly SqliteConnection m_cn;
         private readonly object m_xLock = new object();
-        /// <summary>The database file.</summary>
-        public string FilePath { get; private set; }
         #endregion
 
         #region Open and create
         private Db(string sFilePath)
         {
-            FilePath = sFilePath;
             m_cn = new SqliteConnection("Data Source=" + sFilePath + ";Version=3;");
             m_cn.Open();
             using (SqliteCommand cmd = m_cn.CreateCommand())
