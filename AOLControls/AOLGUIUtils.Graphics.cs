@@ -115,6 +115,8 @@ namespace BelneLia.AlbeDex.AOLControls
                 if ((sErr = theWinAppContent.TheConfigObj.SetConfigDBChangeTimeStamp()).Length > 0) goto Done;
                 if ((sErr = theWinAppContent.CompleteFormUpdate()).Length > 0) goto Done;
                 sCloneName = sName;
+                // the ribbon's graphic lists take the clone in (ObjectChangeEvent "ChangeGraphics")
+                if (m_EventAggregator != null) GraphicsChange(m_EventAggregator);
             }
             catch (Exception ex)
             {

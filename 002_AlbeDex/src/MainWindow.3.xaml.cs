@@ -301,6 +301,7 @@ namespace AlbeDex
                         {
                             igRibbon_btnOpenModel.Visibility = System.Windows.Visibility.Collapsed;
                             igRibbon_btnCloseModel.Visibility = System.Windows.Visibility.Visible;
+                            StartMonitoringHYSYSOPenModel();
                             AOLGUIUtils.ShowSpecificScreen(new AOLShowSpecNode { NodeName = "Variable_Tag_Mapping" });
 
                             // looking for file name of AI block configuration XML
@@ -631,6 +632,7 @@ namespace AlbeDex
             try
             {
                 base.OnActiveScreenChanged(oldScreen, newScreen);
+                if (newScreen != null && newScreen.ScreenSubject is ConfigurationScreenSubject) SelectRibbonTab(newScreen.Name);
 
                 // The base handler runs first so ActiveScreen is updated before the page content
                 // is inspected.

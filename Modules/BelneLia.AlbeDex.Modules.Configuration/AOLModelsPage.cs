@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using AOLUtils;
 using BelneLia.AlbeDex.AOLControls;
+using BelneLia.AlbeDex.AOLControls.Interfaces;
 using BelneLia.AlbeDex.Infrastructure;
 
 namespace BelneLia.AlbeDex.Modules.Configuration
@@ -13,8 +14,12 @@ namespace BelneLia.AlbeDex.Modules.Configuration
     /// The project's models, read through WinAppContent: Models (their definitions), Schedule (their
     /// schedule settings) or Models_Overview (the definition of one model, a field a row).
     /// </summary>
-    public class AOLModelsPage : UserControl
+    public class AOLModelsPage : UserControl, IAOLPage
     {
+        /// <summary>The page id of the model screens (AOLRefreshPagesArgs.SourceId).</summary>
+        public const int PageID = 1;
+        private const int HelpContextID = 1000;
+
         private static readonly string[] m_arrModelFields = { "ModelName", "ModelPath", "Description", "OnLinePath", "HistoryRoot", "APRunType" };
         private static readonly string[] m_arrScheduleFields = { "ModelName", "RunOrder", "WatchDog", "PreRunCondition", "DateOfLastSuccessfulRun", "TimeOfLastSuccessfulRun", "TagToResetAfterSuccRun", "ModelRunStatus" };
 
@@ -29,6 +34,18 @@ namespace BelneLia.AlbeDex.Modules.Configuration
             Content = m_Grid;
             Loaded += (s, e) => Fill();
         }
+
+        #region IAOLPage
+        public int AOLPage { get { return PageID; } }
+
+        public int GetHelpContextID() { return HelpContextID; }
+
+        /// <summary>Reads the models again (RefreshPages after a model is added, deleted or imported).</summary>
+        public void RefreshPage()
+        {
+            Fill();
+        }
+        #endregion
 
         private void Fill()
         {
