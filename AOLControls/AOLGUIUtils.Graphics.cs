@@ -15,6 +15,9 @@ namespace BelneLia.AlbeDex.AOLControls
         /// <summary>The name a new graphic gets: "Graphic", "Graphic2" ... whichever is free.</summary>
         private const string NewGraphicBaseName = "Graphic";
 
+        /// <summary>The shell's event aggregator (OneTimeInitialization), null before; the graphics in design publish the palette queries on it.</summary>
+        internal static IEventAggregator EventAggregator { get { return m_EventAggregator; } }
+
         /// <summary>
         /// Adds a graphic named sGraphicsName (a free "GraphicN" name when it is empty; the name used
         /// comes back in sGraphicsName) and adds its node to the graphics tree.

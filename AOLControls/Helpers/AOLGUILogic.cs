@@ -284,6 +284,155 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
         }
         #endregion
 
+        #region Graphic items
+        /// <summary>The Height of a line: a LabelDisplay row without caption this high or lower is drawn as a line.</summary>
+        public const int LineThickness = 2;
+
+        /// <summary>The conditional displays of a graphic item, deleted with it (those of a tag are keyed by TID and FID).</summary>
+        private static readonly Dictionary<string, string[]> m_dicItemDependents = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "TagDisplay", new string[] { "TagLabelCondDisp", "TagUnitsCondDisp", "TagValueCondDisp" } },
+            { "LabelDisplay", new string[] { "LabelCondDisp" } },
+            { "ImageDisplay", new string[] { "ImageCondDisp" } },
+            { "ButtonDisplay", new string[] { "ButtonCondDisp", "ButtonModel" } },
+            { "GridDisplay", new string[] { "GridColumn", "GridRow", "GridCondDisp" } }
+        };
+
+        /// <summary>The form display table of the items a palette tool (PaletteFlag name) adds ("" for none); a line is a LabelDisplay row.</summary>
+        public static string GetDisplayTable(string sFlag)
+        {
+            switch (sFlag ?? "")
+            {
+                case "Tag": return "TagDisplay";
+                case "Label":
+                case "Line": return "LabelDisplay";
+                case "Image": return "ImageDisplay";
+                case "Button": return "ButtonDisplay";
+                case "Grid": return "GridDisplay";
+            }
+            return "";
+        }
+
+        /// <summary>The column that tells a graphic's items of sTable apart: TID for TagDisplay, else the table's own ID (LabelID ...).</summary>
+        public static string GetDisplayKeyColumn(string sTable)
+        {
+            return string.Equals(sTable, "TagDisplay", StringComparison.OrdinalIgnoreCase) ? "TID" : sTable.Substring(0, sTable.Length - "Display".Length) + "ID";
+        }
+
+        /// <summary>Whether a LabelDisplay row (its caption and height) is a line.</summary>
+        public static bool IsLine(string sCaption, double dHeight)
+        {
+            return string.IsNullOrEmpty(sCaption) && dHeight > 0 && dHeight <= LineThickness;
+        }
+
+        /// <summary>
+        /// The values of a new item of palette tool sFlag at (iLeft, iTop) on graphic iFID; sText is the TID of a
+        /// tag, the file of an image, else unused.
+        /// </summary>
+        public static Dictionary<string, object> NewDisplayItem(string sFlag, int iFID, int iLeft, int iTop, string sText)
+        {
+            Dictionary<string, object> dic = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase) { { "FID", iFID }, { "Left", iLeft }, { "Top", iTop } };
+            switch (sFlag)
+            {
+                case "Tag": dic["TID"] = Convert.ToInt32(sText, CultureInfo.InvariantCulture); break;
+                case "Label": dic["Caption"] = "Label"; break;
+                case "Line": dic["Caption"] = ""; dic["Width"] = 100; dic["Height"] = LineThickness; break;
+                case "Image": dic["ImageFile"] = sText ?? ""; break;
+                case "Button": dic["Caption"] = "Button"; dic["Width"] = 75; dic["Height"] = 23; break;
+                case "Grid": dic["Caption"] = "Grid"; dic["Width"] = 200; dic["Height"] = 100; break;
+            }
+            return dic;
+        }
+
+        /// <summary>The values of a row (by column name), to paste it later with BuildInsertDisplayItemSQL.</summary>
+        public static Dictionary<string, object> GetRowValues(DataRow dr)
+        {
+            Dictionary<string, object> dic = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            foreach (DataColumn dc in dr.Table.Columns) dic[dc.ColumnName] = dr[dc];
+            return dic;
+        }
+
+        /// <summary>The INSERT of an item of form display table sTable with the values of dicValue (schema columns only; the auto-numbered key left out).</summary>
+        public static string BuildInsertDisplayItemSQL(string sTable, IDictionary<string, object> dicValue, out string sSQL)
+        {
+            string sErr = "";
+            sSQL = "";
+            try
+            {
+                if (AOLSystemHelper.dicAOLTableInfo.Count == 0 && (sErr = AOLSystemHelper.InitializeSchema()).Length > 0) goto Done;
+                AOLTableInfo xInfo;
+                if (!AOLSystemHelper.dicAOLTableInfo.TryGetValue(sTable.ToUpper(), out xInfo))
+                {
+                    sErr = "The project schema has no table " + sTable + ".";
+                    goto Done;
+                }
+                List<string> lstCol = new List<string>(), lstVal = new List<string>();
+                foreach (AOLFieldInfo xFld in xInfo.dicAOLFieldInfo.Values)
+                {
+                    object x;
+                    if (IsIdentity(sTable, xFld.AttributeName) || !dicValue.TryGetValue(xFld.AttributeName, out x)) continue;
+                    lstCol.Add("[" + xFld.AttributeName + "]");
+                    lstVal.Add(SQLValue(x, xFld.DataTypeID));
+                }
+                sSQL = "INSERT INTO " + xInfo.Name + " (" + string.Join(", ", lstCol) + ") VALUES (" + string.Join(", ", lstVal) + ")";
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message + "\r\n" + ex.StackTrace;
+            }
+        Done:
+            return Routine(sErr, MethodBase.GetCurrentMethod());
+        }
+
+        /// <summary>A value as SQL text of AOL data type iType: text quoted (N'..'), booleans 1/0, numbers invariant, null NULL.</summary>
+        private static string SQLValue(object x, int iType)
+        {
+            if (x == null || x == DBNull.Value) return "NULL";
+            if (iType == (int)AOLDataTypeEnum.ttAnsiString || iType == (int)AOLDataTypeEnum.ttAnsiShortString)
+                return "N'" + Q(Convert.ToString(x, CultureInfo.InvariantCulture)) + "'";
+            if (iType == (int)AOLDataTypeEnum.ttBoolean) return Convert.ToBoolean(x, CultureInfo.InvariantCulture) ? "1" : "0";
+            return Convert.ToString(x, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>The DELETEs of item iKey (GetDisplayKeyColumn) of graphic iFID in sTable and of its conditional displays, each with its table.</summary>
+        public static List<KeyValuePair<string, string>> BuildDeleteDisplayItemSQL(string sTable, int iFID, int iKey)
+        {
+            string sKeyCol = GetDisplayKeyColumn(sTable), sKey = iKey.ToString(CultureInfo.InvariantCulture), sFID = iFID.ToString(CultureInfo.InvariantCulture);
+            List<KeyValuePair<string, string>> lst = new List<KeyValuePair<string, string>>();
+            string[] arrDep;
+            if (m_dicItemDependents.TryGetValue(sTable, out arrDep))
+            {
+                foreach (string sDep in arrDep)
+                    lst.Add(new KeyValuePair<string, string>(sDep, "DELETE FROM " + sDep + " WHERE [" + sKeyCol + "]=" + sKey + (sKeyCol == "TID" ? " AND FID=" + sFID : "")));
+            }
+            lst.Add(new KeyValuePair<string, string>(sTable, "DELETE FROM " + sTable + " WHERE FID=" + sFID + " AND [" + sKeyCol + "]=" + sKey));
+            return lst;
+        }
+
+        /// <summary>Runs each (table, SQL) of lstSQL stamping its table's configuration time stamp, then marks the project changed.</summary>
+        public static string ExecuteDisplaySQL(IAOLConfig xConfig, string sPw, IEnumerable<KeyValuePair<string, string>> lstSQL)
+        {
+            string sErr = "";
+            try
+            {
+                if (AOLSystemHelper.dicAOLTableInfo.Count == 0 && (sErr = AOLSystemHelper.InitializeSchema()).Length > 0) goto Done;
+                foreach (KeyValuePair<string, string> kv in lstSQL)
+                {
+                    short[] arrIndex = new short[] { AOLSystemHelper.GetCfgTimeStampIndex(kv.Key) };
+                    double[] arrTimeStamp = new double[] { AOLSystemHelper.GetCfgTimeStampByIndex(arrIndex[0]) };
+                    if ((sErr = xConfig.ExecuteCommand(sPw, kv.Value, true, ref arrIndex, ref arrTimeStamp)).Length > 0) goto Done;
+                }
+                sErr = xConfig.SetConfigDBChangeTimeStamp();
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message + "\r\n" + ex.StackTrace;
+            }
+        Done:
+            return Routine(sErr, MethodBase.GetCurrentMethod());
+        }
+        #endregion
+
         #region Imports
         /// <summary>
         /// The tags of an imported tag table (first line the header, one tag a line, cSep-separated):

@@ -208,6 +208,45 @@ namespace AlbeDex.Tests
             Assert.Contains("Copy (2) of clone-src", lstForm);
         }
 
+        /// <summary>pagChild's palette writes, call for call: a table's SQL run with its time stamp.</summary>
+        private void RunDisplaySQL(string sTable, string sSQL)
+        {
+            Assert.Equal("", AOLGUILogic.ExecuteDisplaySQL(W.TheConfigObj, W.Pw, new[] { new KeyValuePair<string, string>(sTable, sSQL) }));
+        }
+
+        [Fact]
+        public void PaletteAddsPastesAndDeletesGraphicItems()
+        {
+            int iFID, iTID = m_x.AddTag("PALETTE-T");
+            Assert.Equal("", W.AddAForm(W.Pw, "PALETTE-G", out iFID));
+            string sSQL;
+            // Label and Tag tools at the click points
+            Assert.Equal("", AOLGUILogic.BuildInsertDisplayItemSQL("LabelDisplay", AOLGUILogic.NewDisplayItem("Label", iFID, 12, 34, ""), out sSQL));
+            RunDisplaySQL("LabelDisplay", sSQL);
+            Assert.Equal("", AOLGUILogic.BuildInsertDisplayItemSQL("TagDisplay", AOLGUILogic.NewDisplayItem("Tag", iFID, 5, 6, iTID.ToString()), out sSQL));
+            RunDisplaySQL("TagDisplay", sSQL);
+            Assert.Equal(iTID + ":5:6", m_x.Scalar("SELECT TID || ':' || [Left] || ':' || [Top] FROM TagDisplay WHERE FID=" + iFID));
+            DataTable dt = m_x.Query("SELECT * FROM LabelDisplay WHERE FID=" + iFID);
+            Assert.Equal("Label|12|34", dt.Rows[0]["Caption"] + "|" + dt.Rows[0]["Left"] + "|" + dt.Rows[0]["Top"]);
+            int iLabel = Convert.ToInt32(dt.Rows[0]["LabelID"]);
+
+            // Paste of the copied label (a quote in its caption) elsewhere, then Delete of the original and its conditional display
+            m_x.Exec("UPDATE LabelDisplay SET Caption='Tank ''A''' WHERE LabelID=" + iLabel);
+            m_x.Exec("INSERT INTO LabelCondDisp (LabelID, Caption) VALUES (" + iLabel + ", 'hot')");
+            Dictionary<string, object> dicClip = AOLGUILogic.GetRowValues(m_x.Query("SELECT * FROM LabelDisplay WHERE LabelID=" + iLabel).Rows[0]);
+            dicClip["Left"] = 50;
+            Assert.Equal("", AOLGUILogic.BuildInsertDisplayItemSQL("LabelDisplay", dicClip, out sSQL));
+            RunDisplaySQL("LabelDisplay", sSQL);
+            Assert.Equal("", AOLGUILogic.ExecuteDisplaySQL(W.TheConfigObj, W.Pw, AOLGUILogic.BuildDeleteDisplayItemSQL("LabelDisplay", iFID, iLabel)));
+            dt = m_x.Query("SELECT * FROM LabelDisplay WHERE FID=" + iFID);
+            Assert.Single(dt.Rows);
+            Assert.NotEqual(iLabel, Convert.ToInt32(dt.Rows[0]["LabelID"]));
+            Assert.Equal("Tank 'A'|50|34", dt.Rows[0]["Caption"] + "|" + dt.Rows[0]["Left"] + "|" + dt.Rows[0]["Top"]);
+            Assert.Equal("0", m_x.Scalar("SELECT COUNT(*) FROM LabelCondDisp WHERE LabelID=" + iLabel));
+            Assert.Equal("", AOLGUILogic.ExecuteDisplaySQL(W.TheConfigObj, W.Pw, AOLGUILogic.BuildDeleteDisplayItemSQL("TagDisplay", iFID, iTID)));
+            Assert.Equal("0", m_x.Scalar("SELECT COUNT(*) FROM TagDisplay WHERE FID=" + iFID));
+        }
+
         /// <summary>AOLGUIUtils.ValidateTags, call for call; the TIDs validated and their codes.</summary>
         private Dictionary<int, short> ValidateTags(bool bAll)
         {
