@@ -115,31 +115,13 @@ namespace AOLUtils
         /// <summary>Takes the tag link fields of the models in dt.</summary>
         public string SetModelTagLink(DataTable dt, bool[] arrChanged)
         {
-            string sErr = "";
-            try
-            {
-                Merge(dt, IsFullList(arrChanged));
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return MergeChanged(dt, arrChanged, MethodBase.GetCurrentMethod());
         }
 
         /// <summary>Refills the models from a text table (MID and ModelName columns at least).</summary>
         public string SetTextModels(string sText)
         {
-            string sErr = "";
-            try
-            {
-                Replace(TextToTable(sText));
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return ReplaceFromText(sText, MethodBase.GetCurrentMethod());
         }
         #endregion
 
@@ -253,16 +235,7 @@ namespace AOLUtils
         /// <summary>Refills the forms from a text table (FID and FormName columns at least).</summary>
         public string SetTextForms(string sText)
         {
-            string sErr = "";
-            try
-            {
-                Replace(TextToTable(sText));
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return ReplaceFromText(sText, MethodBase.GetCurrentMethod());
         }
 
         public bool FormNameExists(string sFormName)

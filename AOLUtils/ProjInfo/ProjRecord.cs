@@ -298,6 +298,36 @@ namespace AOLUtils
             Changed(bListChanged);
         }
 
+        /// <summary>Takes the rows of dt, the whole list when the changed flags announce added or deleted records; returns the error text of xMethod.</summary>
+        internal string MergeChanged(DataTable dt, bool[] arrChanged, MethodBase xMethod)
+        {
+            string sErr = "";
+            try
+            {
+                Merge(dt, IsFullList(arrChanged));
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message + "\r\n" + ex.StackTrace;
+            }
+            return ProjRecord.Routine(sErr, xMethod);
+        }
+
+        /// <summary>Refills the whole cache from the text table sText; returns the error text of xMethod.</summary>
+        internal string ReplaceFromText(string sText, MethodBase xMethod)
+        {
+            string sErr = "";
+            try
+            {
+                sErr = Replace(TextToTable(sText));
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message + "\r\n" + ex.StackTrace;
+            }
+            return ProjRecord.Routine(sErr, xMethod);
+        }
+
         /// <summary>Refills the whole cache from dt; returns the error text, "" on success.</summary>
         internal string Replace(DataTable dt)
         {

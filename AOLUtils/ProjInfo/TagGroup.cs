@@ -131,31 +131,13 @@ namespace AOLUtils
         /// <summary>Takes the tag rows of dt; when the flags announce added/deleted tags, dt is the whole list.</summary>
         public string UpdateTagList(bool[] arrChanged, DataTable dt)
         {
-            string sErr = "";
-            try
-            {
-                Merge(dt, IsFullList(arrChanged));
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return MergeChanged(dt, arrChanged, MethodBase.GetCurrentMethod());
         }
 
         /// <summary>Refills the tags from a text table (TID and TagName columns at least).</summary>
         public string SetTextTags(string sText)
         {
-            string sErr = "";
-            try
-            {
-                Replace(TextToTable(sText));
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return ReplaceFromText(sText, MethodBase.GetCurrentMethod());
         }
 
         public string SortTagListByName(out string sTIDs)

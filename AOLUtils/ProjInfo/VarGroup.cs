@@ -165,16 +165,7 @@ namespace AOLUtils
         /// <summary>Takes the variable rows of dt; when the flags announce added/deleted variables, dt is the whole list.</summary>
         public string InitVarList(DataTable dt, bool[] arrChanged)
         {
-            string sErr = "";
-            try
-            {
-                Merge(dt, IsFullList(arrChanged));
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return MergeChanged(dt, arrChanged, MethodBase.GetCurrentMethod());
         }
 
         public string SortVarListByName(out string sVIDs)

@@ -110,6 +110,14 @@ namespace AOLUtils
             return sErr;
         }
 
+        /// <summary>xField = the schema's field sFieldName of sTableName (case-blind); an error when the schema has none.</summary>
+        private static string FindField(string sTableName, string sFieldName, out SchemaField xField)
+        {
+            if (m_dicSchemaField.TryGetValue((sTableName ?? "").ToUpper() + "." + (sFieldName ?? "").ToUpper(), out xField))
+                return "";
+            return "Field " + sFieldName + " is not in table " + sTableName + " of the project schema.";
+        }
+
         /// <summary>The AOL data type code of a field (AOLDataTypeEnum); an error when the table or field is not in the schema.</summary>
         public static string GetAOLDataType(string sTableName, string sFieldName, out short nAOLDataType)
         {
@@ -118,11 +126,7 @@ namespace AOLUtils
             try
             {
                 SchemaField xField;
-                if (!m_dicSchemaField.TryGetValue((sTableName ?? "").ToUpper() + "." + (sFieldName ?? "").ToUpper(), out xField))
-                {
-                    sErr = "Field " + sFieldName + " is not in table " + sTableName + " of the project schema.";
-                    goto finished;
-                }
+                if ((sErr = FindField(sTableName, sFieldName, out xField)).Length > 0) goto finished;
                 nAOLDataType = xField.DataType;
             }
             catch (Exception ex)
@@ -149,11 +153,7 @@ namespace AOLUtils
             try
             {
                 SchemaField xField;
-                if (!m_dicSchemaField.TryGetValue((sTableName ?? "").ToUpper() + "." + (sFieldName ?? "").ToUpper(), out xField))
-                {
-                    sErr = "Field " + sFieldName + " is not in table " + sTableName + " of the project schema.";
-                    goto finished;
-                }
+                if ((sErr = FindField(sTableName, sFieldName, out xField)).Length > 0) goto finished;
                 objDefault = xField.DefaultValue;
             }
             catch (Exception ex)

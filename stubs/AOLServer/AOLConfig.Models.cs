@@ -41,10 +41,12 @@ namespace AOLServer
             return "";
         }
 
-        private int MIDOf(string sModelName)
+        /// <summary>iMID = the MID of model sModelName; an error when there is no such model.</summary>
+        private string MIDOf(string sModelName, out int iMID)
         {
             object x = Scalar("SELECT MID FROM Models WHERE ModelName = @p0", sModelName ?? "");
-            return (x == null || x == DBNull.Value) ? 0 : Convert.ToInt32(x);
+            iMID = (x == null || x == DBNull.Value) ? 0 : Convert.ToInt32(x);
+            return iMID == 0 ? "Model " + sModelName + " does not exist." : "";
         }
 
         /// <summary>The files and folders of sDir named sName, with or without an extension (case-blind).</summary>
@@ -447,12 +449,8 @@ namespace AOLServer
             {
                 sErr = CheckPw(sPw);
                 if (sErr.Length > 0) goto Done;
-                int iMID = MIDOf(sModelName);
-                if (iMID == 0)
-                {
-                    sErr = "Model " + sModelName + " does not exist.";
-                    goto Done;
-                }
+                int iMID;
+                if ((sErr = MIDOf(sModelName, out iMID)).Length > 0) goto Done;
                 Execute("INSERT INTO SigTIDMIDs (MID, SigName, TID, Description) SELECT @p0, SigName, TID, Description FROM SigTIDs WHERE SigName NOT IN (SELECT SigName FROM SigTIDMIDs WHERE MID = @p0)", iMID);
             }
             catch (Exception ex)
@@ -471,12 +469,8 @@ namespace AOLServer
             {
                 sErr = CheckPw(sPw);
                 if (sErr.Length > 0) goto Done;
-                int iMID = MIDOf(sModelName);
-                if (iMID == 0)
-                {
-                    sErr = "Model " + sModelName + " does not exist.";
-                    goto Done;
-                }
+                int iMID;
+                if ((sErr = MIDOf(sModelName, out iMID)).Length > 0) goto Done;
                 foreach (string sTable in s_arrCRJXTables) DefaultRecords(sTable, iMID, false);
             }
             catch (Exception ex)
@@ -593,11 +587,8 @@ namespace AOLServer
             string sErr = "";
             try
             {
-                if (MIDOf(sModelName) == 0)
-                {
-                    sErr = "Model " + sModelName + " does not exist.";
-                    goto Done;
-                }
+                int iMID;
+                if ((sErr = MIDOf(sModelName, out iMID)).Length > 0) goto Done;
                 Execute("CREATE TABLE IF NOT EXISTS ModelAIBlockCfgXML (ModelName TEXT COLLATE NOCASE, ModelType INTEGER, PathToAIBlockCfgXML TEXT COLLATE NOCASE)");
                 Execute("DELETE FROM ModelAIBlockCfgXML WHERE ModelName = @p0", sModelName);
                 foreach (string sPath in lstPathToAIBlockCfgXML ?? new List<string>())
