@@ -644,7 +644,7 @@ namespace AlbeDex.WindowsClientAppContent
                 sSchemaIni = string.Join("\r\n", lstSchemaIni);
                 sSQL = "SELECT " + string.Join(", ", arrSchemaColLabel) + " FROM [BBBBB].[dbo].[ChangeLogs] ORDER BY Time";
                 sColHeader = string.Join(AOLConstants.StringSemicolon, lstColHeader);
-                err = m_TheConfigObj.Table2TxtFile("1234", "ChangeLogs", sSchemaIni, sSQL, m_ClientFolder, sColHeader);
+                err = m_TheConfigObj.Table2TxtFile(Pw, "ChangeLogs", sSchemaIni, sSQL, m_ClientFolder, sColHeader);
                 if (err.Length > 0)
                 {
                     goto label1;

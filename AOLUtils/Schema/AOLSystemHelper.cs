@@ -587,7 +587,8 @@ namespace AOLUtils
             "SIGTIDS_SIGNAME", "SIGTIDS_DESCRIPTION", "SIGTIDS_TID",
             "SIGTIDMIDS_SIGNAME", "SIGTIDMIDS_DESCRIPTION", "SIGTIDMIDS_TID",
             "UNITS_UID", "UNITS_NAME", "UNITS_FACTOR", "UNITS_OFFSET", "UNITS_ISBASEUNITS", "UNITS_REMOVABLE",
-            "ALLUNITS_TYPEID"
+            "ALLUNITS_TYPEID",
+            "RUNSEQUENCES_NAME", "DCRUNS_NAME", "RESULTSETS_NAME", "SNAPSHOTS_NAME", "MODELRUNINPUTS_NAME"
         };
 
         /// <summary>The index of the sort order of view sView by field sField (case-blind); -1 when there is none.</summary>

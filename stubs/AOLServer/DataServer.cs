@@ -173,7 +173,7 @@ namespace AOLServer
             return sErr.Length > 0 ? Fail(sErr, MethodBase.GetCurrentMethod()) : "";
         }
 
-        /// <summary>Writes the value (CharVal) and quality of tag xTagInfo.TID.</summary>
+        /// <summary>Writes the value (CharVal) and quality of tag xTagInfo.TID; hands back the tag's ValueDataType.</summary>
         public string SetTagInfo(ref TagInfo xTagInfo)
         {
             string sErr = "";
@@ -181,8 +181,10 @@ namespace AOLServer
             {
                 int iTID;
                 if (xTagInfo == null || !int.TryParse(xTagInfo.TID, NumberStyles.Integer, CultureInfo.InvariantCulture, out iTID)) { sErr = "No tag id given."; goto Done; }
-                if (m_Project.TheDb.Scalar("SELECT TID FROM Tags WHERE TID=@p0", iTID) == null) { sErr = "Tag " + iTID.ToString(CultureInfo.InvariantCulture) + " does not exist."; goto Done; }
+                object xType = m_Project.TheDb.Scalar("SELECT ValueDataType FROM Tags WHERE TID=@p0", iTID);
+                if (xType == null) { sErr = "Tag " + iTID.ToString(CultureInfo.InvariantCulture) + " does not exist."; goto Done; }
                 m_Project.Values.Set(iTID, xTagInfo.CharVal, xTagInfo.Qual);
+                xTagInfo.ValueDataType = xType == DBNull.Value ? 0 : Convert.ToInt32(xType, CultureInfo.InvariantCulture);
             }
             catch (Exception ex) { sErr = ex.Message + "\r\n" + ex.StackTrace; }
         Done:

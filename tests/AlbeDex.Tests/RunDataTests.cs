@@ -94,9 +94,10 @@ namespace AlbeDex.Tests
         public void SnapshotRenameDelete()
         {
             int iSnap = Insert("Snapshots", "SnapshotID", "Name, SnapshotType", "'Snap1', " + SnapshotType.OnlineSnapshot);
+            int iLast = Insert("Snapshots", "SnapshotID", "Name", "'Snap0'");
             string sIDs;
             Assert.Equal("", W.GetSnapshots(null, AOLSystemHelper.GetOrderIndex("Snapshots", "Name"), W.TheProjInfo.thePChangeGroup, W.TheProjInfo.theResultSetsGroup, out sIDs));
-            Assert.Contains(iSnap.ToString(), sIDs.Split(';'));
+            Assert.Equal(new[] { iLast.ToString(), iSnap.ToString() }, sIDs.Split(';')); // by name, not by ID
 
             Assert.Equal("", W.RenameSnapshots(ServerFixture.Pw, iSnap, "Snap1", "Snap2"));
             Assert.Equal("Snap2", m_x.Scalar("SELECT Name FROM Snapshots WHERE SnapshotID=" + iSnap));

@@ -105,6 +105,7 @@ namespace AlbeDex.Tests
             Assert.Equal("42.5", xInfo.CharVal);
             Assert.Equal(1, xInfo.Qual);
             Assert.Equal(2, xInfo.ValueDataType);
+            Assert.Contains("RT-VALUE", W.SetTagInfo(iTID, "RT-VALUE", "not a number", 1)); // a float tag refuses text
         }
 
         [Fact]

@@ -17,14 +17,14 @@ namespace AlbeDex.Tests
 {
     /// <summary>
     /// Starts the stand-in server (stubs/AOLServer) once for all server tests, as a child mono process on a
-    /// free loopback port with a temporary data folder, registers a project with password "1234" and connects
+    /// free loopback port with a temporary data folder, registers a project with a password other than the default "1234" and connects
     /// one WinAppContent to it, as the program does.
     /// </summary>
     public class ServerFixture : IDisposable
     {
         public const string Server = "127.0.0.1";
         public const string Project = "TestProj";
-        public const string Pw = "1234";
+        public const string Pw = "pw-5678";
 
         private readonly Process m_xServer;
         private readonly string m_sDataDir;

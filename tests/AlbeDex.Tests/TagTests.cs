@@ -67,6 +67,10 @@ namespace AlbeDex.Tests
             Assert.Equal(new[] { iA, iB, iC }, arrTID);
             Assert.Equal("", W.Get1stTID(2, "FIND-*", out sTID));
             Assert.Equal(iC.ToString(), sTID);
+
+            int iNew = m_x.AddTag("FIND-NEW"); // a new tag has a type that AnyType covers
+            Assert.Equal("", W.GetTagListEx((short)TagTypeEnum.AnyType, "FIND-N*", out sTIDs));
+            Assert.Equal(iNew.ToString(), sTIDs);
         }
 
         [Fact]
