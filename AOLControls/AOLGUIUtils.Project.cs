@@ -97,28 +97,10 @@ namespace BelneLia.AlbeDex.AOLControls
         #endregion
 
         #region Ending the session
-        /// <summary>
-        /// Ends the configuration session: the name filters and column widths of this PC are saved and
-        /// the configuration object is let go (no project is open afterwards).
-        /// </summary>
+        /// <summary>Ends the configuration session (AOLGUILogic.EndConfig).</summary>
         public static string EndConfig()
         {
-            string sErr = "";
-            try
-            {
-                if (theWinAppContent.TheConfigObj == null) goto Done;
-                if ((sErr = theWinAppContent.SaveFilters()).Length > 0) goto Done;
-                if ((sErr = theWinAppContent.SaveColumnWidth()).Length > 0) goto Done;
-                theWinAppContent.TheConfigObj = null;
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-        Done:
-            if (sErr.Length > 0)
-                sErr += "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
-            return sErr;
+            return AOLGUILogic.EndConfig(theWinAppContent);
         }
 
         /// <summary>

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Xml;
+using AlbeDex.WindowsClientAppContent;
 using AOLUtils;
 
 namespace BelneLia.AlbeDex.AOLControls.Helpers
@@ -527,6 +528,35 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
             StringBuilder sb = new StringBuilder("Name");
             foreach (string s in lstVariable) sb.Append("\r\n" + StringUtils.AddDoubleQuoteToLeftAndRight(s.Replace("\"", AOLConstants.DoubleQuoteReplacement)));
             sContent = sb.ToString();
+        }
+        #endregion
+
+        #region Ending the session
+        /// <summary>
+        /// Ends the configuration session: the name filters and column widths of this PC are saved, the
+        /// check-out this PC holds on the project is given back and the configuration object is let go
+        /// (no project is open afterwards).
+        /// </summary>
+        public static string EndConfig(WinAppContent xContent)
+        {
+            string sErr = "";
+            try
+            {
+                if (xContent.TheConfigObj == null) goto Done;
+                if ((sErr = xContent.SaveFilters()).Length > 0) goto Done;
+                if ((sErr = xContent.SaveColumnWidth()).Length > 0) goto Done;
+                if (AppContentBase.theAOLDCom != null
+                    && (sErr = AppContentBase.theAOLDCom.CheckInProject(AppContentBase.ProjectName, AppContentBase.CurrentMachineName)).Length > 0) goto Done;
+                xContent.TheConfigObj = null;
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message + "\r\n" + ex.StackTrace;
+            }
+        Done:
+            if (sErr.Length > 0)
+                sErr += "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
+            return sErr;
         }
         #endregion
 

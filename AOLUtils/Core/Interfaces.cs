@@ -23,6 +23,8 @@ namespace AOLUtils
         string GetProjectOwner(string sProjectName, out string sActiveUser);
         /// <summary>Opens project sProjectName for machine sMachineName (checked out for edit when bCheckOut).</summary>
         string OpenProject(string sProjectName, string sPw, bool bCheckOut, string sMachineName, out IAOLProject theProject, out IAOLConfig theConfig, out string sProjectTopDir);
+        /// <summary>Gives back the check-out of project sProjectName when machine sMachineName holds it.</summary>
+        string CheckInProject(string sProjectName, string sMachineName);
         string RegProject(AOLAppTypeEnum iAOLAppType, string sProjectDir, string sProjectName, string sPw);
         string UpdateProjectName(string sCfgDBPathName, string sProjectName, string sPw);
         string SetModelPathes(string sProjectName, string sCfgDBPathName, string sOffLinePath, string sOnLinePath, string sHistPath, string sPw);

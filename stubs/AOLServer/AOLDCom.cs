@@ -184,7 +184,8 @@ namespace AOLServer
 
         /// <summary>
         /// Opens a registered project with its password; with bCheckOut the project is checked out for edit by
-        /// sMachineName (refused while another machine has it). The check-out lasts while the server runs.
+        /// sMachineName (refused while another machine has it). The check-out lasts until that machine checks the
+        /// project in.
         /// </summary>
         public string OpenProject(string sProjectName, string sPw, bool bCheckOut, string sMachineName, out IAOLProject theProject, out IAOLConfig theConfig, out string sProjectTopDir)
         {
@@ -214,6 +215,25 @@ namespace AOLServer
                 theProject = x;
                 theConfig = x.Config;
                 sProjectTopDir = x.Dir;
+            }
+            catch (Exception ex) { sErr = ex.Message + "\r\n" + ex.StackTrace; }
+        Done:
+            return sErr.Length > 0 ? Fail(sErr, MethodBase.GetCurrentMethod()) : "";
+        }
+
+        /// <summary>Clears the project's owner when it is sMachineName; another machine's check-out stays.</summary>
+        public string CheckInProject(string sProjectName, string sMachineName)
+        {
+            string sErr = "";
+            try
+            {
+                AOLProject x;
+                sErr = GetProject(sProjectName, out x);
+                if (sErr.Length > 0) goto Done;
+                lock (m_xLock)
+                {
+                    if (string.Equals(x.Owner ?? "", sMachineName ?? "", StringComparison.OrdinalIgnoreCase)) x.Owner = "";
+                }
             }
             catch (Exception ex) { sErr = ex.Message + "\r\n" + ex.StackTrace; }
         Done:

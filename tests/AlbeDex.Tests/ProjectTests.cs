@@ -1,6 +1,7 @@
 using System;
 using AlbeDex.WindowsClientAppContent;
 using AOLUtils;
+using BelneLia.AlbeDex.AOLControls.Helpers;
 using Xunit;
 
 namespace AlbeDex.Tests
@@ -26,6 +27,37 @@ namespace AlbeDex.Tests
             m_x.Exec("UPDATE Setup SET StartCycDataSource=3");
             Assert.Equal(3, Convert.ToInt32(W.GetSetupProp("StartCycDataSource")));
             Assert.Equal(m_x.Scalar("SELECT ID FROM Setup"), Convert.ToString(W.GetSetupProp("ID")));
+        }
+
+        [Fact]
+        public void EndConfigGivesBackTheCheckOutOfThisMachineOnly()
+        {
+            // the shell's close (DisconnectFromProject -> AOLGUIUtils.EndConfig), then open for edit again
+            string sOwner;
+            IAOLConfig xConfig;
+            Assert.Equal("", AOLGUILogic.EndConfig(W));
+            Assert.Null(W.TheConfigObj);
+            Assert.Equal("", m_x.DCom.GetProjectOwner(ServerFixture.Project, out sOwner));
+            Assert.Equal("", sOwner); // what the shell checks before it opens a project for edit
+            try
+            {
+                IAOLProject xProject;
+                string sDir;
+                Assert.Equal("", m_x.DCom.OpenProject(ServerFixture.Project, ServerFixture.Pw, true, "OTHER-PC", out xProject, out xConfig, out sDir));
+                Assert.Contains("OTHER-PC", AppContentBase.ConnectToProject(ServerFixture.Server, ServerFixture.Project, ServerFixture.Pw, true, out xConfig));
+                W.TheConfigObj = m_x.Config;
+                Assert.Equal("", AOLGUILogic.EndConfig(W));
+                Assert.Equal("", m_x.DCom.GetProjectOwner(ServerFixture.Project, out sOwner));
+                Assert.Equal("OTHER-PC", sOwner); // another machine's check-out stays
+            }
+            finally
+            {
+                m_x.DCom.CheckInProject(ServerFixture.Project, "OTHER-PC");
+                Assert.Equal("", AppContentBase.ConnectToProject(ServerFixture.Server, ServerFixture.Project, ServerFixture.Pw, true, out xConfig));
+                W.TheConfigObj = xConfig;
+            }
+            Assert.Equal("", m_x.DCom.GetProjectOwner(ServerFixture.Project, out sOwner));
+            Assert.Equal(AppContentBase.CurrentMachineName, sOwner);
         }
 
         [Fact]
