@@ -77,35 +77,16 @@ namespace BelneLia.AlbeDex.AOLControls
         }
 
         /// <summary>
-        /// Loads the run-time information of the loaded engine: the run-time cache and forms, the
-        /// run-time GUI tab of each control panel, the engine's models with their last run, and (unless
-        /// the engine asks, bCalledFromEng) the local values.
+        /// Loads the run-time information of the loaded engine: the main window's own routine
+        /// (IAOLMainWindow.Load_RunTimeInfo), called on its UI thread.
         /// </summary>
         public static string Load_RunTimeInfo(bool bCalledFromEng)
         {
             string sErr = "";
             try
             {
-                sErr = OnUIThread(() =>
-                {
-                    string s;
-                    if (theWinAppContent.m_TheEngine == null) return "";
-                    if ((s = theWinAppContent.InitializeRTProjInfo()).Length > 0) return s;
-                    string sForms, sModelNames;
-                    if ((s = theWinAppContent.m_TheEngine.GetTableContent((int)TABLENAMES.FORMS, "Forms", "FormName", out sForms)).Length > 0) return s;
-                    if ((s = theWinAppContent.RTProjInfo.theFormGroup.SetTextForms(sForms)).Length > 0) return s;
-                    foreach (IAOLControlPanel xPanel in WinAppContent.m_dicControlPanel.Values.ToList())
-                    {
-                        if ((s = xPanel.BuildTabUGUI()).Length > 0) return s;
-                    }
-                    WinAppContent.m_dicLastRunInfo.Clear();
-                    if ((s = theWinAppContent.m_TheEngine.GetModelNames(out sModelNames)).Length > 0) return s;
-                    foreach (string sName in (sModelNames ?? "").Split(AOLConstants.CharArraySemicolon, StringSplitOptions.RemoveEmptyEntries))
-                        WinAppContent.m_dicLastRunInfo[sName.ToUpper()] = new LastRunInfo { ModelName = sName };
-                    if (WinAppContent.m_dicLastRunInfo.Count == 0) return "";
-                    if (!bCalledFromEng && (s = theWinAppContent.LoadLocalValue()).Length > 0) IssueMessage(bCalledFromEng, s);
-                    return theWinAppContent.LoadLastRunInfo(bCalledFromEng);
-                });
+                if (theWinAppContent.m_AOLMainWindow != null)
+                    sErr = OnUIThread(() => theWinAppContent.m_AOLMainWindow.Load_RunTimeInfo(bCalledFromEng));
             }
             catch (Exception ex)
             {
@@ -205,7 +186,7 @@ namespace BelneLia.AlbeDex.AOLControls
             string sErr = "";
             try
             {
-                string sFile = Path.Combine(AppContentBase.AOLSysWorkDir, AOLGUILogic.ServiceLogFileName);
+                string sFile = Path.Combine(AppContentBase.AOLSysWorkDir, FileNames.ServiceLogFileName);
                 string sContent;
                 if (bNoProject || theWinAppContent.IsLocalServer)
                 {

@@ -48,8 +48,6 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
             "Description", "CIMIODevice", "CIMIOSource", "CIMIOUnit", "CIMIOFormat", "DataSource"
         };
 
-        /// <summary>The file of the AlbeDex service log, under the system work folder.</summary>
-        public const string ServiceLogFileName = "AOLService.log";
         #endregion
 
         private static string Routine(string sErr, MethodBase xMethod)

@@ -110,13 +110,13 @@ namespace BelneLia.AlbeDex.Infrastructure
             return sErr;
         }
 
-        /// <summary>The tab header of a screen: "X Overview", "X [Design]", "X [RunTime]", or the node's text.</summary>
+        /// <summary>The tab header of a screen: "X Overview" (X the model name without its extension), "X [Design]", "X [RunTime]", or the node's text.</summary>
         public static string GetHeader(ShowFormArgs theArgs)
         {
             string sName = theArgs.Name ?? "";
             switch (theArgs.ScreenType)
             {
-                case ModelsOverview: return sName + " " + AOLLocalization.Properties.Resources.Overview;
+                case ModelsOverview: return (sName.LastIndexOf(".") > -1 ? sName.Remove(sName.LastIndexOf(".")) : sName) + " " + AOLLocalization.Properties.Resources.Overview;
                 case UserGUIChild: return sName + " [Design]";
                 case UserGUIRTChild: return sName + " [RunTime]";
                 case ProjectOverview: return AppContentBase.ProjectName.Length > 0 ? AppContentBase.ProjectName : "Project";

@@ -94,6 +94,8 @@ namespace AOLUtils
         public const string ConfigDataFileName = "AOLConfig.dat";
         public const string ConfigDataFileNamePreviousVersion = "AOLConfig.mdb";
         public const string RunInfoDataFileNamePreviousVersion = "AOLRunInfo.mdb";
+        /// <summary>The server's log, in AppContentBase.AOLSysWorkDir.</summary>
+        public const string ServiceLogFileName = "AOLService.log";
         /// <summary>The program that runs the server interactively in place of the service.</summary>
         public const string AOLServiceInteractiveCMDNNN_Exe = "AOLServiceInteractiveCMD.exe";
     }

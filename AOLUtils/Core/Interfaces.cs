@@ -268,6 +268,7 @@ namespace AOLUtils
         void StartTimerForUpdatingRTUFormData();
         void DisconnectFromEngineEx(bool bCalledFromEng);
         string OnHYSYSModelClosed();
+        string Load_RunTimeInfo(bool bCalledFromEng);
     }
 
     /// <summary>A run-time control panel.</summary>

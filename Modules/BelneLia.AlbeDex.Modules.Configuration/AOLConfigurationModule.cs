@@ -28,7 +28,7 @@ namespace BelneLia.AlbeDex.Modules.Configuration
             m_ScreenFactoryCatalog.RegisterScreenFactory(new DelegateScreenFactory(AOLwnScreenFactoryKeys.AOLRunTimeScreenFactory, CreateScreen));
         }
 
-        /// <summary>The screen of a ConfigurationScreenSubject: header, Name = ScreenType, and the page as content.</summary>
+        /// <summary>The screen of a ConfigurationScreenSubject: a document screen with header, Name = ScreenType, and the page as content.</summary>
         public static object CreateScreen(IUnityContainer container, object screenSubject, ScreenState savedState)
         {
             var theSubject = screenSubject as ConfigurationScreenSubject;
@@ -40,6 +40,7 @@ namespace BelneLia.AlbeDex.Modules.Configuration
                 Name = theArgs.ScreenType,
                 Header = AOLScreenTypes.GetHeader(theArgs),
                 ScreenSubject = theSubject,
+                IsDocumentScreen = true,
                 Content = CreatePage(theArgs)
             };
         }

@@ -2,7 +2,8 @@
 // server-wide object IAOLDCom over .NET Remoting TCP on 127.0.0.1 only.
 //   mono AOLServer.exe [--port N] [--data DIR]
 // Port: --port, else the AOLSERVER_PORT environment variable, else RemotingUtils.DefaultAOLServerPort.
-// Data folder: --data, else AOLServerData beside the program.
+// Data folder: --data, else AOLServerData beside the program. Its messages go to the console and to the service
+// log, AOLService.log in the system work folder (AppContentBase.AOLSysWorkDir), which the client's Service Log shows.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -29,14 +30,14 @@ namespace AOLServer
                 {
                     if (!int.TryParse(args[++i], NumberStyles.Integer, CultureInfo.InvariantCulture, out iPort) || iPort <= 0 || iPort > 65535)
                     {
-                        Console.Error.WriteLine("Invalid port: " + args[i]);
+                        Log("Invalid port: " + args[i], true);
                         return 2;
                     }
                 }
                 else if (args[i] == "--data" && i + 1 < args.Length) sDataDir = Path.GetFullPath(args[++i]);
                 else
                 {
-                    Console.Error.WriteLine("Usage: AOLServer.exe [--port N] [--data DIR]");
+                    Log("Usage: AOLServer.exe [--port N] [--data DIR]", true);
                     return 2;
                 }
             }
@@ -45,7 +46,7 @@ namespace AOLServer
             if (sErr.Length == 0) sErr = AOLServerSchema.Load();
             if (sErr.Length > 0)
             {
-                Console.Error.WriteLine(sErr);
+                Log(sErr, true);
                 return 1;
             }
 
@@ -53,7 +54,7 @@ namespace AOLServer
             sErr = xDCom.Open();
             if (sErr.Length > 0)
             {
-                Console.Error.WriteLine(sErr);
+                Log(sErr, true);
                 return 1;
             }
 
@@ -67,10 +68,22 @@ namespace AOLServer
             ChannelServices.RegisterChannel(new TcpChannel(dicProps, new BinaryClientFormatterSinkProvider(), xServerProvider), false);
             RemotingServices.Marshal(xDCom, RemotingUtils.AOLDComObjectUri, typeof(IAOLDCom));
 
-            Console.WriteLine("AOLServer (stand-in) listening on tcp://127.0.0.1:" + iPort.ToString(CultureInfo.InvariantCulture) + "/" + RemotingUtils.AOLDComObjectUri + ", data in " + sDataDir);
+            Log("AOLServer (stand-in) listening on tcp://127.0.0.1:" + iPort.ToString(CultureInfo.InvariantCulture) + "/" + RemotingUtils.AOLDComObjectUri + ", data in " + sDataDir);
             Console.Out.Flush();
             new ManualResetEvent(false).WaitOne();
             return 0;
+        }
+
+        /// <summary>Writes a message of the server to its console (an error to its error stream) and to the service log (FileNames.ServiceLogFileName) in the system work folder.</summary>
+        private static void Log(string sMessage, bool bError = false)
+        {
+            (bError ? Console.Error : Console.Out).WriteLine(sMessage);
+            try
+            {
+                Directory.CreateDirectory(AppContentBase.AOLSysWorkDir);
+                File.AppendAllText(Path.Combine(AppContentBase.AOLSysWorkDir, FileNames.ServiceLogFileName), DateTime.Now.ToString("s", CultureInfo.InvariantCulture) + " " + sMessage + Environment.NewLine);
+            }
+            catch (Exception) { } // the console has it
         }
     }
 }

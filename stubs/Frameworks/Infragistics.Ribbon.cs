@@ -303,9 +303,14 @@ namespace Infragistics.Windows.Ribbon
         }
     }
 
-    /// <summary>A ribbon button; Caption is its text.</summary>
+    /// <summary>A ribbon button; Caption is its text. Like every ribbon tool it takes no keyboard focus.</summary>
     public class ButtonTool : Button
     {
+        public ButtonTool()
+        {
+            Focusable = false;
+        }
+
         public string Id { get; set; }
 
         public string Caption
@@ -315,9 +320,14 @@ namespace Infragistics.Windows.Ribbon
         }
     }
 
-    /// <summary>A ribbon toggle button; Caption is its text.</summary>
+    /// <summary>A ribbon toggle button; Caption is its text. Like every ribbon tool it takes no keyboard focus.</summary>
     public class ToggleButtonTool : ToggleButton
     {
+        public ToggleButtonTool()
+        {
+            Focusable = false;
+        }
+
         public string Id { get; set; }
 
         public string Caption
@@ -327,9 +337,14 @@ namespace Infragistics.Windows.Ribbon
         }
     }
 
-    /// <summary>A ribbon check box; Caption is its text.</summary>
+    /// <summary>A ribbon check box; Caption is its text. Like every ribbon tool it takes no keyboard focus.</summary>
     public class CheckBoxTool : CheckBox
     {
+        public CheckBoxTool()
+        {
+            Focusable = false;
+        }
+
         public string Id { get; set; }
 
         public string Caption
@@ -385,7 +400,7 @@ namespace Infragistics.Windows.Ribbon
 
         protected override DependencyObject GetContainerForItemOverride()
         {
-            return new Button { Margin = new Thickness(1), HorizontalContentAlignment = HorizontalAlignment.Left };
+            return new Button { Margin = new Thickness(1), HorizontalContentAlignment = HorizontalAlignment.Left, Focusable = false };
         }
 
         protected override bool IsItemItsOwnContainerOverride(object item)

@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Linq;
 using AlbeDex.WindowsClientAppContent;
 using AOLUtils;
 using BelneLia.AlbeDex.AOLControls.Helpers;
@@ -125,6 +127,46 @@ namespace AlbeDex.Tests
             finally
             {
                 AppContentBase.AOLApplicationType = iAppType;
+            }
+        }
+
+        [Fact]
+        public void ShippedExampleIsCopiedRegisteredAndOpened()
+        {
+            // the server calls of the shell's Examples command (MainWindow ExecuteShowExamples) on the example built beside the tests
+            string sSource = Path.Combine(Path.GetDirectoryName(new Uri(typeof(ProjectTests).Assembly.CodeBase).LocalPath), "Examples", "DemoPlant");
+            string sName, sDir = "";
+            IAOLConfig xConfig;
+            try
+            {
+                Assert.Equal("", m_x.DCom.GetDefaultProjectName("DemoPlant", out sName));
+                sDir = Path.Combine(AppContentBase.AOLProjWorkDir, sName);
+                Assert.Equal("", FileFolderUtils.CopyFolder(sSource, sDir));
+                Assert.Equal("", m_x.DCom.CleanSettingFiles(sDir, sName, AppContentBase.CurrentMachineName));
+                Assert.Equal("", m_x.DCom.RegProject(AOLAppTypeEnum.UseAsStarterForNew, sDir, sName, "1234"));
+                string sCfg = Path.Combine(sDir, FileNames.ConfigDataFileName), sProjDir = sDir + Path.DirectorySeparatorChar;
+                Assert.Equal("", m_x.DCom.UpdateProjectName(sCfg, sName, "1234"));
+                Assert.Equal("", m_x.DCom.SetModelPathes(sName, sCfg, sProjDir + "OffLine", sProjDir + "OnLine", sProjDir + "Hist", "1234"));
+
+                Assert.Equal("", AppContentBase.ConnectToProject(ServerFixture.Server, sName, "1234", true, out xConfig));
+                WinAppContent xW = new WinAppContent(AOLAppTypeEnum.AlbeDex);
+                xW.TheConfigObj = xConfig;
+                xW.Pw = "1234";
+                Assert.Equal("", xW.GetGUIOptions());
+                Assert.Equal("", xW.InitCache(true, false));
+                Assert.Equal(new[] { "AI-104", "FI-101", "PI-103", "TI-102" }, xW.TheProjInfo.theTagGroup.dicTag.Values.Select(t => t.TagName.GetStringValue()).OrderBy(s => s));
+                string sPath;
+                short iRunType;
+                int iMID;
+                Assert.Equal("", xW.GetModelPath("Reactor.bkp", out sPath, out iRunType, out iMID));
+                Assert.Equal(sProjDir + "OffLine", sPath);
+                Assert.True(File.Exists(Path.Combine(sPath, "Reactor.bkp")));
+            }
+            finally
+            {
+                Assert.Equal("", AppContentBase.ConnectToProject(ServerFixture.Server, ServerFixture.Project, ServerFixture.Pw, true, out xConfig));
+                W.TheConfigObj = xConfig;
+                if (sDir.Length > 0) Directory.Delete(sDir, true);
             }
         }
     }

@@ -436,7 +436,7 @@ namespace AlbeDex.Tests
             ConfigurationScreenSubject x;
             Assert.Equal("", AOLScreenTypes.GetSubject(new AOLShowSpecNode { NodeName = "Models", ModelName = "Reactor.bkp" }, out x));
             Assert.Equal("Models|Models_Overview|Reactor.bkp", x.ToString());
-            Assert.Equal("Reactor.bkp " + AOLLocalization.Properties.Resources.Overview, AOLScreenTypes.GetHeader(x.ShowFormArgs));
+            Assert.Equal("Reactor " + AOLLocalization.Properties.Resources.Overview, AOLScreenTypes.GetHeader(x.ShowFormArgs));
             Assert.Equal("", AOLScreenTypes.GetSubject(new AOLShowSpecNode { NodeName = "Graphics", ModelName = "Overview1" }, out x));
             Assert.Equal("Overview1 [Design]", AOLScreenTypes.GetHeader(x.ShowFormArgs));
             Assert.Equal("", AOLScreenTypes.GetSubject(new AOLShowSpecNode { NodeName = "Run_Time" }, out x));
