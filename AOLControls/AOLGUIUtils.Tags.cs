@@ -187,83 +187,11 @@ namespace BelneLia.AlbeDex.AOLControls
             DataTable dt = null;
             try
             {
-                if (theWinAppContent.TheConfigObj == null)
-                {
-                    sErr = AOLConstants.Message_MustConnectToAProjectFirst;
-                    goto Done;
-                }
-                string sTIDs, sVIDs;
-                if ((sErr = theWinAppContent.UpdateCacheForDBReport(iRptType, out sTIDs, out sVIDs)).Length > 0) goto Done;
-                string sFormCaption, sFrameCaption, sContent, sStatus, sColWidth;
-                short nFixedCol;
-                switch ((DBReportValues)iRptType)
-                {
-                    case DBReportValues.SSPVAvgPVs:
-                        sErr = theWinAppContent.ReportAvgSSDTags(sTIDs, sVIDs, out sFormCaption, out sFrameCaption, out sContent, out sStatus, out sColWidth, out nFixedCol);
-                        break;
-                    case DBReportValues.VariableIOLinks:
-                        sErr = theWinAppContent.ReportTagParamLinks("", sTIDs, sVIDs, out sFormCaption, out sFrameCaption, out sContent, out sStatus, out sColWidth, out nFixedCol);
-                        break;
-                    case DBReportValues.AllOutTags:
-                        sErr = theWinAppContent.ReportOutputTags("", sTIDs, sVIDs, out sFormCaption, out sFrameCaption, out sContent, out sStatus, out sColWidth, out nFixedCol);
-                        break;
-                    case DBReportValues.AllUnlinkedTags:
-                        sErr = theWinAppContent.ReportUnlinkedTags(sTIDs, sVIDs, out sFormCaption, out sFrameCaption, out sContent, out sStatus, out sColWidth, out nFixedCol);
-                        break;
-                    case DBReportValues.EOVTLinks:
-                    case DBReportValues.AllTagEOScriptLinks:
-                        sErr = theWinAppContent.ReportXTLinks(sTIDs, sVIDs, out sFormCaption, out sFrameCaption, out sContent, out sStatus, out sColWidth, out nFixedCol);
-                        break;
-                    case DBReportValues.EOVariablesPairings:
-                    case DBReportValues.EOVariableBounds:
-                    case DBReportValues.SandStone:
-                    case DBReportValues.SolutionImplementation:
-                    case DBReportValues.AllUnlinkedPlantVariables:
-                        sFormCaption = ((DBReportValues)iRptType).ToString();
-                        sStatus = "";
-                        sErr = BuildSelectionReport(sTIDs, sVIDs, out sContent);
-                        break;
-                    default:
-                        sErr = AOLLocalization.Properties.Resources.UnexpectedDatabaseReportType;
-                        goto Done;
-                }
-                if (sErr.Length > 0) goto Done;
+                string sFormCaption, sStatus, sContent;
+                if ((sErr = AOLGUILogic.BuildDBReport(theWinAppContent, iRptType, out sFormCaption, out sStatus, out sContent)).Length > 0) goto Done;
                 if ((sErr = AOLGUILogic.ParseDelimitedText(sContent, '\t', out dt)).Length > 0) goto Done;
                 KeepModelessWindow(ShowTableWindow(GetMainShellWindow(), sFormCaption, sStatus, dt, false));
                 dt = null;
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-        Done:
-            if (sErr.Length > 0)
-                sErr += "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
-            return sErr;
-        }
-
-        /// <summary>A report of the tags (sTIDs) and variables (sVIDs, with their model) the cache update selected.</summary>
-        private static string BuildSelectionReport(string sTIDs, string sVIDs, out string sContent)
-        {
-            string sErr = "";
-            sContent = "";
-            try
-            {
-                List<string> lstLine = new List<string>();
-                ProjInfo xProj = theWinAppContent.TheProjInfo;
-                int iNumber = 0;
-                foreach (string sTID in AOLGUILogic.SplitIDs(sTIDs))
-                    lstLine.Add((++iNumber).ToString() + "\t" + xProj.theTagGroup.GetTagNameFromTID(sTID) + "\tTag\t");
-                foreach (string sVID in AOLGUILogic.SplitIDs(sVIDs))
-                {
-                    Var xVar;
-                    if (!xProj.theVarGroup.dicVar.TryGetValue(sVID, out xVar)) continue;
-                    string sModel;
-                    if ((sErr = xProj.theModelGroup.GetModelNameByMID(xVar.MIDB.ToString(), out sModel)).Length > 0) goto Done;
-                    lstLine.Add((++iNumber).ToString() + "\t" + xVar.Name.GetStringValue() + "\tVariable\t" + sModel);
-                }
-                sContent = AOLGUILogic.BuildNameReport(AOLLocalization.Properties.Resources.Number + "\t" + AOLLocalization.Properties.Resources.Name + "\tType\t"
-                    + AOLLocalization.Properties.Resources.ModelName, lstLine);
             }
             catch (Exception ex)
             {

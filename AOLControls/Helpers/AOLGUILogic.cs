@@ -559,12 +559,111 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
         #endregion
 
         #region Reports
-        /// <summary>A report of names: one column sHeader, one row per name.</summary>
-        public static string BuildNameReport(string sHeader, IEnumerable<string> lstName)
+        /// <summary>
+        /// The fields that UpdateCacheForDBReport loads for the database reports that have no report
+        /// builder of their own (the keys of their cases), shown per selected variable (sVIDs) or, for
+        /// SandStone, per selected tag (sTIDs). A variable's link field (AOLConstants.garrVTLinkFldName) holds a TID, MID a model.
+        /// </summary>
+        private static readonly Dictionary<DBReportValues, string[]> m_dicReportField = new Dictionary<DBReportValues, string[]>
         {
-            StringBuilder sb = new StringBuilder(sHeader);
-            foreach (string s in lstName) sb.Append("\r\n" + s);
-            return sb.ToString();
+            { DBReportValues.EOVariablesPairings, new[] { "Name", "ParameterPair", "SecMeas", "PairedTo", "AlternateTo", "ManipulatedPair", "ControlledPair", "VariableType", "MID" } },
+            { DBReportValues.EOVariableBounds, new[] { "Name", "PhysicalTypeDisplayName", "VarUnitsType", "VariableUnits", "BoundsUpper1Tag", "BoundsUpper1Flag",
+                "BoundsUpper2Tag", "BoundsUpper2Flag", "BoundsLower1Tag", "BoundsLower1Flag", "BoundsLower2Tag", "BoundsLower2Flag",
+                "Step", "StepCase", "OptCaseValidityLowerLimit", "OptCaseValidityUpperLimit", "VariableType", "MID" } },
+            { DBReportValues.SandStone, new[] { "TagName", "Description", "LowLimit", "UpperLimit", "AveragePeriod", "SSTimeSpan", "TagType" } },
+            { DBReportValues.SolutionImplementation, new[] { "Name", "RTOResultsValue", "RTOResultsMove", "SetPoint", "DMCHigh", "DMCLow",
+                "OptDV", "CtrlDV1", "CtrlDV2", "CtrlDV3", "ImplementFlag", "ImplementMove", "ImplementTarget", "StartPosition",
+                "CtrlLastRunTime1", "CtrlLastRunTime2", "CtrlLastUpdateTime1", "CtrlLastUpdateTime2",
+                "DMCPUpdateFlag", "ImplementationPeriod", "ImplementationDelay", "DMCCritical", "MID" } }
+        };
+
+        /// <summary>
+        /// Brings xContent's cache up to date for database report iRptType (a DBReportValues value) and
+        /// builds the report: its caption, status text and content (tab-separated lines, a header first).
+        /// </summary>
+        public static string BuildDBReport(WinAppContent xContent, short iRptType, out string sFormCaption, out string sStatus, out string sContent)
+        {
+            string sErr = "";
+            sFormCaption = ((DBReportValues)iRptType).ToString();
+            sStatus = "";
+            sContent = "";
+            try
+            {
+                if (xContent.TheConfigObj == null)
+                {
+                    sErr = AOLConstants.Message_MustConnectToAProjectFirst;
+                    goto Done;
+                }
+                string sTIDs, sVIDs, sFrameCaption, sColWidth;
+                short nFixedCol;
+                if ((sErr = xContent.UpdateCacheForDBReport(iRptType, out sTIDs, out sVIDs)).Length > 0) goto Done;
+                ProjInfo xProj = xContent.TheProjInfo;
+                switch ((DBReportValues)iRptType)
+                {
+                    case DBReportValues.SSPVAvgPVs:
+                        sErr = xContent.ReportAvgSSDTags(sTIDs, sVIDs, out sFormCaption, out sFrameCaption, out sContent, out sStatus, out sColWidth, out nFixedCol);
+                        break;
+                    case DBReportValues.AllTagEOScriptLinks:
+                        sErr = xContent.ReportTagParamLinks("", sTIDs, sVIDs, out sFormCaption, out sFrameCaption, out sContent, out sStatus, out sColWidth, out nFixedCol);
+                        break;
+                    case DBReportValues.AllOutTags:
+                        sErr = xContent.ReportOutputTags("", sTIDs, sVIDs, out sFormCaption, out sFrameCaption, out sContent, out sStatus, out sColWidth, out nFixedCol);
+                        break;
+                    case DBReportValues.AllUnlinkedTags:
+                        sErr = xContent.ReportUnlinkedTags(sTIDs, sVIDs, out sFormCaption, out sFrameCaption, out sContent, out sStatus, out sColWidth, out nFixedCol);
+                        break;
+                    case DBReportValues.EOVTLinks:
+                    case DBReportValues.VariableIOLinks:
+                        sErr = xContent.ReportXTLinks(sTIDs, sVIDs, out sFormCaption, out sFrameCaption, out sContent, out sStatus, out sColWidth, out nFixedCol);
+                        break;
+                    case DBReportValues.AllUnlinkedPlantVariables:
+                        // the unlinked variables of every model, numbered through
+                        List<string> lstLine = new List<string>();
+                        foreach (Model xModel in xProj.theModelGroup.dicModel.Values.ToList())
+                        {
+                            string sModelContent;
+                            if ((sErr = xContent.ReportUnlinkedVars(xModel.MIDB, "*", out sFormCaption, out sFrameCaption, out sModelContent, out sStatus, out sColWidth, out nFixedCol)).Length > 0) goto Done;
+                            string[] arrLine = sModelContent.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+                            if (lstLine.Count == 0 && arrLine.Length > 0) lstLine.Add(arrLine[0]);
+                            foreach (string sLine in arrLine.Skip(1))
+                                lstLine.Add(lstLine.Count.ToString(CultureInfo.InvariantCulture) + sLine.Substring(Math.Max(0, sLine.IndexOf('\t'))));
+                        }
+                        sContent = string.Join("\r\n", lstLine);
+                        break;
+                    case DBReportValues.EOVariablesPairings:
+                    case DBReportValues.EOVariableBounds:
+                    case DBReportValues.SandStone:
+                    case DBReportValues.SolutionImplementation:
+                        string[] arrField = m_dicReportField[(DBReportValues)iRptType];
+                        DataTable dt = iRptType == (short)DBReportValues.SandStone
+                            ? BuildRecordTable(sTIDs, arrField, sID => { Tag t; return xProj.theTagGroup.dicTag.TryGetValue(sID, out t) ? t : null; }, null, null)
+                            : BuildRecordTable(sVIDs, arrField, sID => { Var v; return xProj.theVarGroup.dicVar.TryGetValue(sID, out v) ? v : null; }, AOLConstants.garrVTLinkFldName, xProj.theTagGroup.GetTagNameFromTID);
+                        StringBuilder sb = new StringBuilder(AOLLocalization.Properties.Resources.Number + "\t" + string.Join("\t", arrField));
+                        for (int i = 0; i < dt.Rows.Count; i++)
+                        {
+                            if (dt.Columns.Contains("MID"))
+                            {
+                                string sModel;
+                                if ((sErr = xProj.theModelGroup.GetModelNameByMID((string)dt.Rows[i]["MID"], out sModel)).Length > 0) goto Done;
+                                dt.Rows[i]["MID"] = sModel;
+                            }
+                            sb.Append("\r\n" + (i + 1).ToString(CultureInfo.InvariantCulture) + "\t" + string.Join("\t", dt.Rows[i].ItemArray));
+                        }
+                        sContent = sb.ToString();
+                        break;
+                    default:
+                        sErr = AOLLocalization.Properties.Resources.UnexpectedDatabaseReportType;
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                sErr = ex.Message + "\r\n" + ex.StackTrace;
+            }
+        Done:
+            if (sErr.Length > 0)
+                sErr += "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
+            return sErr;
         }
 
         /// <summary>The IDs of a ';'-separated ID list.</summary>

@@ -185,7 +185,7 @@ namespace AOLUtils
         EOVariablesPairings = 1,
         VariableIOLinks = 2,
         EOVariableBounds = 3,
-        SandStone = 4,
+        SandStone = 6,
         SolutionImplementation = 7,
         AllOutTags = 8,
         AllUnlinkedTags = 9,

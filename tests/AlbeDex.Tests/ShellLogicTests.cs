@@ -430,6 +430,48 @@ namespace AlbeDex.Tests
         }
 
         [Fact]
+        public void EveryDatabaseReportOfTheGalleryIsBuilt()
+        {
+            // MainWindow's report gallery -> AOLGUIUtils.GenDBReport -> AOLGUILogic.BuildDBReport
+            File.WriteAllText(Path.Combine(m_sDir, "Rpt.bkp"), "report model");
+            int iMID = m_x.AddModel("Rpt.bkp", m_sDir);
+            int nAdded, nRedundant;
+            string sOut;
+            Assert.Equal("", W.AddVariables(iMID, 1, 2, "[vars.txt]\r\nColNameHeader=True\r\nFormat=Delimited(;)\r\nCol1=Name Text",
+                "Name\r\nRPT-LINKED\r\nRPT-FREE", out nAdded, out nRedundant, out sOut));
+            Dictionary<string, Tuple<string, short>> dicType;
+            Dictionary<string, List<string>> dicPath, dicXML;
+            Assert.Equal("", W.OffToOnForAllModels(true, true, 1, out dicType, out dicPath, out dicXML)); // the model's variables online
+            int iLinked = m_x.AddTag("RPT-TAG"), iSet = m_x.AddTag("RPT-SETPOINT");
+            m_x.AddTag("RPT-UNUSED");
+            m_x.Exec("UPDATE Tags SET Description='rpt description', ParameterName='RPT-PARAM' WHERE TID=" + iLinked);
+            m_x.Exec("UPDATE Variables SET SourceTag=" + iLinked + ", BoundsUpper1Tag=" + iLinked + ", SetPoint=" + iSet + ", VariableType=5 WHERE Name='RPT-LINKED'");
+
+            Dictionary<DBReportValues, string> dicContent = new Dictionary<DBReportValues, string>();
+            foreach (DBReportValues iReport in Enum.GetValues(typeof(DBReportValues)))
+            {
+                string sCaption, sStatus, sContent;
+                Assert.Equal("", AOLGUILogic.BuildDBReport(W, (short)iReport, out sCaption, out sStatus, out sContent));
+                DataTable dt;
+                Assert.Equal("", AOLGUILogic.ParseDelimitedText(sContent, '\t', out dt));
+                dicContent[iReport] = sContent;
+            }
+            Func<DBReportValues, string, string> Row = (r, sName) => dicContent[r].Split('\n').FirstOrDefault(l => l.Contains(sName + "\t")) ?? "";
+            Assert.Contains("RPT-FREE", Row(DBReportValues.AllUnlinkedPlantVariables, "RPT-FREE"));
+            Assert.Equal("", Row(DBReportValues.AllUnlinkedPlantVariables, "RPT-LINKED"));
+            Assert.Contains("RPT-UNUSED", dicContent[DBReportValues.AllUnlinkedTags]);
+            Assert.DoesNotContain("RPT-TAG\t", dicContent[DBReportValues.AllUnlinkedTags]);
+            Assert.Contains("\tRPT-TAG", Row(DBReportValues.EOVTLinks, "RPT-LINKED"));
+            Assert.Contains("\tRPT-TAG", Row(DBReportValues.VariableIOLinks, "RPT-LINKED"));
+            Assert.Contains("RPT-PARAM", Row(DBReportValues.AllTagEOScriptLinks, "RPT-TAG"));
+            Assert.Contains("\trpt description\t", Row(DBReportValues.SandStone, "RPT-TAG"));
+            Assert.Contains("\t5\tRpt.bkp", Row(DBReportValues.EOVariablesPairings, "RPT-LINKED"));
+            Assert.Contains("\tRPT-TAG\t", Row(DBReportValues.EOVariableBounds, "RPT-LINKED"));
+            Assert.Contains("\tRPT-SETPOINT\t", Row(DBReportValues.SolutionImplementation, "RPT-LINKED"));
+            Assert.EndsWith("\tRpt.bkp", Row(DBReportValues.SolutionImplementation, "RPT-LINKED").TrimEnd());
+        }
+
+        [Fact]
         public void ANodeOpensItsScreen()
         {
             // MainWindow's navigation -> AOLGUIUtils.ShowSpecificScreen -> the configuration module's screen header
