@@ -17,7 +17,7 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
     /// tag validation, report and import parsing, the AI block variables. Methods return an error
     /// string, "" meaning success.
     /// </summary>
-    public static class AOLGUILogic
+    public static partial class AOLGUILogic
     {
         #region Members
         /// <summary>Tags.Validated: the tag's value was read through its CIM-IO device.</summary>
