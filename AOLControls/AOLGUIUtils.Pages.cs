@@ -163,6 +163,43 @@ namespace BelneLia.AlbeDex.AOLControls
         }
         #endregion
 
+        #region Editing the configuration grids
+        /// <summary>
+        /// Lets the cells of a configuration grid be edited, unless the session is read-only: an edited cell
+        /// is written through AOLGUILogic.CommitCellEdit with the row's ID (column sIDColumn, not shown) and
+        /// the column's field (the row's "Field" where the grid lists one field a row); the cell then shows
+        /// the value read back, or, with the error shown, its old value.
+        /// </summary>
+        public static void EditThroughCommitChange(DataGrid xGrid, string sTable, string sIDColumn)
+        {
+            xGrid.IsReadOnly = !theWinAppContent.ProjectCanBeEdited;
+            xGrid.AutoGeneratingColumn += (s, e) =>
+            {
+                if (e.PropertyName == sIDColumn) e.Cancel = true;
+                else if (e.PropertyName == "Field") e.Column.IsReadOnly = true;
+            };
+            xGrid.CellEditEnding += (s, e) =>
+            {
+                DataRowView xRow = e.Row.Item as DataRowView;
+                TextBox xBox = e.EditingElement as TextBox;
+                if (e.EditAction != DataGridEditAction.Commit || xRow == null || xBox == null) return;
+                string sOld = Convert.ToString(xRow[e.Column.SortMemberPath]);
+                if (xBox.Text == sOld) return;
+                if (!theWinAppContent.ProjectCanBeEdited)
+                {
+                    xBox.Text = sOld;
+                    CannotEdit();
+                    return;
+                }
+                string sField = xRow.Row.Table.Columns.Contains("Field") ? Convert.ToString(xRow["Field"]) : e.Column.SortMemberPath;
+                string sShown;
+                string sErr = AOLGUILogic.CommitCellEdit(theWinAppContent, sTable, sField, Convert.ToString(xRow[sIDColumn]), xBox.Text, out sShown);
+                xBox.Text = sErr.Length > 0 ? sOld : sShown;
+                if (sErr.Length > 0) AOLMessage.Show(GetMainShellWindow(), sErr);
+            };
+        }
+        #endregion
+
         #region Text and table windows
         /// <summary>A window that shows dt read-only in a grid (a table report or log), modal when bModal.</summary>
         private static Window ShowTableWindow(Window xOwner, string sTitle, string sStatus, DataTable dt, bool bModal)

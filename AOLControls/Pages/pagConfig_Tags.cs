@@ -15,7 +15,8 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
 {
     /// <summary>
     /// The tags screen: one tab per tag view of WinAppContent (definition, CIM-IO, formula,
-    /// conditioning) and a tab showing the tags through a saved grid view.
+    /// conditioning) and a tab showing the tags through a saved grid view; their cells are edited
+    /// through WinAppContent (AOLGUIUtils.EditThroughCommitChange).
     /// </summary>
     public class pagConfig_Tags : UserControl, IAOLPage
     {
@@ -45,6 +46,7 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
             for (int i = 0; i < m_arrGrid.Length; i++)
             {
                 m_arrGrid[i] = new DataGrid { IsReadOnly = true, AutoGenerateColumns = true, CanUserAddRows = false };
+                AOLGUIUtils.EditThroughCommitChange(m_arrGrid[i], "Tags", "TID");
                 UIElement content = m_arrGrid[i];
                 if (i == (int)AOLScreenIndex.TagsTagsGridView)
                 {
@@ -145,9 +147,12 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
                 }
                 else arrColumn = s_arrColumns[iTab];
                 TagGroup xTags = x.TheProjInfo.theTagGroup;
-                m_arrGrid[iTab].ItemsSource = AOLGUILogic.BuildRecordTable(sTIDs, arrColumn,
+                DataTable dt = AOLGUILogic.BuildRecordTable(sTIDs, new[] { "TID" }.Concat(arrColumn).ToArray(),
                     sID => { Tag t; return xTags.dicTag.TryGetValue(sID, out t) ? t : null; },
-                    new string[] { "InitTag", "OverrideTag", "AverageTag", "SSOutputTag" }, xTags.GetTagNameFromTID).DefaultView;
+                    AOLGUILogic.TagLinkColumns["Tags"], xTags.GetTagNameFromTID);
+                if (dt.Columns.Contains("Formula"))
+                    foreach (DataRow dr in dt.Rows) dr["Formula"] = AOLGUILogic.CellText(x, "Tags", "Formula", dr["Formula"]);
+                m_arrGrid[iTab].ItemsSource = dt.DefaultView;
             }
             catch (Exception ex)
             {

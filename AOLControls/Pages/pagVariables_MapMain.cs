@@ -14,6 +14,7 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
     /// <summary>
     /// The variable-tag mapping screen: the variables of one model (or all) with the tags they are
     /// linked to, through WinAppContent's variable-tag link view; a saved grid view adds its columns.
+    /// Its cells are edited through WinAppContent (AOLGUIUtils.EditThroughCommitChange).
     /// </summary>
     public class pagVariables_MapMain : UserControl, IAOLPage
     {
@@ -45,6 +46,7 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
             panel.Children.Add(bar);
             panel.Children.Add(m_Grid);
             Content = panel;
+            AOLGUIUtils.EditThroughCommitChange(m_Grid, "Variables", "VarID");
             m_cboModel.SelectionChanged += (s, e) => { if (!m_bFilling && IsLoaded) ShowError(UpdateForm(false)); };
             m_cboGridView.SelectionChanged += (s, e) => { if (!m_bFilling && IsLoaded) ShowError(UpdateForm(false)); };
             Loaded += (s, e) => RefreshPage();
@@ -87,7 +89,7 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
                 if (sModel != null && sModel != AllModels && (sErr = x.GetMIDbyModelName(sModel, out iMID)).Length > 0) goto Done;
                 string sVIDs;
                 if ((sErr = x.GetVTLinks(AOLSystemHelper.GetOrderIndex("Variables", "Name"), iMID, "*", out sVIDs)).Length > 0) goto Done;
-                List<string> lstColumn = s_arrLinkColumns.ToList();
+                List<string> lstColumn = new[] { "VarID" }.Concat(s_arrLinkColumns).ToList();
                 string sView = m_cboGridView.SelectedItem as string, sSpec;
                 if (sView != null && m_dicGridView.TryGetValue(sView, out sSpec))
                     foreach (string sCol in AOLGUILogic.ParseGridViewSpec(sSpec).Skip(1))

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using AOLUtils;
 using BelneLia.AlbeDex.AOLControls;
+using BelneLia.AlbeDex.AOLControls.Helpers;
 using BelneLia.AlbeDex.AOLControls.Interfaces;
 using BelneLia.AlbeDex.Infrastructure;
 
@@ -12,7 +13,8 @@ namespace BelneLia.AlbeDex.Modules.Configuration
 {
     /// <summary>
     /// The project's models, read through WinAppContent: Models (their definitions), Schedule (their
-    /// schedule settings) or Models_Overview (the definition of one model, a field a row).
+    /// schedule settings) or Models_Overview (the definition of one model, a field a row); their cells
+    /// are edited through WinAppContent (AOLGUIUtils.EditThroughCommitChange).
     /// </summary>
     public class AOLModelsPage : UserControl, IAOLPage
     {
@@ -32,6 +34,7 @@ namespace BelneLia.AlbeDex.Modules.Configuration
             m_ScreenType = sScreenType;
             m_ModelName = sModelName ?? "";
             Content = m_Grid;
+            AOLGUIUtils.EditThroughCommitChange(m_Grid, "Models", "MID");
             Loaded += (s, e) => Fill();
         }
 
@@ -70,6 +73,7 @@ namespace BelneLia.AlbeDex.Modules.Configuration
                 {
                     foreach (string sField in arrField) dt.Columns.Add(sField);
                 }
+                dt.Columns.Add("MID");
                 foreach (string sMID in sMIDs.Split(new string[] { AOLConstants.StringSemicolon }, StringSplitOptions.RemoveEmptyEntries))
                 {
                     Model theModel;
@@ -77,12 +81,13 @@ namespace BelneLia.AlbeDex.Modules.Configuration
                     if (m_ScreenType == AOLScreenTypes.ModelsOverview)
                     {
                         if (!string.Equals(theModel.ModelName.GetStringValue(), m_ModelName, StringComparison.InvariantCultureIgnoreCase)) continue;
-                        foreach (string sField in arrField) dt.Rows.Add(sField, FieldText(theModel, sField));
+                        foreach (string sField in arrField) dt.Rows.Add(sField, FieldText(theModel, sField), sMID);
                     }
                     else
                     {
                         DataRow dr = dt.NewRow();
                         foreach (string sField in arrField) dr[sField] = FieldText(theModel, sField);
+                        dr["MID"] = sMID;
                         dt.Rows.Add(dr);
                     }
                 }
@@ -100,12 +105,12 @@ namespace BelneLia.AlbeDex.Modules.Configuration
             }
         }
 
-        /// <summary>The field's value as text; "" when the model has no such field cached.</summary>
+        /// <summary>The field's value as the grid shows it (AOLGUILogic.CellText); "" when the model has no such field cached.</summary>
         private static string FieldText(Model theModel, string sField)
         {
             object xVal;
-            if (theModel.GetProp(sField, out xVal).Length > 0 || xVal == null || xVal == DBNull.Value) return "";
-            return xVal.ToString();
+            if (theModel.GetProp(sField, out xVal).Length > 0) return "";
+            return AOLGUILogic.CellText(AOLGUIUtils.theWinAppContent, "Models", sField, xVal);
         }
     }
 }

@@ -472,6 +472,47 @@ namespace AlbeDex.Tests
         }
 
         [Fact]
+        public void AnEditedCellIsCommittedAtOnceOrBySave()
+        {
+            // a configuration grid's cell -> AOLGUIUtils.EditThroughCommitChange -> AOLGUILogic.CommitCellEdit
+            int iMID = m_x.AddModel("Edit.bkp", "");
+            int nAdded, nRedundant, nCount;
+            string sOut, sShown;
+            Assert.Equal("", W.AddVariables(iMID, 1, 1, "[vars.txt]\r\nColNameHeader=True\r\nFormat=Delimited(;)\r\nCol1=Name Text", "Name\r\nEDIT-VAR", out nAdded, out nRedundant, out sOut));
+            string sVID = W.GetVIDByName("EDIT-VAR", iMID);
+            int iTID = m_x.AddTag("EDIT-TAG"), iSource = m_x.AddTag("EDIT-SOURCE");
+            W.dicClintGUIOption["CFGDBUPDATE"] = true;
+            Assert.Equal("", AOLGUILogic.CommitCellEdit(W, "Tags", "Description", iTID.ToString(), "at once", out sShown));
+            Assert.Equal("at once", sShown);
+            Assert.Equal("at once", m_x.Scalar("SELECT Description FROM Tags WHERE TID=" + iTID));
+            Assert.Equal("", AOLGUILogic.CommitCellEdit(W, "Variables", "SourceTag", sVID, "EDIT-SOURCE", out sShown));
+            Assert.Equal("EDIT-SOURCE", sShown);
+            Assert.Equal(iSource.ToString(), m_x.Scalar("SELECT SourceTag FROM Variables WHERE VarID=" + sVID));
+            Assert.Contains("NO-SUCH-TAG", AOLGUILogic.CommitCellEdit(W, "Variables", "SourceTag", sVID, "NO-SUCH-TAG", out sShown));
+            Assert.Contains("format", AOLGUILogic.CommitCellEdit(W, "Tags", "LowLimit", iTID.ToString(), "abc", out sShown)); // not a number: refused
+            Assert.Equal("0", m_x.Scalar("SELECT LowLimit FROM Tags WHERE TID=" + iTID));
+            Assert.Equal("", AOLGUILogic.CommitCellEdit(W, "Tags", "TagName", iTID.ToString(), "EDIT-RENAMED", out sShown));
+            Assert.Equal("EDIT-RENAMED", m_x.Scalar("SELECT TagName FROM Tags WHERE TID=" + iTID));
+
+            W.dicClintGUIOption["CFGDBUPDATE"] = false;
+            try
+            {
+                Assert.Equal("", AOLGUILogic.CommitCellEdit(W, "Tags", "Description", iTID.ToString(), "by save", out sShown));
+                Assert.Equal("by save", sShown);
+                Assert.Equal("", AOLGUILogic.CommitCellEdit(W, "Variables", "SourceTag", sVID, "", out sShown));
+                Assert.Equal("", sShown);
+                Assert.Equal("at once", m_x.Scalar("SELECT Description FROM Tags WHERE TID=" + iTID)); // pending
+                Assert.Equal("", W.CommitChangesToDB(out nCount)); // Save
+                Assert.Equal("by save", m_x.Scalar("SELECT Description FROM Tags WHERE TID=" + iTID));
+                Assert.Equal("0", m_x.Scalar("SELECT SourceTag FROM Variables WHERE VarID=" + sVID));
+            }
+            finally
+            {
+                m_x.EndPending();
+            }
+        }
+
+        [Fact]
         public void ANodeOpensItsScreen()
         {
             // MainWindow's navigation -> AOLGUIUtils.ShowSpecificScreen -> the configuration module's screen header
