@@ -112,9 +112,9 @@ namespace BelneLia.AlbeDex.AOLControls
                 }
                 string sName = AOLGUILogic.GetCopyName(sFormName, lstForm);
                 if ((sErr = theWinAppContent.AddAForm(theWinAppContent.Pw, sName, out iNewFID)).Length > 0) goto Done;
-                List<string> lstSQL;
+                List<KeyValuePair<string, object[]>> lstSQL;
                 if ((sErr = AOLGUILogic.BuildCloneFormSQL(iOldFID, iNewFID, out lstSQL)).Length > 0) goto Done;
-                if ((sErr = theWinAppContent.TheConfigObj.ExecuteCommands(theWinAppContent.Pw, lstSQL.ToArray())).Length > 0) goto Done;
+                if ((sErr = theWinAppContent.TheConfigObj.ExecuteCommands(theWinAppContent.Pw, lstSQL.ConvertAll(kv => kv.Key).ToArray(), lstSQL.ConvertAll(kv => kv.Value).ToArray())).Length > 0) goto Done;
                 if ((sErr = theWinAppContent.TheConfigObj.SetConfigDBChangeTimeStamp()).Length > 0) goto Done;
                 if ((sErr = theWinAppContent.CompleteFormUpdate()).Length > 0) goto Done;
                 sCloneName = sName;

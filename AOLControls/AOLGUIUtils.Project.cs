@@ -114,9 +114,9 @@ namespace BelneLia.AlbeDex.AOLControls
             {
                 if (AppContentBase.theAOLDCom == null || string.IsNullOrEmpty(AppContentBase.m_CurrentServer)) goto Done;
                 if ((sErr = AOLRecentProjects.Add(AppContentBase.m_CurrentServer, AppContentBase.ProjectName, WinAppContent.m_CheckOutForEdit)).Length > 0) goto Done;
-                foreach (string sSQL in AOLGUILogic.BuildRecentServerSQL(AppContentBase.m_CurrentServer))
+                foreach (KeyValuePair<string, object[]> kv in AOLGUILogic.BuildRecentServerSQL(AppContentBase.m_CurrentServer))
                 {
-                    if ((sErr = AppContentBase.theAOLDCom.ExecuteNonQueryForAOLSettingsDB(sSQL)).Length > 0) goto Done;
+                    if ((sErr = AppContentBase.theAOLDCom.ExecuteNonQueryForAOLSettingsDB(kv.Key, kv.Value)).Length > 0) goto Done;
                 }
             }
             catch (Exception ex)

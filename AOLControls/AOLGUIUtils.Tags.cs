@@ -60,9 +60,10 @@ namespace BelneLia.AlbeDex.AOLControls
                     if (iCode == AOLGUILogic.TagValidatedOK) nOK++;
                     dicTIDCode[Convert.ToInt32(dr["TID"])] = iCode;
                 }
-                string[] arrSQL = AOLGUILogic.BuildValidatedUpdateSQL(dicTIDCode, 500).ToArray();
+                List<KeyValuePair<string, object[]>> lstSQL = AOLGUILogic.BuildValidatedUpdateSQL(dicTIDCode, 500);
+                string[] arrSQL = lstSQL.ConvertAll(kv => kv.Key).ToArray();
                 short[] arrIndex = new short[] { AOLSystemHelper.GetCfgTimeStampIndex("Tags_Validated") };
-                if ((sErr = theWinAppContent.TheConfigObj.ExecuteCmdsWithTS(theWinAppContent.Pw, ref arrSQL, ref arrIndex)).Length > 0) goto Done;
+                if ((sErr = theWinAppContent.TheConfigObj.ExecuteCmdsWithTS(theWinAppContent.Pw, ref arrSQL, lstSQL.ConvertAll(kv => kv.Value).ToArray(), ref arrIndex)).Length > 0) goto Done;
                 if ((sErr = theWinAppContent.TheConfigObj.SetConfigDBChangeTimeStamp()).Length > 0) goto Done;
                 if ((sErr = theWinAppContent.CompleteTagUpdate()).Length > 0) goto Done;
                 iCount = dicTIDCode.Count;

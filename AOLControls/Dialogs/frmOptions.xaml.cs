@@ -3,14 +3,14 @@ using System.Reflection;
 using System.Windows;
 
 using AOLUtils;
-using AlbeDex.WindowsClientAppContent;
+using BelneLia.AlbeDex.RemotingHelper;
 
 namespace BelneLia.AlbeDex.AOLControls.Dialogs
 {
     /// <summary>
     /// This PC's client GUI options in the settings database (CliGUIOptions: DisplayDCSValue,
     /// CfgDBUpdate, IncludeBadPointsInPlot), read with WinAppContent.GetGUIOptions and written back
-    /// through ExecuteNonQueryForAOLSettingsDB.
+    /// through ExecuteNonQueryForAOLSettingsDB of the server on this PC, the values as parameters.
     /// </summary>
     public partial class frmOptions : Window
     {
@@ -44,11 +44,12 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
             string sErr = "";
             try
             {
-                string sSQL = "UPDATE CliGUIOptions SET DisplayDCSValue = " + Bit(chkDisplayDCSValue.IsChecked) +
-                    ", CfgDBUpdate = " + Bit(chkCfgDBUpdate.IsChecked) +
-                    ", IncludeBadPointsInPlot = " + Bit(chkIncludeBadPointsInPlot.IsChecked) +
-                    " WHERE PCName = '" + AppContentBase.CurrentMachineName.Replace("'", "''") + "'";
-                sErr = WinAppContent.ExecuteNonQueryForAOLSettingsDB(sSQL);
+                string sServerName;
+                IAOLDCom xDCom;
+                if ((sErr = NetUtils.GetLocalHostName(out sServerName, true)).Length > 0) goto CleanUp;
+                if ((sErr = RemotingUtils.GetDComObjectOnServer(sServerName, out xDCom)).Length > 0) goto CleanUp;
+                sErr = xDCom.ExecuteNonQueryForAOLSettingsDB("UPDATE CliGUIOptions SET DisplayDCSValue = @p0, CfgDBUpdate = @p1, IncludeBadPointsInPlot = @p2 WHERE PCName = @p3",
+                    new object[] { chkDisplayDCSValue.IsChecked == true, chkCfgDBUpdate.IsChecked == true, chkIncludeBadPointsInPlot.IsChecked == true, AppContentBase.CurrentMachineName });
                 if (sErr.Length > 0) goto CleanUp;
 
                 // the in-memory options follow the database
@@ -70,11 +71,6 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
             object x;
             if (!AOLGUIUtils.theWinAppContent.dicClintGUIOption.TryGetValue(sKeyU, out x) || x == null || x is DBNull) return false;
             return Convert.ToBoolean(x);
-        }
-
-        private static string Bit(bool? bValue)
-        {
-            return bValue == true ? "1" : "0";
         }
 
         private void ShowError(string sErr, MethodBase xMethod)

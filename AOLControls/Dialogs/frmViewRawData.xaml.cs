@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Reflection;
 using System.Windows;
@@ -13,6 +14,8 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
     /// </summary>
     public partial class frmViewRawData : Window
     {
+        /// <summary>The Tags columns a raw read needs besides TagName.</summary>
+        private static readonly string[] s_arrField = { "ValueDataType", "CIMIODevice", "CIMIOSource", "CIMIOUnit", "CIMIOFormat", "DataSource", "UseDSForOnline" };
         private DataTable m_dtValues;
 
         public frmViewRawData()
@@ -23,7 +26,6 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
         private void btnRead_Click(object sender, RoutedEventArgs e)
         {
             string sErr = "";
-            DataTable dtTags = null;
             try
             {
                 if (AOLGUIUtils.theWinAppContent.TheConfigObj == null)
@@ -32,10 +34,11 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
                     goto CleanUp;
                 }
                 Cursor = System.Windows.Input.Cursors.Wait;
-                string sFilter = txtFilter.Text.Trim().Replace("'", "''").Replace('*', '%').Replace('?', '_');
-                sErr = AOLGUIUtils.theWinAppContent.TheConfigObj.GetCliRS(AOLGUIUtils.theWinAppContent.Pw,
-                    "SELECT TagName, ValueDataType, CIMIODevice, CIMIOSource, CIMIOUnit, CIMIOFormat, DataSource, UseDSForOnline FROM Tags" +
-                    (sFilter.Length > 0 ? " WHERE TagName LIKE '" + sFilter + "'" : "") + " ORDER BY TagName", out dtTags);
+                // the tags whose name matches the filter (* and ?) in name order, their CIM-IO columns read anew
+                string sTIDs;
+                sErr = AOLGUIUtils.theWinAppContent.GetTagListEx((short)TagTypeEnum.AnyType, txtFilter.Text.Trim(), out sTIDs);
+                if (sErr.Length > 0) goto CleanUp;
+                sErr = AOLGUIUtils.theWinAppContent.GetRSForTagFields(new List<string>(s_arrField));
                 if (sErr.Length > 0) goto CleanUp;
 
                 DataTable dt = new DataTable("RawData");
@@ -44,8 +47,10 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
                 dt.Columns.Add("Quality", typeof(short));
                 dt.Columns.Add("Message", typeof(string));
                 int nRead = 0;
-                foreach (DataRow dr in dtTags.Rows)
+                foreach (string sTID in sTIDs.Split(AOLConstants.CharArraySemicolon, StringSplitOptions.RemoveEmptyEntries))
                 {
+                    Dictionary<string, object> dr;
+                    if ((sErr = TagFields(sTID, out dr)).Length > 0) goto CleanUp;
                     float fValue = 0;
                     string sCValue = "", sMisc = "";
                     short iQual = 0, iRet = 0;
@@ -75,12 +80,25 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
             }
         CleanUp:
             Cursor = null;
-            if (dtTags != null) dtTags.Dispose();
             if (sErr.Length > 0)
             {
                 sErr += "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
                 AOLMessage.Show(this, sErr);
             }
+        }
+
+        /// <summary>dic = TagName and the s_arrField columns of tag sTID, from the tag cache.</summary>
+        private static string TagFields(string sTID, out Dictionary<string, object> dic)
+        {
+            string sErr = "";
+            dic = new Dictionary<string, object> { { "TagName", AOLGUIUtils.theWinAppContent.TheProjInfo.theTagGroup.GetTagNameFromTID(sTID) } };
+            foreach (string sField in s_arrField)
+            {
+                object x;
+                if ((sErr = AOLGUIUtils.theWinAppContent.TheProjInfo.theTagGroup.GetProp(sTID, sField, out x)).Length > 0) break;
+                dic[sField] = x;
+            }
+            return sErr;
         }
 
         private static string Text(object x)

@@ -171,27 +171,23 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
         #endregion
 
         #region SQL
-        private static string Q(string s)
-        {
-            return (s ?? "").Replace("'", "''");
-        }
-
         /// <summary>
-        /// The SQL that copies graphic iOldFID into the new graphic iNewFID: the Forms attributes and
-        /// the rows of every FormDisplayTables table (identity columns left to the database), using
-        /// the project schema (AOLSystemHelper.dicAOLTableInfo).
+        /// The SQL (each statement with its values @p0 = iOldFID, @p1 = iNewFID) that copies graphic iOldFID
+        /// into the new graphic iNewFID: the Forms attributes and the rows of every FormDisplayTables table
+        /// (identity columns left to the database), using the project schema (AOLSystemHelper.dicAOLTableInfo).
         /// </summary>
-        public static string BuildCloneFormSQL(int iOldFID, int iNewFID, out List<string> lstSQL)
+        public static string BuildCloneFormSQL(int iOldFID, int iNewFID, out List<KeyValuePair<string, object[]>> lstSQL)
         {
             string sErr = "";
-            lstSQL = new List<string>();
+            lstSQL = new List<KeyValuePair<string, object[]>>();
+            object[] arrValue = new object[] { iOldFID, iNewFID };
             try
             {
                 if (AOLSystemHelper.dicAOLTableInfo.Count == 0 && (sErr = AOLSystemHelper.InitializeSchema()).Length > 0) goto Done;
                 List<string> lstSet = new List<string>();
                 foreach (string sCol in FormAttributeColumns)
-                    lstSet.Add("[" + sCol + "]=(SELECT [" + sCol + "] FROM Forms WHERE FID=" + iOldFID.ToString() + ")");
-                lstSQL.Add("UPDATE Forms SET " + string.Join(", ", lstSet) + " WHERE FID=" + iNewFID.ToString());
+                    lstSet.Add("[" + sCol + "]=(SELECT [" + sCol + "] FROM Forms WHERE FID=@p0)");
+                lstSQL.Add(new KeyValuePair<string, object[]>("UPDATE Forms SET " + string.Join(", ", lstSet) + " WHERE FID=@p1", arrValue));
                 foreach (string sTable in FormDisplayTables)
                 {
                     AOLTableInfo xInfo;
@@ -207,10 +203,10 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
                         string sFld = xFld.AttributeName;
                         if (IsIdentity(sTable, sFld)) continue;
                         lstCol.Add("[" + sFld + "]");
-                        lstVal.Add(string.Equals(sFld, "FID", StringComparison.OrdinalIgnoreCase) ? iNewFID.ToString() : "[" + sFld + "]");
+                        lstVal.Add(string.Equals(sFld, "FID", StringComparison.OrdinalIgnoreCase) ? "@p1" : "[" + sFld + "]");
                     }
-                    lstSQL.Add("INSERT INTO " + xInfo.Name + " (" + string.Join(", ", lstCol) + ") SELECT " + string.Join(", ", lstVal)
-                        + " FROM " + xInfo.Name + " WHERE FID=" + iOldFID.ToString());
+                    lstSQL.Add(new KeyValuePair<string, object[]>("INSERT INTO " + xInfo.Name + " (" + string.Join(", ", lstCol) + ") SELECT " + string.Join(", ", lstVal)
+                        + " FROM " + xInfo.Name + " WHERE FID=@p0", arrValue));
                 }
             }
             catch (Exception ex)
@@ -254,10 +250,13 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
             return (string.IsNullOrEmpty(sReadErr) && iRet == 0 && iQual == 0) ? TagValidatedOK : TagValidatedFailed;
         }
 
-        /// <summary>One UPDATE per Validated code, setting it for the TIDs of dicTIDCode (in groups of at most iBatch).</summary>
-        public static List<string> BuildValidatedUpdateSQL(Dictionary<int, short> dicTIDCode, int iBatch)
+        /// <summary>
+        /// One UPDATE per Validated code (@p0), setting it for the TIDs (@p1 ...) of dicTIDCode (in groups of
+        /// at most iBatch), each with its values.
+        /// </summary>
+        public static List<KeyValuePair<string, object[]>> BuildValidatedUpdateSQL(Dictionary<int, short> dicTIDCode, int iBatch)
         {
-            List<string> lstSQL = new List<string>();
+            List<KeyValuePair<string, object[]>> lstSQL = new List<KeyValuePair<string, object[]>>();
             if (dicTIDCode == null) return lstSQL;
             if (iBatch <= 0) iBatch = 500;
             foreach (IGrouping<short, int> grp in dicTIDCode.GroupBy(kv => kv.Value, kv => kv.Key).OrderBy(g => g.Key))
@@ -265,20 +264,23 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
                 List<int> lstTID = grp.OrderBy(i => i).ToList();
                 for (int i = 0; i < lstTID.Count; i += iBatch)
                 {
-                    string sIn = string.Join(",", lstTID.Skip(i).Take(iBatch).Select(t => t.ToString(CultureInfo.InvariantCulture)));
-                    lstSQL.Add("UPDATE Tags SET Validated = " + grp.Key.ToString() + ", ValidatedUserEntered = 0 WHERE TID IN (" + sIn + ")");
+                    List<object> lstValue = new List<object> { (int)grp.Key };
+                    lstValue.AddRange(lstTID.Skip(i).Take(iBatch).Cast<object>());
+                    string sIn = string.Join(",", Enumerable.Range(1, lstValue.Count - 1).Select(k => "@p" + k.ToString(CultureInfo.InvariantCulture)));
+                    lstSQL.Add(new KeyValuePair<string, object[]>("UPDATE Tags SET Validated = @p0, ValidatedUserEntered = 0 WHERE TID IN (" + sIn + ")", lstValue.ToArray()));
                 }
             }
             return lstSQL;
         }
 
-        /// <summary>The SQL that makes sServerName the latest entry of the recent servers (RecentComputerNames).</summary>
-        public static List<string> BuildRecentServerSQL(string sServerName)
+        /// <summary>The SQL (each statement with its value @p0) that makes sServerName the latest entry of the recent servers (RecentComputerNames).</summary>
+        public static List<KeyValuePair<string, object[]>> BuildRecentServerSQL(string sServerName)
         {
-            return new List<string>
+            object[] arrValue = new object[] { sServerName ?? "" };
+            return new List<KeyValuePair<string, object[]>>
             {
-                "DELETE FROM RecentComputerNames WHERE Name = N'" + Q(sServerName) + "'",
-                "INSERT INTO RecentComputerNames (Name) VALUES (N'" + Q(sServerName) + "')"
+                new KeyValuePair<string, object[]>("DELETE FROM RecentComputerNames WHERE Name = @p0", arrValue),
+                new KeyValuePair<string, object[]>("INSERT INTO RecentComputerNames (Name) VALUES (@p0)", arrValue)
             };
         }
         #endregion
@@ -351,11 +353,14 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
             return dic;
         }
 
-        /// <summary>The INSERT of an item of form display table sTable with the values of dicValue (schema columns only; the auto-numbered key left out).</summary>
-        public static string BuildInsertDisplayItemSQL(string sTable, IDictionary<string, object> dicValue, out string sSQL)
+        /// <summary>
+        /// The INSERT of an item of form display table sTable with the values of dicValue (schema columns only;
+        /// the auto-numbered key left out): xSQL = (table, SQL, its values @p0 ...).
+        /// </summary>
+        public static string BuildInsertDisplayItemSQL(string sTable, IDictionary<string, object> dicValue, out Tuple<string, string, object[]> xSQL)
         {
             string sErr = "";
-            sSQL = "";
+            xSQL = null;
             try
             {
                 if (AOLSystemHelper.dicAOLTableInfo.Count == 0 && (sErr = AOLSystemHelper.InitializeSchema()).Length > 0) goto Done;
@@ -365,15 +370,17 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
                     sErr = "The project schema has no table " + sTable + ".";
                     goto Done;
                 }
-                List<string> lstCol = new List<string>(), lstVal = new List<string>();
+                List<string> lstCol = new List<string>(), lstParam = new List<string>();
+                List<object> lstValue = new List<object>();
                 foreach (AOLFieldInfo xFld in xInfo.dicAOLFieldInfo.Values)
                 {
                     object x;
                     if (IsIdentity(sTable, xFld.AttributeName) || !dicValue.TryGetValue(xFld.AttributeName, out x)) continue;
                     lstCol.Add("[" + xFld.AttributeName + "]");
-                    lstVal.Add(SQLValue(x, xFld.DataTypeID));
+                    lstParam.Add("@p" + lstValue.Count.ToString(CultureInfo.InvariantCulture));
+                    lstValue.Add(ParamValue(x, xFld.DataTypeID));
                 }
-                sSQL = "INSERT INTO " + xInfo.Name + " (" + string.Join(", ", lstCol) + ") VALUES (" + string.Join(", ", lstVal) + ")";
+                xSQL = Tuple.Create(sTable, "INSERT INTO " + xInfo.Name + " (" + string.Join(", ", lstCol) + ") VALUES (" + string.Join(", ", lstParam) + ")", lstValue.ToArray());
             }
             catch (Exception ex)
             {
@@ -383,43 +390,48 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
             return Routine(sErr, MethodBase.GetCurrentMethod());
         }
 
-        /// <summary>A value as SQL text of AOL data type iType: text quoted (N'..'), booleans 1/0, numbers invariant, null NULL.</summary>
-        private static string SQLValue(object x, int iType)
+        /// <summary>A value of AOL data type iType as its parameter: text a string, booleans bool, integers int, reals double, null DBNull.</summary>
+        private static object ParamValue(object x, int iType)
         {
-            if (x == null || x == DBNull.Value) return "NULL";
+            if (x == null || x == DBNull.Value) return DBNull.Value;
             if (iType == (int)AOLDataTypeEnum.ttAnsiString || iType == (int)AOLDataTypeEnum.ttAnsiShortString)
-                return "N'" + Q(Convert.ToString(x, CultureInfo.InvariantCulture)) + "'";
-            if (iType == (int)AOLDataTypeEnum.ttBoolean) return Convert.ToBoolean(x, CultureInfo.InvariantCulture) ? "1" : "0";
-            return Convert.ToString(x, CultureInfo.InvariantCulture);
+                return Convert.ToString(x, CultureInfo.InvariantCulture);
+            if (iType == (int)AOLDataTypeEnum.ttBoolean) return Convert.ToBoolean(x, CultureInfo.InvariantCulture);
+            if (iType == (int)AOLDataTypeEnum.ttInt16 || iType == (int)AOLDataTypeEnum.ttInt32) return Convert.ToInt32(x, CultureInfo.InvariantCulture);
+            return Convert.ToDouble(x, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>The DELETEs of item iKey (GetDisplayKeyColumn) of graphic iFID in sTable and of its conditional displays, each with its table.</summary>
-        public static List<KeyValuePair<string, string>> BuildDeleteDisplayItemSQL(string sTable, int iFID, int iKey)
+        /// <summary>
+        /// The DELETEs of item iKey (GetDisplayKeyColumn) of graphic iFID in sTable and of its conditional displays,
+        /// each as (table, SQL, its values @p0 = iKey, @p1 = iFID).
+        /// </summary>
+        public static List<Tuple<string, string, object[]>> BuildDeleteDisplayItemSQL(string sTable, int iFID, int iKey)
         {
-            string sKeyCol = GetDisplayKeyColumn(sTable), sKey = iKey.ToString(CultureInfo.InvariantCulture), sFID = iFID.ToString(CultureInfo.InvariantCulture);
-            List<KeyValuePair<string, string>> lst = new List<KeyValuePair<string, string>>();
+            string sKeyCol = GetDisplayKeyColumn(sTable);
+            object[] arrValue = new object[] { iKey, iFID };
+            List<Tuple<string, string, object[]>> lst = new List<Tuple<string, string, object[]>>();
             string[] arrDep;
             if (m_dicItemDependents.TryGetValue(sTable, out arrDep))
             {
                 foreach (string sDep in arrDep)
-                    lst.Add(new KeyValuePair<string, string>(sDep, "DELETE FROM " + sDep + " WHERE [" + sKeyCol + "]=" + sKey + (sKeyCol == "TID" ? " AND FID=" + sFID : "")));
+                    lst.Add(Tuple.Create(sDep, "DELETE FROM " + sDep + " WHERE [" + sKeyCol + "]=@p0" + (sKeyCol == "TID" ? " AND FID=@p1" : ""), arrValue));
             }
-            lst.Add(new KeyValuePair<string, string>(sTable, "DELETE FROM " + sTable + " WHERE FID=" + sFID + " AND [" + sKeyCol + "]=" + sKey));
+            lst.Add(Tuple.Create(sTable, "DELETE FROM " + sTable + " WHERE FID=@p1 AND [" + sKeyCol + "]=@p0", arrValue));
             return lst;
         }
 
-        /// <summary>Runs each (table, SQL) of lstSQL stamping its table's configuration time stamp, then marks the project changed.</summary>
-        public static string ExecuteDisplaySQL(IAOLConfig xConfig, string sPw, IEnumerable<KeyValuePair<string, string>> lstSQL)
+        /// <summary>Runs each (table, SQL, values) of lstSQL stamping its table's configuration time stamp, then marks the project changed.</summary>
+        public static string ExecuteDisplaySQL(IAOLConfig xConfig, string sPw, IEnumerable<Tuple<string, string, object[]>> lstSQL)
         {
             string sErr = "";
             try
             {
                 if (AOLSystemHelper.dicAOLTableInfo.Count == 0 && (sErr = AOLSystemHelper.InitializeSchema()).Length > 0) goto Done;
-                foreach (KeyValuePair<string, string> kv in lstSQL)
+                foreach (Tuple<string, string, object[]> x in lstSQL)
                 {
-                    short[] arrIndex = new short[] { AOLSystemHelper.GetCfgTimeStampIndex(kv.Key) };
+                    short[] arrIndex = new short[] { AOLSystemHelper.GetCfgTimeStampIndex(x.Item1) };
                     double[] arrTimeStamp = new double[] { AOLSystemHelper.GetCfgTimeStampByIndex(arrIndex[0]) };
-                    if ((sErr = xConfig.ExecuteCommand(sPw, kv.Value, true, ref arrIndex, ref arrTimeStamp)).Length > 0) goto Done;
+                    if ((sErr = xConfig.ExecuteCommand(sPw, x.Item2, x.Item3, true, ref arrIndex, ref arrTimeStamp)).Length > 0) goto Done;
                 }
                 sErr = xConfig.SetConfigDBChangeTimeStamp();
             }

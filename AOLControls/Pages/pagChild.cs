@@ -138,7 +138,7 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
                     AOLGUIUtils.CannotEdit();
                     goto Done;
                 }
-                List<KeyValuePair<string, string>> lstSQL = new List<KeyValuePair<string, string>>();
+                List<Tuple<string, string, object[]>> lstSQL = new List<Tuple<string, string, object[]>>();
                 if (sFlag == "Cut" && (sErr = CopyItem(xItem)).Length > 0) goto Done;
                 if (bRemove)
                     lstSQL.AddRange(AOLGUILogic.BuildDeleteDisplayItemSQL(xItem.Table, m_iFID, xItem.Key));
@@ -165,9 +165,9 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
                         sErr = "The tag is already on this graphic.";
                         goto Done;
                     }
-                    string sSQL;
-                    if ((sErr = AOLGUILogic.BuildInsertDisplayItemSQL(sTable, dicValue, out sSQL)).Length > 0) goto Done;
-                    lstSQL.Add(new KeyValuePair<string, string>(sTable, sSQL));
+                    Tuple<string, string, object[]> xSQL;
+                    if ((sErr = AOLGUILogic.BuildInsertDisplayItemSQL(sTable, dicValue, out xSQL)).Length > 0) goto Done;
+                    lstSQL.Add(xSQL);
                 }
                 sErr = AOLGUILogic.ExecuteDisplaySQL(x.TheConfigObj, x.Pw, lstSQL);
             }
@@ -190,8 +190,8 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
             {
                 WinAppContent x = AOLGUIUtils.theWinAppContent;
                 if (x.TheConfigObj == null) goto Done;
-                string sSQL = "SELECT * FROM " + xItem.Table + " WHERE FID=" + m_iFID.ToString() + " AND [" + AOLGUILogic.GetDisplayKeyColumn(xItem.Table) + "]=" + xItem.Key.ToString();
-                if ((sErr = x.TheConfigObj.GetCliRS(x.Pw, sSQL, out dt)).Length > 0) goto Done;
+                string sSQL = "SELECT * FROM " + xItem.Table + " WHERE FID=@p0 AND [" + AOLGUILogic.GetDisplayKeyColumn(xItem.Table) + "]=@p1";
+                if ((sErr = x.TheConfigObj.GetCliRS(x.Pw, sSQL, new object[] { m_iFID, xItem.Key }, out dt)).Length > 0) goto Done;
                 if (dt.Rows.Count == 0) goto Done;
                 s_dicClip = AOLGUILogic.GetRowValues(dt.Rows[0]);
                 s_sClipTable = xItem.Table;
@@ -247,7 +247,7 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
                 if (x.TheConfigObj == null) goto Done;
                 if ((sErr = x.GetFIDByName(m_sFormName, out m_iFID)).Length > 0) goto Done;
                 for (int i = 0; i < arrTable.Length; i++)
-                    if ((sErr = x.TheConfigObj.GetCliRS(x.Pw, "SELECT * FROM " + arrTable[i] + " WHERE FID=" + m_iFID.ToString(), out arrDT[i])).Length > 0) goto Done;
+                    if ((sErr = x.TheConfigObj.GetCliRS(x.Pw, "SELECT * FROM " + arrTable[i] + " WHERE FID=@p0", new object[] { m_iFID }, out arrDT[i])).Length > 0) goto Done;
                 m_Selected = null;
                 FormCanvas.Fill(m_Canvas, arrDT[0], arrDT[1], m_dicTagText, iTID => x.TheProjInfo.theTagGroup.GetTagNameFromTID(iTID.ToString()), arrDT[2], arrDT[3], arrDT[4]);
             }

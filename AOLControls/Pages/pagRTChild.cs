@@ -102,15 +102,12 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
                     sErr = AOLLocalization.Properties.Resources.FailedToRetrieveFormIDForGivenFormName + " (" + m_sFormName + ")";
                     goto Done;
                 }
-                string[] arrSQL = new string[]
-                {
-                    "SELECT * FROM TagDisplay WHERE FID=" + xForm.FID.ToString(),
-                    "SELECT * FROM LabelDisplay WHERE FID=" + xForm.FID.ToString()
-                };
+                string[] arrSQL = new string[] { "SELECT * FROM TagDisplay WHERE FID=@p0", "SELECT * FROM LabelDisplay WHERE FID=@p0" };
+                object[] arrFID = new object[] { xForm.FID };
                 short[] arrTableID = new short[] { (short)TABLENAMES.TAGDISPLAY, (short)TABLENAMES.LABELDISPLAY };
                 DataTable[] arrTable = new DataTable[2];
                 string sText;
-                if ((sErr = x.m_TheEngine.GetRTGUIRS(arrSQL, arrTableID, ref arrTable, out sText)).Length > 0) goto Done;
+                if ((sErr = x.m_TheEngine.GetRTGUIRS(arrSQL, new object[][] { arrFID, arrFID }, arrTableID, ref arrTable, out sText)).Length > 0) goto Done;
                 FormCanvas.Fill(m_Canvas, arrTable[0], arrTable[1], m_dicTagText, iTID => xRT.theTagGroup.GetTagNameFromTID(iTID.ToString()));
             }
             catch (Exception ex)

@@ -17,22 +17,21 @@ namespace AOLUtils
             bChanged = false;
             try
             {
-                List<string> lstCmd = new List<string>();
+                List<KeyValuePair<string, object[]>> lstCmd = new List<KeyValuePair<string, object[]>>();
                 foreach (Sections xSection in xSectionsGroup.dicSections.Values)
                 {
-                    string sID = xSection.ID.ToString();
-                    AddDanglingSectionFix(lstCmd, xTagGroup, sID, "SwitchTag", xSection.SwitchTag.GetIntValue());
-                    AddDanglingSectionFix(lstCmd, xTagGroup, sID, "SolutionSSD", xSection.SolutionSSD.GetIntValue());
-                    AddDanglingSectionFix(lstCmd, xTagGroup, sID, "RampSSD", xSection.RampSSD.GetIntValue());
+                    AddDanglingSectionFix(lstCmd, xTagGroup, xSection.ID, "SwitchTag", xSection.SwitchTag.GetIntValue());
+                    AddDanglingSectionFix(lstCmd, xTagGroup, xSection.ID, "SolutionSSD", xSection.SolutionSSD.GetIntValue());
+                    AddDanglingSectionFix(lstCmd, xTagGroup, xSection.ID, "RampSSD", xSection.RampSSD.GetIntValue());
                 }
                 if (lstCmd.Count == 0) goto Cleanup;
 
                 // the Sections time stamp is raised on the server and not locally, so the next read takes the new rows
                 short[] arrIndex = new short[] { AOLSystemHelper.GetCfgTimeStampIndex("Sections") };
                 double[] arrTimestamp = new double[] { AOLSystemHelper.GetCfgTimeStampByIndex(arrIndex[0]) };
-                foreach (string sCmd in lstCmd)
+                foreach (KeyValuePair<string, object[]> kvCmd in lstCmd)
                 {
-                    sErr = xConfig.ExecuteCommand(Pw, sCmd, true, ref arrIndex, ref arrTimestamp);
+                    sErr = xConfig.ExecuteCommand(Pw, kvCmd.Key, kvCmd.Value, true, ref arrIndex, ref arrTimestamp);
                     if (sErr.Length > 0) goto Cleanup;
                     bChanged = true;
                 }
@@ -48,10 +47,10 @@ namespace AOLUtils
             return AddRoutine(sErr, MethodBase.GetCurrentMethod());
         }
 
-        private static void AddDanglingSectionFix(List<string> lstCmd, TagGroup xTagGroup, string sSectionID, string sField, int iTID)
+        private static void AddDanglingSectionFix(List<KeyValuePair<string, object[]>> lstCmd, TagGroup xTagGroup, int iSectionID, string sField, int iTID)
         {
             if (iTID > 0 && !xTagGroup.dicTag.ContainsKey(iTID.ToString()))
-                lstCmd.Add("UPDATE Sections SET [" + sField + "]=0 WHERE ID=" + sSectionID);
+                lstCmd.Add(new KeyValuePair<string, object[]>("UPDATE Sections SET [" + sField + "]=0 WHERE ID=@p0", new object[] { iSectionID }));
         }
         #endregion
 

@@ -38,6 +38,8 @@ namespace AOLUtils
         #region Settings database
         string GetAOLSettingsRS(string sSQL, out DataTable rs);
         string ExecuteNonQueryForAOLSettingsDB(string sSQL);
+        /// <summary>Runs sSQL with its values arrValue, named @p0, @p1 ... in the text.</summary>
+        string ExecuteNonQueryForAOLSettingsDB(string sSQL, object[] arrValue);
         string ChangeAndConfirmForAOLSettingsDB(string sSQLChange, string sSQLConfirm, int nCountTarget);
         string CountRsForAOLSettingsDB(string sSQL, out int nCount);
         string GetConfigInfoForAOLSettingsDB(string sSQL, out object xObj);
@@ -94,13 +96,21 @@ namespace AOLUtils
 
         #region Plain SQL
         string GetCliRS(string sPw, string sSQL, out DataTable rs);
+        /// <summary>The rows of sSQL with its values arrValue, named @p0, @p1 ... in the text.</summary>
+        string GetCliRS(string sPw, string sSQL, object[] arrValue, out DataTable rs);
         string CountRs(string sPw, string sSQL, out int nCount);
         object GetConfigInfo(string sPw, string sSQL);
         string ExecuteNonQuery(string sPw, string sSQL);
         string ExecuteCommands(string sPw, string[] arrSQL);
+        /// <summary>ExecuteCommands with the values arrValue[i] (@p0, @p1 ...) of each statement arrSQL[i].</summary>
+        string ExecuteCommands(string sPw, string[] arrSQL, object[][] arrValue);
         /// <summary>Runs sSQL and stamps the time stamps arrIndex (their new values in arrTimeStamp).</summary>
         string ExecuteCommand(string sPw, string sSQL, bool bStamp, ref short[] arrIndex, ref double[] arrTimeStamp);
+        /// <summary>ExecuteCommand with the values arrValue (@p0, @p1 ...) of sSQL.</summary>
+        string ExecuteCommand(string sPw, string sSQL, object[] arrValue, bool bStamp, ref short[] arrIndex, ref double[] arrTimeStamp);
         string ExecuteCmdsWithTS(string sPw, ref string[] arrSQL, ref short[] arrIndex);
+        /// <summary>ExecuteCmdsWithTS with the values arrValue[i] (@p0, @p1 ...) of each statement arrSQL[i].</summary>
+        string ExecuteCmdsWithTS(string sPw, ref string[] arrSQL, object[][] arrValue, ref short[] arrIndex);
         string ChangeAndConfirm(string sPw, string sSQLChange, string sSQLConfirm, int nCountTarget);
         string CommitChange(string sPw, short nTimeStampIndex, string sSQL, ref double dTimeStamp);
         string SetConfigDBChangeTimeStamp();
@@ -199,6 +209,8 @@ namespace AOLUtils
         string GetModelNames(out string sModelNames);
         string GetTableContent(int iTableID, string sTableName, string sFieldName, out string sContent);
         string GetRTGUIRS(string[] arrSQL, short[] arrTableID, ref DataTable[] arrDataTable, out string sTextAll);
+        /// <summary>GetRTGUIRS with the values arrValue[i] (@p0, @p1 ...) of each query arrSQL[i].</summary>
+        string GetRTGUIRS(string[] arrSQL, object[][] arrValue, short[] arrTableID, ref DataTable[] arrDataTable, out string sTextAll);
         string GetRunTimeInfo(string sClientID, int iCount, string[] arrTID, out double[] arrVal, out string[] arrCharVal, out short[] arrQual, out bool[] arrIsSet, out string sMisc);
         string SaveLocalValue(string sClientID, string sMachineName);
         string LoadLocalValue(string sClientID, string sMachineName);

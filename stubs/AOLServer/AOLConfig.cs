@@ -132,16 +132,22 @@ namespace AOLServer
             return lst;
         }
 
-        /// <summary>Runs client statements (T-SQL, BULK INSERT) in one transaction and marks what they changed.</summary>
-        private int RunClientSql(IList<string> lstSql)
+        /// <summary>
+        /// Runs client statements (T-SQL, BULK INSERT) in one transaction, statement i with the values
+        /// lstValue[i] (@p0 ...; none when lstValue is null), and marks what they changed.
+        /// </summary>
+        private int RunClientSql(IList<string> lstSql, IList<object[]> lstValue = null)
         {
             List<string> lst = new List<string>();
-            foreach (string s in lstSql)
+            List<object[]> lstVal = new List<object[]>();
+            for (int i = 0; i < lstSql.Count; i++)
             {
+                string s = lstSql[i];
                 if (string.IsNullOrWhiteSpace(s)) continue;
                 lst.Add(Db.IsBulkInsert(s) ? s : Db.Rewrite(s));
+                lstVal.Add(lstValue != null && i < lstValue.Count ? lstValue[i] : null);
             }
-            int n = m_Project.TheDb.ExecuteInTransaction(lst);
+            int n = m_Project.TheDb.ExecuteInTransaction(lst, lstVal);
             foreach (string s in lst)
             {
                 if (Db.IsBulkInsert(s))
@@ -172,12 +178,17 @@ namespace AOLServer
         #region Plain SQL
         public string GetCliRS(string sPw, string sSQL, out DataTable rs)
         {
+            return GetCliRS(sPw, sSQL, null, out rs);
+        }
+
+        public string GetCliRS(string sPw, string sSQL, object[] arrValue, out DataTable rs)
+        {
             string sErr = "";
             rs = null;
             try
             {
                 if ((sErr = CheckPw(sPw)).Length > 0) goto Done;
-                rs = Query(sSQL);
+                rs = Query(sSQL, arrValue);
             }
             catch (Exception ex) { sErr = ex.Message + "\r\nSQL: " + sSQL + "\r\n" + ex.StackTrace; }
         Done:
@@ -221,11 +232,16 @@ namespace AOLServer
 
         public string ExecuteCommands(string sPw, string[] arrSQL)
         {
+            return ExecuteCommands(sPw, arrSQL, null);
+        }
+
+        public string ExecuteCommands(string sPw, string[] arrSQL, object[][] arrValue)
+        {
             string sErr = "";
             try
             {
                 if ((sErr = CheckPw(sPw)).Length > 0) goto Done;
-                if (arrSQL != null) RunClientSql(arrSQL);
+                if (arrSQL != null) RunClientSql(arrSQL, arrValue);
             }
             catch (Exception ex) { sErr = ex.Message + "\r\n" + ex.StackTrace; }
         Done:
@@ -234,11 +250,16 @@ namespace AOLServer
 
         public string ExecuteCommand(string sPw, string sSQL, bool bStamp, ref short[] arrIndex, ref double[] arrTimeStamp)
         {
+            return ExecuteCommand(sPw, sSQL, null, bStamp, ref arrIndex, ref arrTimeStamp);
+        }
+
+        public string ExecuteCommand(string sPw, string sSQL, object[] arrValue, bool bStamp, ref short[] arrIndex, ref double[] arrTimeStamp)
+        {
             string sErr = "";
             try
             {
                 if ((sErr = CheckPw(sPw)).Length > 0) goto Done;
-                RunClientSql(new string[] { sSQL });
+                RunClientSql(new string[] { sSQL }, new object[][] { arrValue });
                 if (bStamp && arrIndex != null)
                 {
                     m_Project.TouchIndex(arrIndex);
@@ -252,11 +273,16 @@ namespace AOLServer
 
         public string ExecuteCmdsWithTS(string sPw, ref string[] arrSQL, ref short[] arrIndex)
         {
+            return ExecuteCmdsWithTS(sPw, ref arrSQL, null, ref arrIndex);
+        }
+
+        public string ExecuteCmdsWithTS(string sPw, ref string[] arrSQL, object[][] arrValue, ref short[] arrIndex)
+        {
             string sErr = "";
             try
             {
                 if ((sErr = CheckPw(sPw)).Length > 0) goto Done;
-                if (arrSQL != null) RunClientSql(arrSQL);
+                if (arrSQL != null) RunClientSql(arrSQL, arrValue);
                 if (arrIndex != null) m_Project.TouchIndex(arrIndex);
             }
             catch (Exception ex) { sErr = ex.Message + "\r\n" + ex.StackTrace; }

@@ -509,8 +509,13 @@ namespace AOLServer
 
         public string ExecuteNonQueryForAOLSettingsDB(string sSQL)
         {
+            return ExecuteNonQueryForAOLSettingsDB(sSQL, null);
+        }
+
+        public string ExecuteNonQueryForAOLSettingsDB(string sSQL, object[] arrValue)
+        {
             string sErr = "";
-            try { SettingsDb.ExecuteInTransaction(new string[] { Db.IsBulkInsert(sSQL) ? sSQL : Db.Rewrite(sSQL) }); }
+            try { SettingsDb.ExecuteInTransaction(new string[] { Db.IsBulkInsert(sSQL) ? sSQL : Db.Rewrite(sSQL) }, new object[][] { arrValue }); }
             catch (Exception ex) { sErr = ex.Message + "\r\nSQL: " + sSQL + "\r\n" + ex.StackTrace; }
             return sErr.Length > 0 ? Fail(sErr, MethodBase.GetCurrentMethod()) : "";
         }

@@ -143,22 +143,26 @@ namespace AOLServer
             return dt.Rows[0][0];
         }
 
-        /// <summary>Runs statements (SQLite SQL or BULK INSERT) in one transaction; the rows changed in all.</summary>
-        public int ExecuteInTransaction(IList<string> lstSql)
+        /// <summary>
+        /// Runs statements (SQLite SQL or BULK INSERT) in one transaction, statement i with the values
+        /// lstValue[i] (@p0 ...; none when lstValue is null); the rows changed in all.
+        /// </summary>
+        public int ExecuteInTransaction(IList<string> lstSql, IList<object[]> lstValue = null)
         {
             lock (m_xLock)
             {
                 int n = 0;
                 using (SqliteTransaction tr = m_cn.BeginTransaction())
                 {
-                    foreach (string sSql in lstSql)
+                    for (int i = 0; i < lstSql.Count; i++)
                     {
+                        string sSql = lstSql[i];
                         if (IsBulkInsert(sSql))
                         {
                             n += BulkInsert(sSql, tr);
                             continue;
                         }
-                        using (SqliteCommand cmd = MakeCommand(sSql, null))
+                        using (SqliteCommand cmd = MakeCommand(sSql, lstValue == null ? null : lstValue[i]))
                         {
                             cmd.Transaction = tr;
                             n += cmd.ExecuteNonQuery();

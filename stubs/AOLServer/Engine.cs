@@ -237,13 +237,18 @@ namespace AOLServer
         /// <summary>The rows of each query (GUI tables), and the text of the tags and of the models separated by "\r\nTable-\r\n".</summary>
         public string GetRTGUIRS(string[] arrSQL, short[] arrTableID, ref DataTable[] arrDataTable, out string sTextAll)
         {
+            return GetRTGUIRS(arrSQL, null, arrTableID, ref arrDataTable, out sTextAll);
+        }
+
+        public string GetRTGUIRS(string[] arrSQL, object[][] arrValue, short[] arrTableID, ref DataTable[] arrDataTable, out string sTextAll)
+        {
             string sErr = "";
             sTextAll = "";
             try
             {
                 int n = arrSQL == null ? 0 : arrSQL.Length;
                 if (arrDataTable == null || arrDataTable.Length != n) arrDataTable = new DataTable[n];
-                for (int i = 0; i < n; i++) arrDataTable[i] = m_Project.TheDb.Query(Db.Rewrite(arrSQL[i]));
+                for (int i = 0; i < n; i++) arrDataTable[i] = m_Project.TheDb.Query(Db.Rewrite(arrSQL[i]), arrValue != null && i < arrValue.Length ? arrValue[i] : null);
                 sTextAll = TableText("Tags", new string[] { "TID", "TagName", "TagType", "ValueDataType", "Description" }, "TID")
                     + "\r\nTable-\r\n" + TableText("Models", new string[] { "MID", "ModelName", "Description", "RunOrder" }, "RunOrder, MID");
             }

@@ -163,14 +163,14 @@ namespace AlbeDex.Tests
             sCloneName = "";
             List<string> lstForm;
             int iOldFID, iNewFID;
-            List<string> lstSQL;
+            List<KeyValuePair<string, object[]>> lstSQL;
             string sErr;
             if ((sErr = W.GetFormList(out lstForm)).Length > 0) return sErr;
             if ((sErr = W.GetFIDByName(sFormName, out iOldFID)).Length > 0) return sErr;
             string sName = AOLGUILogic.GetCopyName(sFormName, lstForm);
             if ((sErr = W.AddAForm(W.Pw, sName, out iNewFID)).Length > 0) return sErr;
             if ((sErr = AOLGUILogic.BuildCloneFormSQL(iOldFID, iNewFID, out lstSQL)).Length > 0) return sErr;
-            if ((sErr = W.TheConfigObj.ExecuteCommands(W.Pw, lstSQL.ToArray())).Length > 0) return sErr;
+            if ((sErr = W.TheConfigObj.ExecuteCommands(W.Pw, lstSQL.Select(kv => kv.Key).ToArray(), lstSQL.Select(kv => kv.Value).ToArray())).Length > 0) return sErr;
             if ((sErr = W.TheConfigObj.SetConfigDBChangeTimeStamp()).Length > 0) return sErr;
             if ((sErr = W.CompleteFormUpdate()).Length > 0) return sErr;
             sCloneName = sName;
@@ -208,10 +208,10 @@ namespace AlbeDex.Tests
             Assert.Contains("Copy (2) of clone-src", lstForm);
         }
 
-        /// <summary>pagChild's palette writes, call for call: a table's SQL run with its time stamp.</summary>
-        private void RunDisplaySQL(string sTable, string sSQL)
+        /// <summary>pagChild's palette writes, call for call: a table's SQL and values run with its time stamp.</summary>
+        private void RunDisplaySQL(Tuple<string, string, object[]> xSQL)
         {
-            Assert.Equal("", AOLGUILogic.ExecuteDisplaySQL(W.TheConfigObj, W.Pw, new[] { new KeyValuePair<string, string>(sTable, sSQL) }));
+            Assert.Equal("", AOLGUILogic.ExecuteDisplaySQL(W.TheConfigObj, W.Pw, new[] { xSQL }));
         }
 
         [Fact]
@@ -219,12 +219,12 @@ namespace AlbeDex.Tests
         {
             int iFID, iTID = m_x.AddTag("PALETTE-T");
             Assert.Equal("", W.AddAForm(W.Pw, "PALETTE-G", out iFID));
-            string sSQL;
+            Tuple<string, string, object[]> xSQL;
             // Label and Tag tools at the click points
-            Assert.Equal("", AOLGUILogic.BuildInsertDisplayItemSQL("LabelDisplay", AOLGUILogic.NewDisplayItem("Label", iFID, 12, 34, ""), out sSQL));
-            RunDisplaySQL("LabelDisplay", sSQL);
-            Assert.Equal("", AOLGUILogic.BuildInsertDisplayItemSQL("TagDisplay", AOLGUILogic.NewDisplayItem("Tag", iFID, 5, 6, iTID.ToString()), out sSQL));
-            RunDisplaySQL("TagDisplay", sSQL);
+            Assert.Equal("", AOLGUILogic.BuildInsertDisplayItemSQL("LabelDisplay", AOLGUILogic.NewDisplayItem("Label", iFID, 12, 34, ""), out xSQL));
+            RunDisplaySQL(xSQL);
+            Assert.Equal("", AOLGUILogic.BuildInsertDisplayItemSQL("TagDisplay", AOLGUILogic.NewDisplayItem("Tag", iFID, 5, 6, iTID.ToString()), out xSQL));
+            RunDisplaySQL(xSQL);
             Assert.Equal(iTID + ":5:6", m_x.Scalar("SELECT TID || ':' || [Left] || ':' || [Top] FROM TagDisplay WHERE FID=" + iFID));
             DataTable dt = m_x.Query("SELECT * FROM LabelDisplay WHERE FID=" + iFID);
             Assert.Equal("Label|12|34", dt.Rows[0]["Caption"] + "|" + dt.Rows[0]["Left"] + "|" + dt.Rows[0]["Top"]);
@@ -235,8 +235,8 @@ namespace AlbeDex.Tests
             m_x.Exec("INSERT INTO LabelCondDisp (LabelID, Caption) VALUES (" + iLabel + ", 'hot')");
             Dictionary<string, object> dicClip = AOLGUILogic.GetRowValues(m_x.Query("SELECT * FROM LabelDisplay WHERE LabelID=" + iLabel).Rows[0]);
             dicClip["Left"] = 50;
-            Assert.Equal("", AOLGUILogic.BuildInsertDisplayItemSQL("LabelDisplay", dicClip, out sSQL));
-            RunDisplaySQL("LabelDisplay", sSQL);
+            Assert.Equal("", AOLGUILogic.BuildInsertDisplayItemSQL("LabelDisplay", dicClip, out xSQL));
+            RunDisplaySQL(xSQL);
             Assert.Equal("", AOLGUILogic.ExecuteDisplaySQL(W.TheConfigObj, W.Pw, AOLGUILogic.BuildDeleteDisplayItemSQL("LabelDisplay", iFID, iLabel)));
             dt = m_x.Query("SELECT * FROM LabelDisplay WHERE FID=" + iFID);
             Assert.Single(dt.Rows);
@@ -266,9 +266,10 @@ namespace AlbeDex.Tests
                 dicTIDCode[Convert.ToInt32(dr["TID"])] = AOLGUILogic.GetValidatedCode(sReadErr, iRet, iQual);
             }
             if (dicTIDCode.Count == 0) return dicTIDCode;
-            string[] arrSQL = AOLGUILogic.BuildValidatedUpdateSQL(dicTIDCode, 500).ToArray();
+            List<KeyValuePair<string, object[]>> lstSQL = AOLGUILogic.BuildValidatedUpdateSQL(dicTIDCode, 500);
+            string[] arrSQL = lstSQL.Select(kv => kv.Key).ToArray();
             short[] arrIndex = new short[] { AOLSystemHelper.GetCfgTimeStampIndex("Tags_Validated") };
-            Assert.Equal("", W.TheConfigObj.ExecuteCmdsWithTS(W.Pw, ref arrSQL, ref arrIndex));
+            Assert.Equal("", W.TheConfigObj.ExecuteCmdsWithTS(W.Pw, ref arrSQL, lstSQL.Select(kv => kv.Value).ToArray(), ref arrIndex));
             Assert.Equal("", W.TheConfigObj.SetConfigDBChangeTimeStamp());
             Assert.Equal("", W.CompleteTagUpdate());
             return dicTIDCode;
@@ -417,8 +418,8 @@ namespace AlbeDex.Tests
 
                 // the server's side: the server becomes the latest of the recent servers, once
                 foreach (string sServer in new[] { ServerFixture.Server, "OTHER-SRV", ServerFixture.Server })
-                    foreach (string sSQL in AOLGUILogic.BuildRecentServerSQL(sServer))
-                        Assert.Equal("", m_x.DCom.ExecuteNonQueryForAOLSettingsDB(sSQL));
+                    foreach (KeyValuePair<string, object[]> kv in AOLGUILogic.BuildRecentServerSQL(sServer))
+                        Assert.Equal("", m_x.DCom.ExecuteNonQueryForAOLSettingsDB(kv.Key, kv.Value));
                 DataTable dt;
                 Assert.Equal("", m_x.DCom.GetAOLSettingsRS("SELECT Name FROM RecentComputerNames ORDER BY ID", out dt));
                 Assert.Equal(new[] { "OTHER-SRV", ServerFixture.Server }, dt.Rows.Cast<DataRow>().Select(r => (string)r[0]).Where(s => s == "OTHER-SRV" || s == ServerFixture.Server).ToArray());
@@ -427,6 +428,20 @@ namespace AlbeDex.Tests
             {
                 AOLRecentProjects.FilePathName = sSaved;
             }
+        }
+
+        [Fact]
+        public void RecentServerNameWithAQuoteAndAPercentPassesAsAParameter()
+        {
+            // AOLGUIUtils.UpdateRecentProjects' server SQL: the name reaches the settings database as @p0, unescaped
+            string[] arrName = { "it's 100%", "it's 100 percent", "its 1000" };
+            foreach (string sServer in arrName.Concat(new[] { arrName[0] }))
+                foreach (KeyValuePair<string, object[]> kv in AOLGUILogic.BuildRecentServerSQL(sServer))
+                    Assert.Equal("", m_x.DCom.ExecuteNonQueryForAOLSettingsDB(kv.Key, kv.Value));
+            DataTable dt;
+            Assert.Equal("", m_x.DCom.GetAOLSettingsRS("SELECT Name FROM RecentComputerNames ORDER BY ID", out dt));
+            // read back unchanged, once and as the latest: its DELETE (Name = @p0) took only itself, not the look-alikes
+            Assert.Equal(new[] { "it's 100 percent", "its 1000", "it's 100%" }, dt.Rows.Cast<DataRow>().Select(r => (string)r[0]).Where(arrName.Contains).ToArray());
         }
 
         [Fact]
