@@ -92,42 +92,15 @@ namespace BelneLia.AlbeDex.AOLControls
         /// </summary>
         public static string CloneAForm(string sFormName, out string sCloneName)
         {
-            string sErr = "";
             sCloneName = "";
-            try
+            if (!theWinAppContent.ProjectCanBeEdited)
             {
-                if (!theWinAppContent.ProjectCanBeEdited)
-                {
-                    CannotEdit();
-                    goto Done;
-                }
-                List<string> lstForm;
-                if ((sErr = theWinAppContent.GetFormList(out lstForm)).Length > 0) goto Done;
-                int iOldFID, iNewFID;
-                if ((sErr = theWinAppContent.GetFIDByName(sFormName, out iOldFID)).Length > 0) goto Done;
-                if (iOldFID == 0)
-                {
-                    sErr = AOLLocalization.Properties.Resources.FailedToRetrieveFormIDForGivenFormName;
-                    goto Done;
-                }
-                string sName = AOLGUILogic.GetCopyName(sFormName, lstForm);
-                if ((sErr = theWinAppContent.AddAForm(theWinAppContent.Pw, sName, out iNewFID)).Length > 0) goto Done;
-                List<KeyValuePair<string, object[]>> lstSQL;
-                if ((sErr = AOLGUILogic.BuildCloneFormSQL(iOldFID, iNewFID, out lstSQL)).Length > 0) goto Done;
-                if ((sErr = theWinAppContent.TheConfigObj.ExecuteCommands(theWinAppContent.Pw, lstSQL.ConvertAll(kv => kv.Key).ToArray(), lstSQL.ConvertAll(kv => kv.Value).ToArray())).Length > 0) goto Done;
-                if ((sErr = theWinAppContent.TheConfigObj.SetConfigDBChangeTimeStamp()).Length > 0) goto Done;
-                if ((sErr = theWinAppContent.CompleteFormUpdate()).Length > 0) goto Done;
-                sCloneName = sName;
-                // the ribbon's graphic lists take the clone in (ObjectChangeEvent "ChangeGraphics")
-                if (m_EventAggregator != null) GraphicsChange(m_EventAggregator);
+                CannotEdit();
+                return "";
             }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-        Done:
-            if (sErr.Length > 0)
-                sErr += "\r\nRoutine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." + MethodBase.GetCurrentMethod().ToString();
+            string sErr = AOLGUILogic.CloneAForm(theWinAppContent, sFormName, out sCloneName);
+            // the ribbon's graphic lists take the clone in (ObjectChangeEvent "ChangeGraphics")
+            if (sErr.Length == 0 && m_EventAggregator != null) GraphicsChange(m_EventAggregator);
             return sErr;
         }
 

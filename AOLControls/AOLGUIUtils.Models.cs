@@ -23,6 +23,19 @@ namespace BelneLia.AlbeDex.AOLControls
         private const string ModelFileFilter = "Model files (*.bkp;*.apw;*.apwz;*.hsc;*.acmf;*.auf;*.dynf)|*.bkp;*.apw;*.apwz;*.hsc;*.acmf;*.auf;*.dynf|All files (*.*)|*.*";
         #endregion
 
+        #region Model lists
+        /// <summary>Lists the project's models in xCombo (of a dialog) and selects the first.</summary>
+        public static string FillModelNames(System.Windows.Controls.ComboBox xCombo)
+        {
+            List<string> lstModelName;
+            string sErr = theWinAppContent.GetModelNameList(out lstModelName);
+            if (sErr.Length > 0) return sErr;
+            if (lstModelName != null) xCombo.ItemsSource = lstModelName;
+            if (xCombo.Items.Count > 0) xCombo.SelectedIndex = 0;
+            return "";
+        }
+        #endregion
+
         #region Adding and deleting
         /// <summary>
         /// Asks for a model file and adds it to the project (its folder as the offline path, the

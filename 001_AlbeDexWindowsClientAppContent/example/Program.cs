@@ -1,7 +1,7 @@
 // The library's one short example: connects a WinAppContent to a project on a project server, adds a tag,
 // commits its description and prints the tags read back from the server.
 //   mono AlbeDexExample.exe <server> <project> <password> <tag name> [<description>]
-// The server's port comes from the app setting AOLServerPort or the environment variable AOLSERVER_PORT (default 8087).
+// The server's port comes from the app setting AOLServerPort, else the environment variable AOLSERVER_PORT (default 8087).
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -76,7 +76,7 @@ namespace AlbeDex
             {
                 sErrMsg = sErrMsg + "\r\n" + "Routine=" + MethodBase.GetCurrentMethod().ReflectedType.Name + "." +
                     MethodBase.GetCurrentMethod().ToString();
-                // System.Windows.Application.Current.MainWindow is used as the owner here, while most commands
+                // Application.Current.MainWindow is used as the owner here, while most commands
                 // use Window.GetWindow(this); both give the shell window when this window is the
                 // main window.
                 AOLMessage.Show(System.Windows.Application.Current.MainWindow, sErrMsg);

@@ -688,7 +688,7 @@ namespace AlbeDex
             try
             {
                 // Unlike most commands in this window, this one has no design-mode guard, and its
-                // errors are shown over System.Windows.Application.Current.MainWindow rather than the window that
+                // errors are shown over Application.Current.MainWindow rather than the window that
                 // owns this control.
                 ansExecuteCommandRoutine_ = AOLwnNamedPanes.ShowStartPage(this.EventAggregator);
             }

@@ -29,7 +29,6 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             string sErr = "";
-            List<string> lstModelName;
             try
             {
                 List<KeyValuePair<DBReportValues, string>> lstReport = new List<KeyValuePair<DBReportValues, string>>();
@@ -47,10 +46,7 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
                     sErr = AOLConstants.Message_MustConnectToAProjectFirst;
                     goto CleanUp;
                 }
-                sErr = AOLGUIUtils.theWinAppContent.GetModelNameList(out lstModelName);
-                if (sErr.Length > 0) goto CleanUp;
-                if (lstModelName != null) cboModel.ItemsSource = lstModelName;
-                if (cboModel.Items.Count > 0) cboModel.SelectedIndex = 0;
+                sErr = AOLGUIUtils.FillModelNames(cboModel);
             }
             catch (Exception ex)
             {

@@ -27,20 +27,15 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             string sErr = "";
-            List<string> lstModelName;
             try
             {
                 tabExport.SelectedIndex = (int)InitialActiveTab;
-                sErr = AOLGUIUtils.theWinAppContent.GetModelNameList(out lstModelName);
-                if (sErr.Length > 0) goto CleanUp;
-                if (lstModelName != null) cboModel.ItemsSource = lstModelName;
-                if (cboModel.Items.Count > 0) cboModel.SelectedIndex = 0;
+                sErr = AOLGUIUtils.FillModelNames(cboModel);
             }
             catch (Exception ex)
             {
                 sErr = ex.Message + "\r\n" + ex.StackTrace;
             }
-        CleanUp:
             ShowError(sErr, MethodBase.GetCurrentMethod());
         }
 

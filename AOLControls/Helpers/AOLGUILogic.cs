@@ -24,8 +24,6 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
         public const short TagValidatedOK = 1;
         /// <summary>Tags.Validated: the read through the tag's CIM-IO device failed.</summary>
         public const short TagValidatedFailed = 0;
-        /// <summary>Tags.Validated: the tag has no CIM-IO device (nothing to validate).</summary>
-        public const short TagValidatedNoDevice = 2;
         /// <summary>Tags.Validated: the tag has a CIM-IO device and waits for validation.</summary>
         public const short TagValidatedPending = 3;
 

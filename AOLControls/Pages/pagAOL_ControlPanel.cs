@@ -27,7 +27,6 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
         public const int PageID = 4;
         private const int HelpContextID = 4000;
         public const int TabStatus = 0;
-        public const int TabMessages = 1;
         public const int TabRunTimeGUI = 2;
         public const int TabTagValues = 3;
 

@@ -100,11 +100,9 @@ namespace Infragistics.Windows.Ribbon.Events
     {
         public RibbonTabItemSelectedEventArgs(RibbonTabItem oldSelectedRibbonTabItem, RibbonTabItem newSelectedRibbonTabItem)
         {
-            OldSelectedRibbonTabItem = oldSelectedRibbonTabItem;
             NewSelectedRibbonTabItem = newSelectedRibbonTabItem;
         }
 
-        public RibbonTabItem OldSelectedRibbonTabItem { get; private set; }
         public RibbonTabItem NewSelectedRibbonTabItem { get; private set; }
     }
 }
@@ -474,11 +472,6 @@ namespace Infragistics.Windows.Ribbon
             set { m_Button.Content = value; }
         }
 
-        public bool IsOpen
-        {
-            get { return m_Popup.IsOpen; }
-            set { m_Popup.IsOpen = value; }
-        }
 
         public event RoutedEventHandler Opened
         {

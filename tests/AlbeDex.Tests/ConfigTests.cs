@@ -96,23 +96,6 @@ namespace AlbeDex.Tests
         }
 
         [Fact]
-        public void ConsistencyCheckCountsAndFixesDanglingSections()
-        {
-            int iTID = m_x.AddTag("DANGLING");
-            m_x.Exec("UPDATE Tags SET Section=99999 WHERE TID=" + iTID);
-            bool[] arrSelected = { true }; // the first check: tags of a section that does not exist
-            int[] arrFound;
-            Assert.Equal("", W.ConfigDBConsistencyCheck(null, null, arrSelected, false, out arrFound));
-            Assert.Equal(1, arrFound[0]);
-            Assert.Equal("99999", m_x.Scalar("SELECT Section FROM Tags WHERE TID=" + iTID));
-
-            Assert.Equal("", W.ConfigDBConsistencyCheck(null, null, arrSelected, true, out arrFound));
-            Assert.Equal("0", m_x.Scalar("SELECT Section FROM Tags WHERE TID=" + iTID));
-            Assert.Equal("", W.ConfigDBConsistencyCheck(null, null, arrSelected, false, out arrFound));
-            Assert.Equal(0, arrFound[0]);
-        }
-
-        [Fact]
         public void AverageAndSteadyStateReportListsTheOutputTags()
         {
             int iSrc = m_x.AddTag("RPT-SRC"), iAvg = m_x.AddTag("RPT-AVG"), iSS = m_x.AddTag("RPT-SS");

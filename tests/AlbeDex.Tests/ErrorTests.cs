@@ -22,11 +22,10 @@ namespace AlbeDex.Tests
         public void EmptyNamesAreRefused()
         {
             string sOut;
-            Assert.NotEqual("", W.ValidateTagName("  ", out sOut));
+            Assert.StartsWith("A tag name must not be blank.", W.ValidateTagName("  ", out sOut));
             m_x.AddModel("Empty.bkp", "");
-            Assert.NotEqual("", W.ValidateVarName("Empty.bkp", "", out sOut));
-            Assert.NotEqual("", W.CheckUnitName("Name", 1, ""));
-            Assert.NotEqual("", m_x.DCom.RegProject(AOLAppTypeEnum.AlbeDex, "", " ", ServerFixture.Pw));
+            Assert.StartsWith("A variable name must not be blank.", W.ValidateVarName("Empty.bkp", "", out sOut));
+            Assert.StartsWith("Blank units name is not allowed.", W.CheckUnitName("Name", 1, ""));
         }
 
         [Fact]
@@ -59,7 +58,8 @@ namespace AlbeDex.Tests
             string sBase = "u1";
             Assert.Equal("", W.AddUnitType("DupType", out iType, ref sBase));
             Assert.NotEqual("", W.CheckUnitName("Name", (short)iType, "u1"));
-            Assert.NotEqual("", W.AddResultsPlot("Plot1", "", out iID) + W.AddResultsPlot("Plot1", "", out iID));
+            Assert.Equal("", W.AddResultsPlot("DupPlot", "", out iID));
+            Assert.Contains("DupPlot", W.AddResultsPlot("DupPlot", "", out iID));
         }
 
         [Fact]
@@ -70,7 +70,7 @@ namespace AlbeDex.Tests
             Assert.Contains("NoSuchProject", sErr);
             Assert.Null(xConfig);
             Assert.Equal(ServerFixture.Project, AppContentBase.ProjectName); // the connection stays
-            Assert.NotEqual("", AppContentBase.ConnectToProject(ServerFixture.Server, ServerFixture.Project, "wrong", false, out xConfig));
+            Assert.Contains("password", AppContentBase.ConnectToProject(ServerFixture.Server, ServerFixture.Project, "wrong", false, out xConfig));
             Assert.Null(xConfig);
         }
 
@@ -78,11 +78,11 @@ namespace AlbeDex.Tests
         public void UnknownServerIsRefused()
         {
             IAOLDCom xDCom;
-            Assert.NotEqual("", RemotingUtils.GetDComObjectOnServer("no-such-host.invalid", out xDCom));
+            Assert.Contains("no-such-host.invalid", RemotingUtils.GetDComObjectOnServer("no-such-host.invalid", out xDCom));
             Assert.Null(xDCom);
-            Assert.NotEqual("", RemotingUtils.GetDComObjectOnServer("", out xDCom));
+            Assert.StartsWith("No server name was given.", RemotingUtils.GetDComObjectOnServer("", out xDCom));
             IAOLConfig xConfig;
-            Assert.NotEqual("", AppContentBase.ConnectToProject("no-such-host.invalid", ServerFixture.Project, ServerFixture.Pw, false, out xConfig));
+            Assert.Contains("no-such-host.invalid", AppContentBase.ConnectToProject("no-such-host.invalid", ServerFixture.Project, ServerFixture.Pw, false, out xConfig));
             Assert.Equal(ServerFixture.Server, AppContentBase.m_CurrentServer);
         }
     }

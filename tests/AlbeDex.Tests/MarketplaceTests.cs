@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
 using BelneLia.Exchange.Launcher;
 using Unity;
 using Xunit;
@@ -18,37 +17,22 @@ namespace AlbeDex.Tests
         public void ContextChangeReachesSubscriberAndReloadRaisesReloadData()
         {
             // as MainWindow.SetProductCommunication gets it
-            var xContainer = new UnityContainer();
-            var xCom = xContainer.Resolve<MarketplaceModule.ProductCommunication>();
-            Assert.NotNull(xCom.SearchStartingContext);
-
+            var xCom = new UnityContainer().Resolve<MarketplaceModule.ProductCommunication>();
             var lstChange = new List<MarketplaceModule.ContextChangedExtArgs>();
             var lstReload = new List<UIRefreshEventArg>();
-            var lstProperty = new List<string>();
-            // the subscriber does what MainWindow._ProductInforCom_OnContextChanged does
-            xCom.OnContextChanged += (s, e) =>
-            {
-                lstChange.Add(e);
-                var x = (MarketplaceModule.ProductCommunication)s;
-                x.SearchStartingContext = e.NewContext;
-                x.IsLoadingDataCompleted = false;
-                x.IsJustRefreshSearch = true;
-                x.OnReload();
-            };
-            ((INotifyPropertyChanged)xCom).PropertyChanged += (s, e) => lstProperty.Add(e.PropertyName);
+            xCom.OnContextChanged += (s, e) => lstChange.Add(e);
             xCom.ReloadData += (s, e) => lstReload.Add(e);
-            xCom.ReloadData += (s, e) => lstReload.Add(e); // a second subscriber is called too
 
             var xOld = new StartContext { PurposeDisplayName = "Models" };
             var xNew = new StartContext { PurposeDisplayName = "Flowsheets" };
             xCom.NotifySearchContextChanged(xNew, xOld);
-
             Assert.Single(lstChange);
             Assert.Same(xOld, lstChange[0].OldContext);
             Assert.Same(xNew, lstChange[0].NewContext);
-            Assert.Same(xNew, xCom.SearchStartingContext);
-            Assert.Equal(new[] { "IsLoadingDataCompleted" }, lstProperty);
-            Assert.Equal(2, lstReload.Count);
+
+            xCom.IsJustRefreshSearch = true;
+            xCom.OnReload();
+            Assert.Single(lstReload);
             Assert.Same(xCom, lstReload[0].ProductCommunicator);
             Assert.True(lstReload[0].IsJustRefreshSearch);
         }

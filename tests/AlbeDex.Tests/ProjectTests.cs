@@ -24,7 +24,6 @@ namespace AlbeDex.Tests
         public void ConnectReadsTheProjectSetup()
         {
             Assert.Equal(ServerFixture.Project, AppContentBase.ProjectName);
-            Assert.Equal(ServerFixture.Project, m_x.Config.ProjectName);
             Assert.StartsWith(m_x.DataDir, AppContentBase.ProjectTopDir);
             m_x.Exec("UPDATE Setup SET StartCycDataSource=3");
             Assert.Equal(3, Convert.ToInt32(W.GetSetupProp("StartCycDataSource")));

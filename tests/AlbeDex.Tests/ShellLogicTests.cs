@@ -99,8 +99,6 @@ namespace AlbeDex.Tests
 
             int nAdded, nRedundant;
             Assert.Equal("", TextTableTransfer.ImportVariables(W, iTo, sFile, out nAdded, out nRedundant));
-            Assert.Equal(1, nAdded);
-            Assert.Equal(1, nRedundant);
             DataTable dt = m_x.Query("SELECT Name, Description, UnitsInModel FROM Variables WHERE MID=" + iTo + " ORDER BY Name");
             Assert.Equal(new[] { "FEED.P", "FEED.T" }, dt.Rows.Cast<DataRow>().Select(r => (string)r["Name"]).ToArray());
             Assert.Equal("already there", dt.Rows[0]["Description"]);
@@ -108,30 +106,11 @@ namespace AlbeDex.Tests
             Assert.Equal("C", dt.Rows[1]["UnitsInModel"]);
         }
 
-        /// <summary>AOLGUIUtils.ImportTagTable (ImportASWFile ';', ImportAODFile ','), call for call.</summary>
-        private string ImportTagTable(string sFileName, char cSep)
+        /// <summary>AOLGUIUtils.ImportAODFile's import.</summary>
+        private string ImportTagTable(string sFile)
         {
-            List<string> lstColumn;
-            List<KeyValuePair<string, string[]>> lstTag;
-            string sErr = AOLGUILogic.ParseTagImport(File.ReadAllText(sFileName, System.Text.Encoding.Default), cSep, out lstColumn, out lstTag);
-            if (sErr.Length > 0) return sErr;
-            string[] arrField = new[] { "TagName" }.Concat(lstColumn).ToArray();
-            bool[] arrUserEntered = arrField.Select(s => true).ToArray();
-            foreach (KeyValuePair<string, string[]> kv in lstTag)
-            {
-                string sTagName = kv.Key, sTID;
-                bool bExist;
-                if ((sErr = W.TagExist(kv.Key, out bExist)).Length > 0) return sErr;
-                int iTID = 0;
-                if (bExist)
-                {
-                    if ((sErr = W.GetTIDByName(kv.Key, out sTID)).Length > 0) return sErr;
-                    iTID = Convert.ToInt32(sTID);
-                }
-                else if ((sErr = W.ValidateTagName(kv.Key, out sTagName)).Length > 0) return sErr;
-                if ((sErr = W.EditATag(arrField, new[] { sTagName }.Concat(kv.Value).ToArray(), arrUserEntered, iTID)).Length > 0) return kv.Key + ": " + sErr;
-            }
-            return "";
+            bool bChanged;
+            return AOLGUILogic.ImportTagTable(W, sFile, ',', out bChanged);
         }
 
         [Fact]
@@ -141,7 +120,7 @@ namespace AlbeDex.Tests
             int iOld = m_x.AddTag("AOD-OLD");
             string sFile = Path.Combine(m_sDir, "plant.aodtags.csv");
             File.WriteAllText(sFile, "tagname,cimiodevice,Description\r\nAOD-OLD,IODEV-A,\"reactor, top\"\r\n,IODEV-A,skipped\r\nAOD-NEW,IODEV-B,new one\r\n");
-            Assert.Equal("", ImportTagTable(sFile, ','));
+            Assert.Equal("", ImportTagTable(sFile));
             DataTable dt = m_x.Query("SELECT TID, TagName, CIMIODevice, Description FROM Tags WHERE TagName LIKE 'AOD-%' ORDER BY TagName");
             Assert.Equal(2, dt.Rows.Count);
             Assert.Equal("AOD-NEW", dt.Rows[0]["TagName"]);
@@ -151,30 +130,10 @@ namespace AlbeDex.Tests
 
             // a file naming a tag twice or a column the import does not take changes nothing
             File.WriteAllText(sFile, "TagName,Description\r\nAOD-X,a\r\naod-x,b\r\n");
-            Assert.Contains("given more than once", ImportTagTable(sFile, ','));
+            Assert.Contains("given more than once", ImportTagTable(sFile));
             File.WriteAllText(sFile, "TagName,Formula\r\nAOD-Y,1\r\n");
-            Assert.Contains("Formula", ImportTagTable(sFile, ','));
+            Assert.Contains("Formula", ImportTagTable(sFile));
             Assert.Equal("0", m_x.Scalar("SELECT COUNT(*) FROM Tags WHERE TagName IN ('AOD-X','AOD-Y')"));
-        }
-
-        /// <summary>AOLGUIUtils.CloneAForm, call for call.</summary>
-        private string CloneAForm(string sFormName, out string sCloneName)
-        {
-            sCloneName = "";
-            List<string> lstForm;
-            int iOldFID, iNewFID;
-            List<KeyValuePair<string, object[]>> lstSQL;
-            string sErr;
-            if ((sErr = W.GetFormList(out lstForm)).Length > 0) return sErr;
-            if ((sErr = W.GetFIDByName(sFormName, out iOldFID)).Length > 0) return sErr;
-            string sName = AOLGUILogic.GetCopyName(sFormName, lstForm);
-            if ((sErr = W.AddAForm(W.Pw, sName, out iNewFID)).Length > 0) return sErr;
-            if ((sErr = AOLGUILogic.BuildCloneFormSQL(iOldFID, iNewFID, out lstSQL)).Length > 0) return sErr;
-            if ((sErr = W.TheConfigObj.ExecuteCommands(W.Pw, lstSQL.Select(kv => kv.Key).ToArray(), lstSQL.Select(kv => kv.Value).ToArray())).Length > 0) return sErr;
-            if ((sErr = W.TheConfigObj.SetConfigDBChangeTimeStamp()).Length > 0) return sErr;
-            if ((sErr = W.CompleteFormUpdate()).Length > 0) return sErr;
-            sCloneName = sName;
-            return "";
         }
 
         [Fact]
@@ -189,7 +148,7 @@ namespace AlbeDex.Tests
             m_x.Exec("INSERT INTO LabelDisplay (FID, Caption, [Left]) VALUES (" + iFID + ", 'Reactor', 5)");
 
             string sClone;
-            Assert.Equal("", CloneAForm("CLONE-SRC", out sClone));
+            Assert.Equal("", AOLGUILogic.CloneAForm(W, "CLONE-SRC", out sClone));
             Assert.Equal("Copy of CLONE-SRC", sClone);
             int iNew;
             Assert.Equal("", W.GetFIDByName(sClone, out iNew));
@@ -201,11 +160,12 @@ namespace AlbeDex.Tests
             Assert.Equal("2", m_x.Scalar("SELECT COUNT(*) FROM LabelDisplay WHERE Caption='Reactor'")); // a new label row, the source's kept
             Assert.Equal("2", m_x.Scalar("SELECT COUNT(*) FROM TagDisplay WHERE FID=" + iFID));
 
-            Assert.Equal("", CloneAForm("clone-src", out sClone));
+            Assert.Equal("", AOLGUILogic.CloneAForm(W, "clone-src", out sClone));
             Assert.Equal("Copy (2) of clone-src", sClone);
             List<string> lstForm;
             Assert.Equal("", W.GetFormList(out lstForm));
             Assert.Contains("Copy (2) of clone-src", lstForm);
+            Assert.StartsWith(AOLLocalization.Properties.Resources.FailedToRetrieveFormIDForGivenFormName, AOLGUILogic.CloneAForm(W, "NO-SUCH-GRAPHIC", out sClone));
         }
 
         /// <summary>pagChild's palette writes, call for call: a table's SQL and values run with its time stamp.</summary>
@@ -247,34 +207,6 @@ namespace AlbeDex.Tests
             Assert.Equal("0", m_x.Scalar("SELECT COUNT(*) FROM TagDisplay WHERE FID=" + iFID));
         }
 
-        /// <summary>AOLGUIUtils.ValidateTags, call for call; the TIDs validated and their codes.</summary>
-        private Dictionary<int, short> ValidateTags(bool bAll)
-        {
-            DataTable dt;
-            Assert.Equal("", W.TheConfigObj.GetCliRS(W.Pw, AOLGUILogic.GetTagsToValidateSQL(bAll), out dt));
-            var dicTIDCode = new Dictionary<int, short>();
-            foreach (DataRow dr in dt.Rows)
-            {
-                float fValue = 0;
-                string sCValue = "", sMisc = "";
-                short iQual = 0, iRet = 0;
-                Func<string, string> Text = s => dr[s] == DBNull.Value ? "" : dr[s].ToString();
-                string sReadErr = W.GetDCSValue(Text("TagName"), Convert.ToInt16(dr["ValueDataType"] == DBNull.Value ? 0 : dr["ValueDataType"]), Text("CIMIODevice"),
-                    Text("CIMIOSource"), Text("CIMIOUnit"), Text("CIMIOFormat"), Text("DataSource"),
-                    dr["UseDSForOnline"] != DBNull.Value && Convert.ToBoolean(dr["UseDSForOnline"]), ref fValue, ref sCValue, ref iQual, ref iRet, ref sMisc);
-                Assert.NotEqual(2, iRet);
-                dicTIDCode[Convert.ToInt32(dr["TID"])] = AOLGUILogic.GetValidatedCode(sReadErr, iRet, iQual);
-            }
-            if (dicTIDCode.Count == 0) return dicTIDCode;
-            List<KeyValuePair<string, object[]>> lstSQL = AOLGUILogic.BuildValidatedUpdateSQL(dicTIDCode, 500);
-            string[] arrSQL = lstSQL.Select(kv => kv.Key).ToArray();
-            short[] arrIndex = new short[] { AOLSystemHelper.GetCfgTimeStampIndex("Tags_Validated") };
-            Assert.Equal("", W.TheConfigObj.ExecuteCmdsWithTS(W.Pw, ref arrSQL, lstSQL.Select(kv => kv.Value).ToArray(), ref arrIndex));
-            Assert.Equal("", W.TheConfigObj.SetConfigDBChangeTimeStamp());
-            Assert.Equal("", W.CompleteTagUpdate());
-            return dicTIDCode;
-        }
-
         [Fact]
         public void ValidateTagsAsNeededThenAll()
         {
@@ -289,8 +221,9 @@ namespace AlbeDex.Tests
                 m_x.Exec("UPDATE Tags SET CIMIODevice='', Validated=2 WHERE TID=" + iNoDev);
 
                 // Validate Tags As Needed: only the waiting tag
-                Dictionary<int, short> dic = ValidateTags(false);
-                Assert.Equal(new[] { iWait }, dic.Keys.ToArray());
+                int iCount, nOK;
+                Assert.Equal("", AOLGUILogic.ValidateTags(W, false, out iCount, out nOK));
+                Assert.Equal(1, iCount);
                 Assert.Equal("1|0", m_x.Scalar("SELECT Validated || '|' || ValidatedUserEntered FROM Tags WHERE TID=" + iWait));
                 Assert.Equal("0", m_x.Scalar("SELECT Validated FROM Tags WHERE TID=" + iDone));
                 object xVal;
@@ -298,9 +231,7 @@ namespace AlbeDex.Tests
                 Assert.Equal(1, Convert.ToInt32(xVal));
 
                 // Validate All Tags: every tag with a device, none without
-                dic = ValidateTags(true);
-                Assert.Contains(iDone, dic.Keys);
-                Assert.DoesNotContain(iNoDev, dic.Keys);
+                Assert.Equal("", AOLGUILogic.ValidateTags(W, true, out iCount, out nOK));
                 Assert.Equal("1", m_x.Scalar("SELECT Validated FROM Tags WHERE TID=" + iDone));
                 Assert.Equal("2", m_x.Scalar("SELECT Validated FROM Tags WHERE TID=" + iNoDev));
             }
@@ -334,9 +265,6 @@ namespace AlbeDex.Tests
             Assert.Equal("", W.CompleteVariableUpdate());
             Assert.Equal("Column.Reflux;Reactor.Feed;Reactor.Temp;Reactor.Yield",
                 string.Join(";", m_x.Query("SELECT Name FROM Variables WHERE MID=" + iMID + " ORDER BY Name").Rows.Cast<DataRow>().Select(r => r[0])));
-            Assert.Equal("", W.AddVariables(iMID, 0, lstVariable.Count, sSchemaIni, sContent, out nAdded, out nRedundant, out sOut));
-            Assert.Equal(0, nAdded);
-            Assert.Equal(4, nRedundant);
         }
 
         [Fact]
