@@ -199,7 +199,7 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
                     foreach (AOLFieldInfo xFld in xInfo.dicAOLFieldInfo.Values)
                     {
                         string sFld = xFld.AttributeName;
-                        if (IsIdentity(sTable, sFld)) continue;
+                        if (AOLSystemHelper.IsIdentity(sTable, sFld)) continue;
                         lstCol.Add("[" + sFld + "]");
                         lstVal.Add(string.Equals(sFld, "FID", StringComparison.OrdinalIgnoreCase) ? "@p1" : "[" + sFld + "]");
                     }
@@ -213,22 +213,6 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
             }
         Done:
             return Routine(sErr, MethodBase.GetCurrentMethod());
-        }
-
-        /// <summary>The auto-numbered key column of a form display table (none for TagDisplay).</summary>
-        private static bool IsIdentity(string sTable, string sField)
-        {
-            switch (sTable.ToUpper())
-            {
-                case "LABELDISPLAY": return sField.Equals("LabelID", StringComparison.OrdinalIgnoreCase);
-                case "IMAGEDISPLAY": return sField.Equals("ImageID", StringComparison.OrdinalIgnoreCase);
-                case "BUTTONDISPLAY": return sField.Equals("ButtonID", StringComparison.OrdinalIgnoreCase);
-                case "GRIDDISPLAY": return sField.Equals("GridID", StringComparison.OrdinalIgnoreCase);
-                case "TAGLABELCONDDISP":
-                case "TAGUNITSCONDDISP":
-                case "TAGVALUECONDDISP": return sField.Equals("CondID", StringComparison.OrdinalIgnoreCase);
-            }
-            return false;
         }
 
         /// <summary>The tags to validate: those waiting for it (Validated = 3), or with bAll every tag with a CIM-IO device.</summary>
@@ -373,7 +357,7 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
                 foreach (AOLFieldInfo xFld in xInfo.dicAOLFieldInfo.Values)
                 {
                     object x;
-                    if (IsIdentity(sTable, xFld.AttributeName) || !dicValue.TryGetValue(xFld.AttributeName, out x)) continue;
+                    if (AOLSystemHelper.IsIdentity(sTable, xFld.AttributeName) || !dicValue.TryGetValue(xFld.AttributeName, out x)) continue;
                     lstCol.Add("[" + xFld.AttributeName + "]");
                     lstParam.Add("@p" + lstValue.Count.ToString(CultureInfo.InvariantCulture));
                     lstValue.Add(ParamValue(x, xFld.DataTypeID));

@@ -29,6 +29,7 @@ namespace AOLUtils
             public string Name;
             public short DataType;
             public object DefaultValue;
+            public bool Identity;
         }
 
         // "TABLE.FIELD" (upper case) -> field data
@@ -80,6 +81,7 @@ namespace AOLUtils
                         xField.Name = sField;
                         xField.DataType = nType;
                         xField.DefaultValue = xDefault == null ? null : DefaultToValue(nType, xDefault.Value);
+                        xField.Identity = xFieldNode.Attributes["identity"] != null && xFieldNode.Attributes["identity"].Value == "true";
 
                         AOLFieldInfo xFieldInfo = new AOLFieldInfo();
                         xFieldInfo.AttributeName = sField;
@@ -578,6 +580,13 @@ namespace AOLUtils
             return sErr;
         }
         #endregion
+
+        /// <summary>True when the schema marks field sField of table sTable identity (auto-numbered by the database).</summary>
+        public static bool IsIdentity(string sTable, string sField)
+        {
+            SchemaField xField;
+            return m_dicSchemaField.TryGetValue((sTable ?? "").ToUpper() + "." + (sField ?? "").ToUpper(), out xField) && xField.Identity;
+        }
 
         #region Sort orders
         /// <summary>The sort orders of the views, "VIEW_FIELD" in upper case; an order index is the position.</summary>
