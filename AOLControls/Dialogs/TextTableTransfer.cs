@@ -8,6 +8,7 @@ using System.Text;
 
 using AOLUtils;
 using AlbeDex.WindowsClientAppContent;
+using BelneLia.AlbeDex.AOLControls.Helpers;
 
 namespace BelneLia.AlbeDex.AOLControls.Dialogs
 {
@@ -88,40 +89,7 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
             lstRow = new List<string[]>();
             try
             {
-                List<List<string>> lstLine = new List<List<string>>();
-                List<string> lstField = new List<string>();
-                StringBuilder sb = new StringBuilder();
-                bool bInQuotes = false, bLineHasText = false;
-                string s = sContent ?? "";
-                for (int i = 0; i <= s.Length; i++)
-                {
-                    char c = i < s.Length ? s[i] : '\n';
-                    if (bInQuotes && i < s.Length)
-                    {
-                        if (c == '"')
-                        {
-                            if (i + 1 < s.Length && s[i + 1] == '"') { sb.Append('"'); i++; }
-                            else bInQuotes = false;
-                        }
-                        else sb.Append(c);
-                        continue;
-                    }
-                    if (c == '"') { bInQuotes = true; bLineHasText = true; }
-                    else if (c == ';') { lstField.Add(sb.ToString()); sb.Clear(); bLineHasText = true; }
-                    else if (c == '\r' || c == '\n')
-                    {
-                        if (c == '\r' && i + 1 < s.Length && s[i + 1] == '\n') i++;
-                        if (bLineHasText || sb.ToString().Trim().Length > 0)
-                        {
-                            lstField.Add(sb.ToString());
-                            lstLine.Add(lstField);
-                        }
-                        lstField = new List<string>();
-                        sb.Clear();
-                        bLineHasText = false;
-                    }
-                    else sb.Append(c);
-                }
+                List<List<string>> lstLine = AOLGUILogic.SplitDelimitedRecords(sContent, ';');
                 if (lstLine.Count == 0) goto Cleanup;
 
                 arrHeader = lstLine[0].ConvertAll(x => x.Trim()).ToArray();

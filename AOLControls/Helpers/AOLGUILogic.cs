@@ -57,30 +57,54 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
 
         #region Text tables
         /// <summary>
-        /// Splits one line of a cSep-separated text into its fields; a field in double quotes may hold
-        /// the separator, and a doubled quote inside stands for one quote.
+        /// The records of a cSep-separated text, each the list of its fields as written: a field in double
+        /// quotes may hold the separator and line breaks, and a doubled quote inside stands for one quote;
+        /// blank lines are skipped.
         /// </summary>
-        public static List<string> SplitDelimitedLine(string sLine, char cSep)
+        public static List<List<string>> SplitDelimitedRecords(string sText, char cSep)
         {
-            List<string> lst = new List<string>();
+            List<List<string>> lstRecord = new List<List<string>>();
+            List<string> lstField = new List<string>();
             StringBuilder sb = new StringBuilder();
-            bool bQuoted = false;
-            string s = sLine ?? "";
-            for (int i = 0; i < s.Length; i++)
+            bool bInQuotes = false, bLineHasText = false;
+            string s = sText ?? "";
+            for (int i = 0; i <= s.Length; i++)
             {
-                char c = s[i];
-                if (bQuoted)
+                char c = i < s.Length ? s[i] : '\n';
+                if (bInQuotes && i < s.Length)
                 {
-                    if (c == '"' && i + 1 < s.Length && s[i + 1] == '"') { sb.Append('"'); i++; }
-                    else if (c == '"') bQuoted = false;
+                    if (c == '"')
+                    {
+                        if (i + 1 < s.Length && s[i + 1] == '"') { sb.Append('"'); i++; }
+                        else bInQuotes = false;
+                    }
                     else sb.Append(c);
+                    continue;
                 }
-                else if (c == '"') bQuoted = true;
-                else if (c == cSep) { lst.Add(sb.ToString().Trim()); sb.Clear(); }
+                if (c == '"') { bInQuotes = true; bLineHasText = true; }
+                else if (c == cSep) { lstField.Add(sb.ToString()); sb.Clear(); bLineHasText = true; }
+                else if (c == '\r' || c == '\n')
+                {
+                    if (c == '\r' && i + 1 < s.Length && s[i + 1] == '\n') i++;
+                    if (bLineHasText || sb.ToString().Trim().Length > 0)
+                    {
+                        lstField.Add(sb.ToString());
+                        lstRecord.Add(lstField);
+                    }
+                    lstField = new List<string>();
+                    sb.Clear();
+                    bLineHasText = false;
+                }
                 else sb.Append(c);
             }
-            lst.Add(sb.ToString().Trim());
-            return lst;
+            return lstRecord;
+        }
+
+        /// <summary>The fields of one line of a cSep-separated text (SplitDelimitedRecords), each trimmed.</summary>
+        public static List<string> SplitDelimitedLine(string sLine, char cSep)
+        {
+            List<List<string>> lstRecord = SplitDelimitedRecords(sLine, cSep);
+            return lstRecord.Count == 0 ? new List<string> { "" } : lstRecord[0].ConvertAll(s => s.Trim());
         }
 
         /// <summary>
