@@ -122,22 +122,6 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
             return dt;
         }
 
-        /// <summary>A DataTable of the tab-separated lines of sContent (the first line names the columns), as the DB reports give them.</summary>
-        public static DataTable TabLinesToDataTable(string sContent)
-        {
-            string[] arrLine = (sContent ?? "").Split(AOLConstants.StringArrayNewLine, StringSplitOptions.RemoveEmptyEntries);
-            List<string[]> lstRow = new List<string[]>();
-            string[] arrHeader = arrLine.Length > 0 ? arrLine[0].Split('\t') : new string[0];
-            for (int i = 1; i < arrLine.Length; i++)
-            {
-                string[] arrPart = arrLine[i].Split('\t');
-                string[] arrValue = new string[arrHeader.Length];
-                for (int j = 0; j < arrValue.Length; j++) arrValue[j] = j < arrPart.Length ? arrPart[j] : "";
-                lstRow.Add(arrValue);
-            }
-            return ToDataTable(arrHeader, lstRow);
-        }
-
         /// <summary>The schema.ini section that describes text table sFileName with columns arrHeader (all text).</summary>
         public static string BuildSchemaIni(string sFileName, string[] arrHeader)
         {

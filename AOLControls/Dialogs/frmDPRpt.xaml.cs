@@ -7,6 +7,7 @@ using System.Text;
 using System.Windows;
 
 using AOLUtils;
+using BelneLia.AlbeDex.AOLControls.Helpers;
 
 namespace BelneLia.AlbeDex.AOLControls.Dialogs
 {
@@ -105,7 +106,7 @@ namespace BelneLia.AlbeDex.AOLControls.Dialogs
 
                 m_sFileContent = sFileContent ?? "";
                 if (m_dtReport != null) m_dtReport.Dispose();
-                m_dtReport = TextTableTransfer.TabLinesToDataTable(m_sFileContent);
+                if ((sErr = AOLGUILogic.ParseDelimitedText(m_sFileContent, '\t', out m_dtReport)).Length > 0) goto CleanUp;
                 grdReport.ItemsSource = m_dtReport.DefaultView;
                 txtCaption.Text = sFormCaption;
                 txtStatus.Text = sStatusText;
