@@ -23,14 +23,28 @@ namespace AOLUtils
         /// <summary>Logical name of the embedded schema file.</summary>
         private const string SchemaResourceName = "AOLUtils.Schema.AOLProjectSchema.xml";
 
-        /// <summary>What the schema file holds beyond AOLFieldInfo for one field.</summary>
-        private class SchemaField
+        /// <summary>A field of the schema file: beyond AOLFieldInfo its ADO type, default (as written and as a value), key and identity marks.</summary>
+        public class SchemaField
         {
             public string Name;
+            public string AdoType;
             public short DataType;
+            public string Default;
             public object DefaultValue;
+            public bool Key;
             public bool Identity;
         }
+
+        /// <summary>A table of the schema file: its name, its database ("project" or "settings") and its fields in file order.</summary>
+        public class SchemaTable
+        {
+            public string Name;
+            public string DbKind;
+            public List<SchemaField> Fields = new List<SchemaField>();
+        }
+
+        /// <summary>The tables of the schema file, in file order.</summary>
+        public static List<SchemaTable> SchemaTables { get; private set; } = new List<SchemaTable>();
 
         // "TABLE.FIELD" (upper case) -> field data
         private static Dictionary<string, SchemaField> m_dicSchemaField = new Dictionary<string, SchemaField>();
@@ -59,10 +73,14 @@ namespace AOLUtils
                 Dictionary<string, AOLTableInfo> dicTable = new Dictionary<string, AOLTableInfo>();
                 Dictionary<string, SchemaField> dicField = new Dictionary<string, SchemaField>();
                 List<string> lstTableU = new List<string>();
+                List<SchemaTable> lstSchemaTable = new List<SchemaTable>();
                 foreach (XmlNode xTableNode in xDoc.DocumentElement.SelectNodes("Table"))
                 {
                     string sTable = xTableNode.Attributes["name"].Value;
                     string sTableU = sTable.ToUpper();
+                    SchemaTable xSchemaTable = new SchemaTable();
+                    xSchemaTable.Name = sTable;
+                    xSchemaTable.DbKind = xTableNode.Attributes["db"] == null ? "project" : xTableNode.Attributes["db"].Value;
                     AOLTableInfo xTable = new AOLTableInfo();
                     xTable.Name = sTable;
                     xTable.dicAOLFieldInfo = new Dictionary<string, AOLFieldInfo>();
@@ -79,9 +97,13 @@ namespace AOLUtils
                         XmlAttribute xDefault = xFieldNode.Attributes["default"];
                         SchemaField xField = new SchemaField();
                         xField.Name = sField;
+                        xField.AdoType = xFieldNode.Attributes["type"].Value;
                         xField.DataType = nType;
+                        xField.Default = xDefault == null ? null : xDefault.Value;
                         xField.DefaultValue = xDefault == null ? null : DefaultToValue(nType, xDefault.Value);
+                        xField.Key = xFieldNode.Attributes["key"] != null && xFieldNode.Attributes["key"].Value == "true";
                         xField.Identity = xFieldNode.Attributes["identity"] != null && xFieldNode.Attributes["identity"].Value == "true";
+                        xSchemaTable.Fields.Add(xField);
 
                         AOLFieldInfo xFieldInfo = new AOLFieldInfo();
                         xFieldInfo.AttributeName = sField;
@@ -91,11 +113,13 @@ namespace AOLUtils
                     }
                     dicTable[sTableU] = xTable;
                     lstTableU.Add(sTableU);
+                    lstSchemaTable.Add(xSchemaTable);
                 }
 
                 dicAOLTableInfo = dicTable;
                 m_dicSchemaField = dicField;
                 m_lstTableU = lstTableU;
+                SchemaTables = lstSchemaTable;
 
                 BuildCfgTimeStampKeys();
             }
@@ -110,6 +134,13 @@ namespace AOLUtils
                 sErr += "\r\nRoutine=" + System.Reflection.MethodBase.GetCurrentMethod().ReflectedType.Name + "." + System.Reflection.MethodBase.GetCurrentMethod().ToString();
             }
             return sErr;
+        }
+
+        /// <summary>The schema's field sFieldName of sTableName (case-blind); null when the schema has none.</summary>
+        public static SchemaField GetSchemaField(string sTableName, string sFieldName)
+        {
+            SchemaField xField;
+            return FindField(sTableName, sFieldName, out xField).Length == 0 ? xField : null;
         }
 
         /// <summary>xField = the schema's field sFieldName of sTableName (case-blind); an error when the schema has none.</summary>
@@ -584,8 +615,8 @@ namespace AOLUtils
         /// <summary>True when the schema marks field sField of table sTable identity (auto-numbered by the database).</summary>
         public static bool IsIdentity(string sTable, string sField)
         {
-            SchemaField xField;
-            return m_dicSchemaField.TryGetValue((sTable ?? "").ToUpper() + "." + (sField ?? "").ToUpper(), out xField) && xField.Identity;
+            SchemaField xField = GetSchemaField(sTable, sField);
+            return xField != null && xField.Identity;
         }
 
         #region Sort orders

@@ -565,10 +565,10 @@ namespace AOLServer
             {
                 Match m = Regex.Match(Db.Rewrite(sSQL), @"\bFROM\s+\[?(\w+)\]?", RegexOptions.IgnoreCase);
                 if (!m.Success) { sErr = "No table in " + sSQL + "."; goto Done; }
-                AOLServerSchema.Table xTable = AOLServerSchema.GetTable(m.Groups[1].Value);
+                AOLSystemHelper.SchemaTable xTable = AOLServerSchema.GetTable(m.Groups[1].Value);
                 if (xTable == null) { sErr = "Table " + m.Groups[1].Value + " is not in the schema."; goto Done; }
                 List<string> lstKey = new List<string>();
-                foreach (AOLServerSchema.Field f in xTable.Fields) if (f.Key) lstKey.Add(f.Name);
+                foreach (AOLSystemHelper.SchemaField f in xTable.Fields) if (f.Key) lstKey.Add(f.Name);
                 if (rs != null)
                 {
                     List<string> lstSql = new List<string>();
@@ -595,7 +595,7 @@ namespace AOLServer
                         foreach (DataColumn c in rs.Columns)
                         {
                             if (AOLServerSchema.ClrType(xTable.Name, c.ColumnName) == null) continue;
-                            AOLServerSchema.Field f = xTable.Fields.Find(x => x.Name.Equals(c.ColumnName, StringComparison.OrdinalIgnoreCase));
+                            AOLSystemHelper.SchemaField f = xTable.Fields.Find(x => x.Name.Equals(c.ColumnName, StringComparison.OrdinalIgnoreCase));
                             if (f.Identity && dr.RowState == DataRowState.Added && dr[c] == DBNull.Value) continue;
                             lstCol.Add(f.Name);
                             lstColVal.Add(dr[c]);

@@ -51,7 +51,7 @@ namespace AOLServer
                 string sDir = Path.GetDirectoryName(sFilePath);
                 if (sDir.Length > 0 && !Directory.Exists(sDir)) Directory.CreateDirectory(sDir);
                 Db x = new Db(sFilePath);
-                foreach (AOLServerSchema.Table xTable in AOLServerSchema.Tables)
+                foreach (AOLSystemHelper.SchemaTable xTable in AOLServerSchema.Tables)
                 {
                     if (!xTable.DbKind.Equals(sDbKind, StringComparison.OrdinalIgnoreCase)) continue;
                     x.EnsureTable(xTable);
@@ -68,7 +68,7 @@ namespace AOLServer
         }
 
         /// <summary>Creates the table when missing, else adds the columns it lacks.</summary>
-        private void EnsureTable(AOLServerSchema.Table xTable)
+        private void EnsureTable(AOLSystemHelper.SchemaTable xTable)
         {
             DataTable dt = Query("SELECT name FROM sqlite_master WHERE type='table' AND name=@p0 COLLATE NOCASE", xTable.Name);
             if (dt.Rows.Count == 0)
@@ -79,7 +79,7 @@ namespace AOLServer
             DataTable dtCols = Query("PRAGMA table_info([" + xTable.Name + "])");
             HashSet<string> hsCol = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (DataRow dr in dtCols.Rows) hsCol.Add(dr["name"].ToString());
-            foreach (AOLServerSchema.Field xField in xTable.Fields)
+            foreach (AOLSystemHelper.SchemaField xField in xTable.Fields)
             {
                 if (hsCol.Contains(xField.Name)) continue;
                 Execute("ALTER TABLE [" + xTable.Name + "] ADD COLUMN " + AOLServerSchema.ColumnSql(xField, false));
@@ -487,99 +487,30 @@ namespace AOLServer
         #endregion
     }
 
-    /// <summary>The project schema (AOLUtils' embedded schema file) as the stand-in needs it.</summary>
+    /// <summary>The project schema as AOLSystemHelper reads it (SchemaTables), as the stand-in's databases need it.</summary>
     internal static class AOLServerSchema
     {
-        internal class Field
-        {
-            public string Name;
-            public string AdoType;
-            public string Default;
-            public bool Key;
-            public bool Identity;
-        }
-
-        internal class Table
-        {
-            public string Name;
-            public string DbKind;
-            public List<Field> Fields = new List<Field>();
-        }
-
-        private static readonly object m_xLock = new object();
-        private static List<Table> m_lstTable;
-        // "TABLE.FIELD" upper case -> CLR type
-        private static Dictionary<string, Type> m_dicType;
-        private static Dictionary<string, Table> m_dicTable;
-
         /// <summary>The tables of the schema file, in file order.</summary>
-        public static List<Table> Tables { get { Load(); return m_lstTable; } }
+        public static List<AOLSystemHelper.SchemaTable> Tables { get { return AOLSystemHelper.SchemaTables; } }
 
-        /// <summary>Reads the schema file embedded in AOLUtils (once).</summary>
+        /// <summary>Makes sure AOLSystemHelper has read the schema file embedded in AOLUtils.</summary>
         public static string Load()
         {
-            string sErr = "";
-            lock (m_xLock)
-            {
-                if (m_lstTable != null) return "";
-                try
-                {
-                    Assembly xAsm = typeof(AOLSystemHelper).Assembly;
-                    System.Xml.XmlDocument xDoc = new System.Xml.XmlDocument();
-                    using (Stream xStream = xAsm.GetManifestResourceStream("AOLUtils.Schema.AOLProjectSchema.xml"))
-                    {
-                        if (xStream == null) return "The schema file is not embedded in AOLUtils.";
-                        xDoc.Load(xStream);
-                    }
-                    List<Table> lst = new List<Table>();
-                    Dictionary<string, Type> dicType = new Dictionary<string, Type>(StringComparer.OrdinalIgnoreCase);
-                    Dictionary<string, Table> dicTable = new Dictionary<string, Table>(StringComparer.OrdinalIgnoreCase);
-                    foreach (System.Xml.XmlNode xT in xDoc.DocumentElement.SelectNodes("Table"))
-                    {
-                        Table t = new Table();
-                        t.Name = xT.Attributes["name"].Value;
-                        t.DbKind = xT.Attributes["db"] == null ? "project" : xT.Attributes["db"].Value;
-                        foreach (System.Xml.XmlNode xF in xT.SelectNodes("Field"))
-                        {
-                            Field f = new Field();
-                            f.Name = xF.Attributes["name"].Value;
-                            f.AdoType = xF.Attributes["type"].Value;
-                            f.Default = xF.Attributes["default"] == null ? null : xF.Attributes["default"].Value;
-                            f.Key = xF.Attributes["key"] != null && xF.Attributes["key"].Value == "true";
-                            f.Identity = xF.Attributes["identity"] != null && xF.Attributes["identity"].Value == "true";
-                            t.Fields.Add(f);
-                            dicType[t.Name + "." + f.Name] = AdoToClr(f.AdoType);
-                        }
-                        lst.Add(t);
-                        dicTable[t.Name] = t;
-                    }
-                    m_dicType = dicType;
-                    m_dicTable = dicTable;
-                    m_lstTable = lst;
-                }
-                catch (Exception ex)
-                {
-                    sErr = ex.Message + "\r\n" + ex.StackTrace + "\r\nRoutine=AOLServerSchema.Load";
-                }
-            }
-            return sErr;
+            return Tables.Count > 0 ? "" : AOLSystemHelper.InitializeSchema();
         }
 
         /// <summary>The schema table named sTable (case-blind), null when none.</summary>
-        public static Table GetTable(string sTable)
+        public static AOLSystemHelper.SchemaTable GetTable(string sTable)
         {
-            Load();
-            Table t;
-            return m_dicTable.TryGetValue(sTable ?? "", out t) ? t : null;
+            return Tables.Find(t => string.Equals(t.Name, sTable ?? "", StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>The CLR type of a schema field; null when the field is not in the schema.</summary>
         public static Type ClrType(string sTable, string sField)
         {
-            Load();
-            Type t;
             if (string.IsNullOrEmpty(sTable) || string.IsNullOrEmpty(sField)) return null;
-            return m_dicType.TryGetValue(sTable + "." + sField, out t) ? t : null;
+            AOLSystemHelper.SchemaField f = AOLSystemHelper.GetSchemaField(sTable, sField);
+            return f == null ? null : AdoToClr(f.AdoType);
         }
 
         private static Type AdoToClr(string sAdo)
@@ -609,7 +540,7 @@ namespace AOLServer
         }
 
         /// <summary>The column definition of a field (bInTable: the single-key identity column becomes the rowid).</summary>
-        public static string ColumnSql(Field f, bool bRowId)
+        public static string ColumnSql(AOLSystemHelper.SchemaField f, bool bRowId)
         {
             string s = "[" + f.Name + "] " + SqliteType(f.AdoType);
             if (bRowId) return "[" + f.Name + "] INTEGER PRIMARY KEY AUTOINCREMENT";
@@ -629,16 +560,16 @@ namespace AOLServer
         }
 
         /// <summary>CREATE TABLE of a schema table.</summary>
-        public static string CreateTableSql(Table t)
+        public static string CreateTableSql(AOLSystemHelper.SchemaTable t)
         {
-            List<Field> lstKey = t.Fields.FindAll(f => f.Key);
+            List<AOLSystemHelper.SchemaField> lstKey = t.Fields.FindAll(f => f.Key);
             bool bRowId = lstKey.Count == 1 && lstKey[0].Identity && lstKey[0].AdoType == "adInteger";
             List<string> lst = new List<string>();
-            foreach (Field f in t.Fields) lst.Add(ColumnSql(f, bRowId && f.Key));
+            foreach (AOLSystemHelper.SchemaField f in t.Fields) lst.Add(ColumnSql(f, bRowId && f.Key));
             if (!bRowId && lstKey.Count > 0)
             {
                 List<string> lstK = new List<string>();
-                foreach (Field f in lstKey) lstK.Add("[" + f.Name + "]");
+                foreach (AOLSystemHelper.SchemaField f in lstKey) lstK.Add("[" + f.Name + "]");
                 lst.Add("PRIMARY KEY (" + string.Join(", ", lstK) + ")");
             }
             return "CREATE TABLE [" + t.Name + "] (" + string.Join(", ", lst) + ")";

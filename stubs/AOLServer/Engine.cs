@@ -201,7 +201,7 @@ namespace AOLServer
         /// <summary>Text of a table as ProjInfo reads it: a header "key TAB field", then one line per row.</summary>
         private string TableText(string sTableName, string[] arrField, string sOrder)
         {
-            AOLServerSchema.Table t = AOLServerSchema.GetTable(sTableName);
+            AOLSystemHelper.SchemaTable t = AOLServerSchema.GetTable(sTableName);
             if (t == null) throw new Exception("Table " + sTableName + " is not in the schema.");
             StringBuilder sb = new StringBuilder(string.Join("\t", arrField));
             foreach (DataRow dr in m_Project.TheDb.Query("SELECT [" + string.Join("], [", arrField) + "] FROM [" + t.Name + "] ORDER BY " + sOrder).Rows)
@@ -224,9 +224,9 @@ namespace AOLServer
             sContent = "";
             try
             {
-                AOLServerSchema.Table t = AOLServerSchema.GetTable(sTableName);
+                AOLSystemHelper.SchemaTable t = AOLServerSchema.GetTable(sTableName);
                 if (t == null) { sErr = "Table " + sTableName + " is not in the schema."; goto Done; }
-                AOLServerSchema.Field fKey = t.Fields.Find(f => f.Key) ?? t.Fields[0];
+                AOLSystemHelper.SchemaField fKey = t.Fields.Find(f => f.Key) ?? t.Fields[0];
                 sContent = TableText(t.Name, new string[] { fKey.Name, sFieldName }, "[" + fKey.Name + "]");
             }
             catch (Exception ex) { sErr = ex.Message + "\r\n" + ex.StackTrace; }
