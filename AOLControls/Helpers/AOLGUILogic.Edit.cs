@@ -33,8 +33,6 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
             try
             {
                 int iID = int.Parse(sID, CultureInfo.InvariantCulture);
-                string[] arrLink;
-                bool bLink = TagLinkColumns.TryGetValue(sTable, out arrLink) && Array.Exists(arrLink, s => string.Equals(s, sField, StringComparison.OrdinalIgnoreCase));
                 if (string.Equals(sTable, "Tags", StringComparison.OrdinalIgnoreCase) && string.Equals(sField, "TagName", StringComparison.OrdinalIgnoreCase))
                 {
                     sErr = xContent.RenameATag(xContent.Pw, iID, xContent.TheProjInfo.theTagGroup.GetTagNameFromTID(sID), sText.Trim());
@@ -53,7 +51,7 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
                         && (sErr = xContent.CommitChange(sTable, "Formula", sID, "", sFormulaInTIDs.Length > 0 ? sFormulaInTIDs : sText)).Length == 0)
                         sErr = xContent.CommitChange(sTable, "Formula2", sID, "", sText);
                 }
-                else if (bLink)
+                else if (IsTagLink(sTable, sField))
                 {
                     string sTID = "0";
                     if (sText.Trim().Length > 0 && (sErr = xContent.GetTIDByName(sText.Trim(), out sTID)).Length == 0 && sTID.Length == 0)
@@ -91,12 +89,18 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
             return sErr;
         }
 
+        /// <summary>True when column sField of table sTable holds a TID (TagLinkColumns).</summary>
+        private static bool IsTagLink(string sTable, string sField)
+        {
+            string[] arrLink;
+            return TagLinkColumns.TryGetValue(sTable, out arrLink) && Array.Exists(arrLink, s => string.Equals(s, sField, StringComparison.OrdinalIgnoreCase));
+        }
+
         /// <summary>The text a configuration grid shows for value xVal of column sField of table sTable: a tag link as the tag's name, a formula with tag names.</summary>
         public static string CellText(WinAppContent xContent, string sTable, string sField, object xVal)
         {
             string sVal = xVal == null || xVal == DBNull.Value ? "" : Convert.ToString(xVal, CultureInfo.InvariantCulture);
-            string[] arrLink;
-            if (TagLinkColumns.TryGetValue(sTable, out arrLink) && Array.Exists(arrLink, s => string.Equals(s, sField, StringComparison.OrdinalIgnoreCase)))
+            if (IsTagLink(sTable, sField))
                 return sVal.Length == 0 || sVal == "0" ? "" : xContent.TheProjInfo.theTagGroup.GetTagNameFromTID(sVal);
             string sNames;
             if (string.Equals(sTable, "Tags", StringComparison.OrdinalIgnoreCase) && string.Equals(sField, "Formula", StringComparison.OrdinalIgnoreCase)
