@@ -40,7 +40,6 @@ namespace AlbeDex.Example
             IAOLConfig xConfig;
             List<string> lstProjectName;
             int iTID, nCount;
-            bool bExist;
             try
             {
                 // register the project when the server does not list it...
@@ -68,14 +67,9 @@ namespace AlbeDex.Example
                 sErr = xContent.InitCache(true, false);
                 if (sErr.Length > 0) goto Finished;
 
-                // the jobs: add the tag (a new name only), commit its description (at once or as a pending change)...
-                sErr = xContent.TagExist(sTagName, out bExist);
+                // the jobs: add the tag (a name neither blank nor taken), commit its description (at once or as a pending change)...
+                sErr = xContent.ValidateTagName(sTagName, out sTagName);
                 if (sErr.Length > 0) goto Finished;
-                if (bExist)
-                {
-                    sErr = "Tag " + sTagName + " exists already in project " + sProjectName + ".";
-                    goto Finished;
-                }
                 sErr = xContent.AddATag(sTagName, out iTID);
                 if (sErr.Length > 0) goto Finished;
                 Console.WriteLine("Added tag " + sTagName + " (TID " + iTID + ").");

@@ -22,9 +22,9 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
         /// <summary>
         /// Writes the text sText typed into column sField of the row sID (its TID, VID or MID) of table
         /// sTable through WinAppContent.CommitChange (at once or as a pending change, as CFGDBUPDATE says),
-        /// or through WinAppContent's own method for the column: a tag's or model's name is renamed, a
-        /// formula is validated (tag names to TIDs), a tag link takes the TID of the tag named. sShown gets
-        /// the value read back (the pending change or the cache) as the grid shows it.
+        /// or through WinAppContent's own method for the column: a tag's, variable's or model's name is checked
+        /// and renamed, a formula is validated (tag names to TIDs), a tag link takes the TID of the tag named.
+        /// sShown gets the value read back (the pending change or the cache) as the grid shows it.
         /// </summary>
         public static string CommitCellEdit(WinAppContent xContent, string sTable, string sField, string sID, string sText, out string sShown)
         {
@@ -35,12 +35,26 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
                 int iID = int.Parse(sID, CultureInfo.InvariantCulture);
                 if (string.Equals(sTable, "Tags", StringComparison.OrdinalIgnoreCase) && string.Equals(sField, "TagName", StringComparison.OrdinalIgnoreCase))
                 {
-                    sErr = xContent.RenameATag(xContent.Pw, iID, xContent.TheProjInfo.theTagGroup.GetTagNameFromTID(sID), sText.Trim());
+                    string sNewName;
+                    if ((sErr = xContent.ValidateTagName(sText, out sNewName)).Length == 0)
+                        sErr = xContent.RenameATag(xContent.Pw, iID, xContent.TheProjInfo.theTagGroup.GetTagNameFromTID(sID), sNewName);
+                }
+                else if (string.Equals(sTable, "Variables", StringComparison.OrdinalIgnoreCase) && string.Equals(sField, "Name", StringComparison.OrdinalIgnoreCase))
+                {
+                    // a variable's name is checked and renamed within its model
+                    string sModelName, sOldName, sNewName;
+                    int iMID = xContent.TheProjInfo.theVarGroup.dicVar[sID].MIDB;
+                    xContent.TheProjInfo.theVarGroup.GetVNameByVID(sID, out sOldName);
+                    if ((sErr = xContent.TheProjInfo.theModelGroup.GetModelNameByMID(iMID.ToString(), out sModelName)).Length == 0
+                        && (sErr = xContent.ValidateVarName(sModelName, sText, out sNewName)).Length == 0)
+                        sErr = xContent.RenameAVariable(xContent.Pw, sID, sModelName, iMID, sOldName, sNewName);
                 }
                 else if (string.Equals(sTable, "Models", StringComparison.OrdinalIgnoreCase) && string.Equals(sField, "ModelName", StringComparison.OrdinalIgnoreCase))
                 {
                     string sOldName;
-                    if ((sErr = xContent.TheProjInfo.theModelGroup.GetModelNameByMID(sID, out sOldName)).Length == 0)
+                    if (sText.Trim().Length == 0)
+                        sErr = "A model name must not be blank.";
+                    else if ((sErr = xContent.TheProjInfo.theModelGroup.GetModelNameByMID(sID, out sOldName)).Length == 0)
                         sErr = xContent.RenameAModel(xContent.Pw, iID, sOldName, sText.Trim());
                 }
                 else if (string.Equals(sTable, "Tags", StringComparison.OrdinalIgnoreCase) && string.Equals(sField, "Formula", StringComparison.OrdinalIgnoreCase))

@@ -421,7 +421,7 @@ namespace AlbeDex.Tests
             int iMID = m_x.AddModel("Edit.bkp", "");
             int nAdded, nRedundant, nCount;
             string sOut, sShown;
-            Assert.Equal("", W.AddVariables(iMID, 1, 1, "[vars.txt]\r\nColNameHeader=True\r\nFormat=Delimited(;)\r\nCol1=Name Text", "Name\r\nEDIT-VAR", out nAdded, out nRedundant, out sOut));
+            Assert.Equal("", W.AddVariables(iMID, 1, 2, "[vars.txt]\r\nColNameHeader=True\r\nFormat=Delimited(;)\r\nCol1=Name Text", "Name\r\nEDIT-VAR\r\nEDIT-VAR2", out nAdded, out nRedundant, out sOut));
             string sVID = W.GetVIDByName("EDIT-VAR", iMID);
             int iTID = m_x.AddTag("EDIT-TAG"), iSource = m_x.AddTag("EDIT-SOURCE");
             W.dicClintGUIOption["CFGDBUPDATE"] = true;
@@ -436,6 +436,13 @@ namespace AlbeDex.Tests
             Assert.Equal("0", m_x.Scalar("SELECT LowLimit FROM Tags WHERE TID=" + iTID));
             Assert.Equal("", AOLGUILogic.CommitCellEdit(W, "Tags", "TagName", iTID.ToString(), "EDIT-RENAMED", out sShown));
             Assert.Equal("EDIT-RENAMED", m_x.Scalar("SELECT TagName FROM Tags WHERE TID=" + iTID));
+            Assert.StartsWith("A tag name must not be blank.", AOLGUILogic.CommitCellEdit(W, "Tags", "TagName", iTID.ToString(), "  ", out sShown));
+            Assert.Contains("already exists", AOLGUILogic.CommitCellEdit(W, "Variables", "Name", sVID, "edit-var2", out sShown)); // taken in its model
+            Assert.Equal("", AOLGUILogic.CommitCellEdit(W, "Variables", "Name", sVID, "S/HC", out sShown));
+            Assert.Equal("S/HC", sShown);
+            Assert.Equal("S/HC", m_x.Scalar("SELECT Name FROM Variables WHERE VarID=" + sVID));
+            Assert.StartsWith("A model name must not be blank.", AOLGUILogic.CommitCellEdit(W, "Models", "ModelName", iMID.ToString(), "", out sShown));
+            Assert.Equal("Edit.bkp", m_x.Scalar("SELECT ModelName FROM Models WHERE MID=" + iMID));
 
             W.dicClintGUIOption["CFGDBUPDATE"] = false;
             try
