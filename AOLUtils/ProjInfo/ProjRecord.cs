@@ -328,8 +328,8 @@ namespace AOLUtils
             return ProjRecord.Routine(sErr, xMethod);
         }
 
-        /// <summary>Refills the whole cache from dt; returns the error text, "" on success.</summary>
-        internal string Replace(DataTable dt)
+        /// <summary>Refills the whole cache from dt (enumerated in name order with bInNameOrder); returns the error text, "" on success.</summary>
+        internal string Replace(DataTable dt, bool bInNameOrder = false)
         {
             string sErr = "";
             try
@@ -338,6 +338,7 @@ namespace AOLUtils
                     ClearRecords();
                 else
                     Merge(dt, true, true);
+                if (bInNameOrder) SortStorage(m_sNameFld);
             }
             catch (Exception ex)
             {

@@ -129,17 +129,7 @@ namespace AOLUtils
         /// <summary>Refills the signals from the whole SigTIDs table.</summary>
         public string SetSigTIDs(DataTable dt)
         {
-            string sErr = "";
-            try
-            {
-                if ((sErr = Replace(dt)).Length == 0)
-                    SortStorage(m_sNameFld);
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return Replace(dt, true);
         }
 
         /// <summary>TID text -> signal name, for the signals that have a tag.</summary>
@@ -203,17 +193,7 @@ namespace AOLUtils
         /// <summary>Refills the model signals from the whole SigTIDMIDs table.</summary>
         public string SetSigTIDMIDs(DataTable dt)
         {
-            string sErr = "";
-            try
-            {
-                if ((sErr = Replace(dt)).Length == 0)
-                    SortStorage(m_sNameFld);
-            }
-            catch (Exception ex)
-            {
-                sErr = ex.Message + "\r\n" + ex.StackTrace;
-            }
-            return ProjRecord.Routine(sErr, MethodBase.GetCurrentMethod());
+            return Replace(dt, true);
         }
     }
 }
