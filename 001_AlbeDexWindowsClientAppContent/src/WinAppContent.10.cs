@@ -361,6 +361,10 @@ namespace AlbeDex.WindowsClientAppContent
 
                     sSQLCommand = "DELETE FROM Tags WHERE TID = " + sMidP1P3;
                     sRet = TheConfigObj.ExecuteCommand(Pw, sSQLCommand, true, ref nTimeStampIndexes, ref dTimeStamps);
+                    if (sRet.Length > 0)
+                    {
+                        goto Finished;
+                    }
                     // bDone comes from checking that no row with this TID remains, not from the
                     // command's own result.
                     sRet = CheckDeleteCompletion("Tags", "TID", "TID = " + sMidP1P3, out bDone);
@@ -489,6 +493,10 @@ namespace AlbeDex.WindowsClientAppContent
                 TheProjInfo.theVarGroup.GetVNameByVID(sMid, out sVName);
                 sSQLCommand = "DELETE FROM Variables WHERE VarID = " + sMid;
                 sRet = m_TheConfigObj.ExecuteCommand(Pw, sSQLCommand, true, ref nTimeStampIndexes, ref dTimeStamps);
+                if (sRet.Length > 0)
+                {
+                    goto Finished;
+                }
 
                 // bDone reflects whether the VarID row is really absent afterwards.
                 sRet = CheckDeleteCompletion("Variables", "VarID", "VarID = " + sMid, out bDone);
@@ -566,6 +574,10 @@ namespace AlbeDex.WindowsClientAppContent
                 string sMid = iUID.ToString();
                 sSQLCommand = "DELETE FROM Units WHERE UID = " + sMid;
                 sRet = m_TheConfigObj.ExecuteCommand(Pw, sSQLCommand, true, ref nTimeStampIndexes, ref dTimeStamps);
+                if (sRet.Length > 0)
+                {
+                    goto Finished;
+                }
                 sRet = CheckDeleteCompletion("Units", "UID", "UID = " + sMid, out bDone);
 
                 if (sRet.Length > 0)
