@@ -102,8 +102,8 @@ namespace AlbeDex.WindowsClientAppContent
                 else
                 {
                     // When arrUserEntered is given but no edited field has a UserEntered flag,
-                    // arrConditions is empty and the command ends in ", " before WHERE.
-                    sCmd = "UPDATE Tags SET " + string.Join(", ", arrSets) + ", " + string.Join(", ", arrConditions.ToArray()) + " WHERE TID = " + tid;
+                    // arrConditions is empty and only the field values are set.
+                    sCmd = "UPDATE Tags SET " + string.Join(", ", arrSets.Concat(arrConditions).ToArray()) + " WHERE TID = " + tid;
                 }
                 sErr = m_TheConfigObj.ExecuteCommand(Pw, sCmd, true, ref arrCfgTimeStampIndex, ref arrNewCfgTimeStamp);
                 if (sErr.Length > 0) goto EndRoutine;

@@ -23,6 +23,9 @@ namespace AlbeDex.Tests
             int iTID = m_x.AddTag("ADD-1");
             Assert.Equal("ADD-1", m_x.Scalar("SELECT TagName FROM Tags WHERE TID=" + iTID));
             Assert.Equal("ADD-1", W.TheProjInfo.theTagGroup.dicTag[iTID.ToString()].TagName.GetStringValue());
+            // an edit with user-entered flags of fields that keep none
+            Assert.Equal("", W.EditATag(new[] { "LowLimit" }, new[] { "5" }, new[] { true }, iTID));
+            Assert.Equal("5", m_x.Scalar("SELECT LowLimit FROM Tags WHERE TID=" + iTID));
 
             bool bDone;
             Assert.Equal("", W.DeleteATagByID(iTID, out bDone));
