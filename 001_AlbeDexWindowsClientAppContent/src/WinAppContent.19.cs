@@ -713,7 +713,7 @@ namespace AlbeDex.WindowsClientAppContent
                         if ((arrTemp2[i].Length > 0) && (arrTemp2[i] != "0"))
                         {
                             sTest = "arrTemp3: " + string.Join(" | ", arrTemp2);
-                            DateTime xTest = DateTime.FromOADate(double.Parse(arrTemp2[i], NumberStyles.Any, CultureInfo.CurrentCulture));
+                            DateTime xTest = DateTime.FromOADate(double.Parse(arrTemp2[i], NumberStyles.Any, AOLConstants.Culture_enUS));
 
                             sTest = string.Empty;
                             m_RTProjInfo.theModelGroup.dicModel[MID.ToString()].LastRunCompleted = xTest;
@@ -865,7 +865,7 @@ namespace AlbeDex.WindowsClientAppContent
                         continue;
                     }
 
-                    theRunInfo.TimeStamp = Convert.ToDateTime(arrRunInfo[1]);
+                    theRunInfo.TimeStamp = Convert.ToDateTime(arrRunInfo[1], AOLConstants.Culture_enUS);
                     theRunInfo.LengthOfRun = short.Parse(arrRunInfo[2], NumberStyles.Any, AOLConstants.Culture_enUS);
                 }
 

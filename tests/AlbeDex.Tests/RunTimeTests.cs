@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using AlbeDex.WindowsClientAppContent;
 using AOLUtils;
@@ -138,8 +139,10 @@ namespace AlbeDex.Tests
             Attach();
             DateTime dtRun = new DateTime(2024, 5, 6, 7, 8, 9);
             WinAppContent.m_dicLastRunInfo["LASTRUN.BKP"] = new LastRunInfo { ModelName = "LastRun.bkp", TimeStamp = dtRun, LengthOfRun = 12 };
+            CultureInfo xCulture = CultureInfo.CurrentCulture;
             try
             {
+                CultureInfo.CurrentCulture = new CultureInfo("en-GB"); // a machine that writes dates day first
                 Assert.Equal("", W.SaveLastRunInfo(false));
                 string sFile = Path.Combine(AppContentBase.ProjectTopDir, AppContentBase.CurrentMachineName + "_Runinfo.txt");
                 Assert.Contains("LastRun.bkp\t05/06/2024 07:08:09\t12", File.ReadAllText(sFile));
@@ -152,6 +155,7 @@ namespace AlbeDex.Tests
             }
             finally
             {
+                CultureInfo.CurrentCulture = xCulture;
                 WinAppContent.m_dicLastRunInfo.Clear();
             }
         }
