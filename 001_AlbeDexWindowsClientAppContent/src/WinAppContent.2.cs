@@ -158,7 +158,7 @@ Cleanup:
                 // The cached order for this unit type is tried first. If one exists, the server is
                 // asked only for timestamp changes and not for the ID list.
                 sUIDs = TheProjInfo.theUnitsGroup.GetUnitsOrder(sUTID, iOrderIndex);
-                bNeedIDs = (sUIDs.Length > 0);
+                bNeedIDs = (sUIDs.Length == 0);
 
                 int iUTID;
                 // A non-numeric type ID parses to 0, so the query then matches no units rather

@@ -400,7 +400,7 @@ namespace AOLServer
 
         /// <summary>
         /// The units (when the client's units stamp is old) and the UIDs of the client's query sIDs (when the
-        /// units changed or the client keeps no order of them: bNeedIDs false).
+        /// units changed or the client keeps no order of them: bNeedIDs).
         /// </summary>
         public string GetUnitsByType(string sPw, bool bNeedIDs, string sIDs, out DataTable dtIDs, out DataTable dtUnits, ref double dUnitsTimeStamp)
         {
@@ -411,7 +411,7 @@ namespace AOLServer
                 sErr = CheckPw(sPw);
                 if (sErr.Length > 0) goto Done;
                 dtUnits = UnitsPart(ref dUnitsTimeStamp);
-                if (dtUnits != null || !bNeedIDs) dtIDs = Query(sIDs);
+                if (dtUnits != null || bNeedIDs) dtIDs = Query(sIDs);
             }
             catch (Exception ex)
             {

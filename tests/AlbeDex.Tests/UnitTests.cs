@@ -39,6 +39,12 @@ namespace AlbeDex.Tests
             string sUID;
             Assert.Equal("", W.GetUIDByNameByAppType(default(UOMPurposeEnum), AOLAppTypeEnum.AlbeDex, iType, "kg/m3", out sUID));
             Assert.Equal(iUID.ToString(), sUID);
+
+            // a type's units in an order the client has not kept yet come from the server
+            string sUIDs, sBaseUID = m_x.Scalar("SELECT UID FROM Units WHERE TypeID=" + iType + " AND Name='New units'");
+            Assert.Equal("", W.GetUnitsByType(iType.ToString(), AOLSystemHelper.GetOrderIndex("Units", "Name"), out sUIDs));
+            Assert.Equal("", W.GetUnitsByType(iType.ToString(), AOLSystemHelper.GetOrderIndex("Units", "UID"), out sUIDs));
+            Assert.Equal(new[] { sBaseUID, iUID.ToString(), iUID2.ToString() }, sUIDs.Split(';'));
         }
 
         [Fact]
