@@ -869,6 +869,7 @@ namespace AlbeDex.WindowsClientAppContent
                                 sRet = String.Format(Resources.UnexpectedTableNameEncountered, sTableName);
                                 break;
                         }
+                        if (sRet.Length > 0) goto LEAVE_APP;
                     }
                 }
 
