@@ -566,13 +566,8 @@ namespace AlbeDex
                         goto L0;
                     }
 
-                    // bSuccessful is set before the engine is attached. If AddClient then throws,
-                    // the caller still sees bSuccessful true, together with a non-empty error
-                    // string.
-                    bSuccessful = true;
-
-                    AOLGUIUtils.theWinAppContent.m_TheEngine = AppContentBase.theAOLProject.Engine;
-
+                    // The engine is attached and bSuccessful is set only after the client is
+                    // registered.
                     // The client object is created and registered with the engine only once. A
                     // later connect reuses the existing ClientObjForEngine, so the engine is not
                     // given a duplicate client.
@@ -581,9 +576,12 @@ namespace AlbeDex
                         IAOLClientForEngine aolClientForEngine = new AOLClientForEngine() { ClientName = AppContentBase.CurrentMachineName };
 
                         //Add client in engine program
-                        AOLGUIUtils.theWinAppContent.m_TheEngine.AddClient(ref aolClientForEngine);
+                        AppContentBase.theAOLProject.Engine.AddClient(ref aolClientForEngine);
                         AOLGUIUtils.theWinAppContent.ClientObjForEngine = aolClientForEngine;
                     }
+
+                    AOLGUIUtils.theWinAppContent.m_TheEngine = AppContentBase.theAOLProject.Engine;
+                    bSuccessful = true;
                     // Only one of the two scenario buttons is visible at a time, chosen by the
                     // Interactive flag of the registered client.
                     if (AOLGUIUtils.theWinAppContent.ClientObjForEngine.Interactive)
