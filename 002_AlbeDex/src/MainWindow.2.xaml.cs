@@ -699,7 +699,7 @@ namespace AlbeDex
             {
                 if (_htmlHelpHelper != null)
                 {
-                    _htmlHelpHelper.HtmlHelpDisplayF1Link("file:///" + Path.Combine(AppContentBase.AOLSysWorkDirUnderProgramData + "HtmlHelp", "albedex.htm#cshid=" + iHelpContextID));
+                    _htmlHelpHelper.HtmlHelpDisplayF1Link("file:///" + Path.Combine(AppContentBase.AOLSysWorkDirUnderProgramData, "HtmlHelp", "albedex.htm#cshid=" + iHelpContextID));
                 }
             }
             catch (Exception ex)
