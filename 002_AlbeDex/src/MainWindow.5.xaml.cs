@@ -199,13 +199,14 @@ namespace AlbeDex
                                 this.ScreenManager.Visibility = System.Windows.Visibility.Visible;
                                 managerHost.Children.Remove(startUsingHost);
                                 OnAfterProjectInitialization(true);
+                                projMgrForm.m_ConnectToProject = false;
 
                                 iCheckPoint = 150;
                             }
                         }
 
                         // Jumps with strError empty. This reaches the success branch below, which
-                        // runs while m_ConnectToProject is still true.
+                        // runs only while m_ConnectToProject is still true.
                         goto OnError;
                     }
                     else
@@ -251,7 +252,8 @@ namespace AlbeDex
                         {
                             iCheckPoint = 190;
 
-                            // Still true only when this window connected to the project itself.
+                            // Still true only when this window connected to the project itself and
+                            // the start screen swap above did not already initialise it.
                             // Both the cancel path and the new-session path leave it false.
                             if (projMgrForm.m_ConnectToProject)
                             {
