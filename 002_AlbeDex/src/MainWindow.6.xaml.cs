@@ -810,13 +810,19 @@ namespace AlbeDex
                 DisconnectFromEngine();
 
                 // The project lock is taken only around the unload call. If UnloadEngEx throws,
-                // the catch below is reached without UnLock being called.
+                // the lock is still released before the catch below is reached.
                 errMsg = AlbeDex.WindowsClientAppContent.AOLProjectObjectLock.ObtainLock(true);
 				if (errMsg.Length > 0)
 					goto CleanUp;
 
-                AOLUtils.AppContentBase.theAOLProject.UnloadEngEx("Client");
-                AlbeDex.WindowsClientAppContent.AOLProjectObjectLock.UnLock();
+                try
+                {
+                    AOLUtils.AppContentBase.theAOLProject.UnloadEngEx("Client");
+                }
+                finally
+                {
+                    AlbeDex.WindowsClientAppContent.AOLProjectObjectLock.UnLock();
+                }
 
                 // The status is refreshed again after the engine unload, so the ribbon update
                 // below sees the engine as unloaded.
@@ -836,8 +842,14 @@ namespace AlbeDex
                 if (errMsg.Length > 0)
                     goto CleanUp;
 
-                AOLUtils.AppContentBase.theAOLProject.UnLoadSSD();
-                AlbeDex.WindowsClientAppContent.AOLProjectObjectLock.UnLock();
+                try
+                {
+                    AOLUtils.AppContentBase.theAOLProject.UnLoadSSD();
+                }
+                finally
+                {
+                    AlbeDex.WindowsClientAppContent.AOLProjectObjectLock.UnLock();
+                }
 
                 // This is the final refresh. Its error message, if any, is what gets reported, and
                 // an empty message starts the polling timer.
