@@ -233,8 +233,18 @@ namespace AlbeDex
                     goto WrapUp;
                 }
 
-                // Assigning new timers replaces the references in the fields. Stop calls made
-                // through the fields later reach only these new instances.
+                // Timers from an earlier start are stopped and unhooked before new ones replace
+                // them in the fields, so later Stop calls through the fields reach every timer.
+                if (m_TimerForPullingInfoFromAOLProject != null)
+                {
+                    m_TimerForPullingInfoFromAOLProject.Stop();
+                    m_TimerForPullingInfoFromAOLProject.Tick -= m_TimerForPullingInfoFromAOLProject_Tick;
+                }
+                if (m_TimerForUpdatingRTUFormData != null)
+                {
+                    m_TimerForUpdatingRTUFormData.Stop();
+                    m_TimerForUpdatingRTUFormData.Tick -= m_TimerForUpdatingRTUFormData_Tick;
+                }
                 m_TimerForPullingInfoFromAOLProject = new System.Windows.Threading.DispatcherTimer();
                 m_TimerForPullingInfoFromAOLProject.Tick += new EventHandler(m_TimerForPullingInfoFromAOLProject_Tick);
                 m_TimerForPullingInfoFromAOLProject.Interval = new TimeSpan(0, 0, 2);
@@ -701,14 +711,15 @@ namespace AlbeDex
                         {
                             if (ribbonGroup.Caption.ToString() == "Window")
                             {
-                                // Each foreach casts every element to its declared type. An
-                                // element of another type throws, and the rest of the update is
-                                // abandoned by the catch below.
+                                // The two outer foreach loops cast every element to their declared
+                                // type. An element of another type throws, and the rest of the
+                                // update is abandoned by the catch below. The tool loops skip
+                                // elements of other types.
                                 foreach (ToolHorizontalWrapPanel ribbonGroupItem in ribbonGroup.Items)
                                 {
                                     foreach (ButtonGroup btnGrp in ribbonGroupItem.Children)
                                     {
-                                        foreach (ScreenNavigateBackwardTool rGroup in btnGrp.Children)
+                                        foreach (ScreenNavigateBackwardTool rGroup in btnGrp.Children.OfType<ScreenNavigateBackwardTool>())
                                         {
                                             if (rGroup.Name == "PART_NavigateBackwardTool")
                                             {
@@ -729,7 +740,7 @@ namespace AlbeDex
 
                                             }
                                         }
-                                        foreach (ScreenNavigateForwardTool rGroup in btnGrp.Children)
+                                        foreach (ScreenNavigateForwardTool rGroup in btnGrp.Children.OfType<ScreenNavigateForwardTool>())
                                         {
                                             if (rGroup.Name == "PART_NavigateForwardTool")
                                             {
