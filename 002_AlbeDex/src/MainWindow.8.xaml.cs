@@ -522,6 +522,7 @@ namespace AlbeDex
                      ScreenManager.Visibility = Visibility.Visible;
                      managerHost.Children.Remove(startUsingHost);
                      OnAfterProjectInitialization(true);
+                     bJustCreatedProject = false;
                   }
                }
                else
@@ -544,9 +545,9 @@ namespace AlbeDex
          }
          else
          {
-            // This runs only after success, when a new project was created in this window. It
-            // creates the node model and runs initialization a second time after the block above
-            // has already done so.
+            // This runs only after success, when a new project was created in this window and the
+            // start screen swap above did not already create the node model and run
+            // initialization.
             if (bLoadedProject == false)
             {
                if (bJustCreatedProject)
