@@ -84,8 +84,8 @@ namespace AlbeDex
                     }
                     else
                     {
-                        // The first subscriber is wrapped in a new delegate over Invoke.
-                        CommandEvent = new MarketplaceUIRefreshHander(value.Invoke);
+                        // The first subscriber is stored as given.
+                        CommandEvent = value;
                     }
                 }
                 remove
