@@ -1,5 +1,5 @@
 // The tab enums of the import and export dialogs. They are in namespace AOLUtils because the shell
-// names AOLExportTabEnum unqualified in MainWindow.6.xaml.cs, whose only own usings are AOLUtils and
+// names AOLExportTabEnum unqualified in MainWindow.GeneralCommands.xaml.cs, whose only own usings are AOLUtils and
 // BelneLia.Visualisation.CommonShell; AOLImportTabEnum stays beside it.
 namespace AOLUtils
 {
