@@ -22,7 +22,7 @@ namespace BelneLia.AlbeDex.AOLControls
         {
             Dispatcher xDispatcher = Application.Current != null ? Application.Current.Dispatcher : null;
             if (xDispatcher == null || xDispatcher.CheckAccess()) return fn();
-            return (string)xDispatcher.Invoke(fn);
+            return xDispatcher.Invoke(fn);
         }
         #endregion
 

@@ -77,7 +77,7 @@ namespace BelneLia.AlbeDex.AOLControls.Helpers
 
         private static object DbNum(object x)
         {
-            return x == null || x == DBNull.Value ? (object)0 : x;
+            return x == null || x == DBNull.Value ? 0 : x;
         }
 
         /// <summary>

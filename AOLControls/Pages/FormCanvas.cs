@@ -59,7 +59,7 @@ namespace BelneLia.AlbeDex.AOLControls.Pages
 
         private static IEnumerable<DataRow> Rows(DataTable dt)
         {
-            return dt == null ? new DataRow[0] : (IEnumerable<DataRow>)dt.Rows.Cast<DataRow>();
+            return dt == null ? new DataRow[0] : dt.Rows.Cast<DataRow>();
         }
 
         /// <summary>A framed box with a caption (a button, a grid, an image whose file is missing).</summary>

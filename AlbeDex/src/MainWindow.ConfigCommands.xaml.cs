@@ -501,7 +501,7 @@ namespace AlbeDex
             try
             {
                 Window frmConsistency_ = new frmCheck();
-                frmConsistency_.Owner = (Window)Window.GetWindow(this);
+                frmConsistency_.Owner = Window.GetWindow(this);
                 frmConsistency_.ShowDialog();
             }
             catch (Exception ex)

@@ -637,7 +637,7 @@ namespace AlbeDex
 
                 if (helpForm != null)
                 {
-                    iHelpContextID = (helpForm as IAOLHelpProvider).GetHelpContextID();
+                    iHelpContextID = helpForm.GetHelpContextID();
                 }
                 else
                 {
@@ -655,7 +655,7 @@ namespace AlbeDex
                     }
                     if (helpProviderForm != null)
                     {
-                        iHelpContextID = (helpProviderForm as IAOLHelpProvider).GetHelpContextID();
+                        iHelpContextID = helpProviderForm.GetHelpContextID();
                     }
                 }
                 // Any help window that is already open is closed first, so only one help window is

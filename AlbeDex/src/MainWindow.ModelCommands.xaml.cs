@@ -287,7 +287,7 @@ namespace AlbeDex
                     sModelName = cboModelName.SelectedItem.ToString();
 
                     int iModelType;
-                    iModelType = (int)TypeUtils.GetModelType(sModelName);
+                    iModelType = TypeUtils.GetModelType(sModelName);
                     eModelType = (ModelTypeEnum)iModelType;
 
                     // The visibility of the Open button is the only record of whether a model is
@@ -423,7 +423,7 @@ namespace AlbeDex
 
                 // looking for file name of AI block configuration XML
                 int iModelType;
-                iModelType = (int)TypeUtils.GetModelType(sModelName);
+                iModelType = TypeUtils.GetModelType(sModelName);
                 eModelType = (ModelTypeEnum)iModelType;
 
                 List<string> lsPathToFileNames_AIBlockCfgXml;

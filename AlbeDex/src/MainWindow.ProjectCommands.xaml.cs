@@ -309,9 +309,7 @@ namespace AlbeDex
                     goto OnError;
                 }
 
-                // The cast assumes the app content is a ClientAppContent. Any other type throws,
-                // and the catch turns that into the error message.
-                pclnt = ((ClientAppContent)AOLGUIUtils.theWinAppContent).TheProjInfo.thePChangeGroup.dicPChange.Count;
+                pclnt = AOLGUIUtils.theWinAppContent.TheProjInfo.thePChangeGroup.dicPChange.Count;
                 num = pclnt;
                 if (pclnt > 0)
                 {

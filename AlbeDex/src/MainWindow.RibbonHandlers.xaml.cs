@@ -352,7 +352,7 @@ namespace AlbeDex
             }
         }
 
-        [DefaultValue((string)null)]
+        [DefaultValue(null)]
         public IRecentList m_IRecentList { get; private set; }
 
         private void ApplicationMenu2010_Loaded(object sender, RoutedEventArgs e)
@@ -632,7 +632,7 @@ namespace AlbeDex
                         // does not stack on screens from the earlier project.
                         ForceCloseAllScreens();
                         Title = AppUtils.GetAOlClientTitle(AppContentBase.ProjectName,
-                                ((ClientAppContent)AOLGUIUtils.theWinAppContent).AOLServerName);
+                                AOLGUIUtils.theWinAppContent.AOLServerName);
 
                         UpdateRibbonModelsNames();
                         UpdateRibbonFormNames();

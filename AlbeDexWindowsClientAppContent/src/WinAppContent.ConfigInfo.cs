@@ -840,7 +840,7 @@ namespace AlbeDex.WindowsClientAppContent
 
                 // A non-empty stored order tells the server to return the variables already
                 // ordered by iOrderIndex.
-                sVIDs = ((GroupWithOrder)TheProjInfo.theVarGroup).GetOrder(iOrderIndex);
+                sVIDs = TheProjInfo.theVarGroup.GetOrder(iOrderIndex);
                 bOrder = sVIDs.Length > 0;
 
                 // The timestamp arrays go by ref, so the server overwrites them with its current

@@ -187,7 +187,7 @@ namespace AlbeDex.WindowsClientAppContent
 				}
 				foreach(string sSeqID in arrSeqID)
 				{
-					sRtn = DeleteRunSequencesDetailViews((string) sSeqID);
+					sRtn = DeleteRunSequencesDetailViews(sSeqID);
 					if(sRtn != "")
 					{	
 						goto Fail;
@@ -1151,7 +1151,7 @@ namespace AlbeDex.WindowsClientAppContent
 					arrAllTagIDs = sTIDs.Split(AOLConstants.CharArraySemicolon);
 					for (int i = 0; i < arrAllTagIDs.Length; i++)
 					{
-						Tag Tag = this.TheProjInfo.theTagGroup.dicTag[(string)arrAllTagIDs[i]];
+						Tag Tag = this.TheProjInfo.theTagGroup.dicTag[arrAllTagIDs[i]];
 						Int32 nAvgTagID = Tag.AverageTag.GetIntValue();
 						Int32 nAvgSSTagID = Tag.SSOutputTag.GetIntValue();
 						if (nAvgTagID > 0 || nAvgSSTagID > 0)

@@ -61,7 +61,7 @@ namespace AlbeDex.WindowsClientAppContent
                 // The model list is refreshed first so that the MID lookup and the dictionary
                 // access see current data.
                 Int32 iMID = TheProjInfo.theModelGroup.GetMIDByModelName(sModelName);
-                Model tmpModel = ((Model)(TheProjInfo.theModelGroup.dicModel[iMID.ToString()]));
+                Model tmpModel = TheProjInfo.theModelGroup.dicModel[iMID.ToString()];
                 short iAPRunType = tmpModel.APRunType.GetShortValue();
 
                 // Both Aspen Plus enum spellings and ACM share the same rule: the Data tab applies
@@ -331,7 +331,7 @@ Cleanup:
 
                 // The name order is cached. It is built only when missing, so later calls reuse
                 // it.
-                sVIDs = ((GroupWithOrder)TheProjInfo.theVarGroup).GetOrder(iOrderIndex);
+                sVIDs = TheProjInfo.theVarGroup.GetOrder(iOrderIndex);
                 if (sVIDs.Length == 0)
                 {
                     sRet = TheProjInfo.theVarGroup.SortVarListByName(out sVIDs);
@@ -505,7 +505,7 @@ Cleanup:
                 Int16 iOrderIndex;
                 iOrderIndex = AOLSystemHelper.GetOrderIndex("Tags", "TagName");
 
-                sTIDs = ((GroupWithOrder)TheProjInfo.theTagGroup).GetOrder(iOrderIndex);
+                sTIDs = TheProjInfo.theTagGroup.GetOrder(iOrderIndex);
                 if (sTIDs.Length == 0)
                 {
                     sRet = TheProjInfo.theTagGroup.SortTagListByName(out sTIDs);
@@ -621,7 +621,7 @@ Cleanup:
                 Int16 iOrderIndex;
                 iOrderIndex = AOLSystemHelper.GetOrderIndex("Tags", "TagName");
 
-                sTIDs = ((GroupWithOrder)TheProjInfo.theTagGroup).GetOrder(iOrderIndex);
+                sTIDs = TheProjInfo.theTagGroup.GetOrder(iOrderIndex);
                 if (sTIDs.Length == 0)
                 {
                     sRet = TheProjInfo.theTagGroup.SortTagListByName(out sTIDs);

@@ -348,7 +348,7 @@ namespace AlbeDex.WindowsClientAppContent
 
                 // A non-empty stored order for this index sets bKeepAll. The server presumably
                 // uses it to send only changes, not the full set.
-                sIDs = ((AOLUtils.GroupWithOrder)TheProjInfo.theModelGroup).GetOrder(iOrderIndex);
+                sIDs = TheProjInfo.theModelGroup.GetOrder(iOrderIndex);
                 bKeepAll = sIDs.Length > 0;
 
                 sMsg = m_TheConfigObj.GetModelSelector(Pw, bKeepAll, ref arrTimestamp, iOrderIndex, out xDataTable);
@@ -503,7 +503,7 @@ namespace AlbeDex.WindowsClientAppContent
                 sMsg = GetIndexTimestampChangedArraysForTag(out arrIndex, out arrTimestamp, out arrChanged);
                 if (sMsg.Length > 0) goto END;
                 
-                sTIDs = ((AOLUtils.GroupWithOrder)TheProjInfo.theTagGroup).GetOrder(iOrderIndex);
+                sTIDs = TheProjInfo.theTagGroup.GetOrder(iOrderIndex);
                 bKeepAll = sTIDs.Length > 0;
 
                 sMsg = m_TheConfigObj.GetAllTagsSM(Pw, bKeepAll, ref arrTimestamp, iOrderIndex, out xDataTable);
@@ -512,7 +512,7 @@ namespace AlbeDex.WindowsClientAppContent
                 // filter arguments applied, so sTIDs matches the requested filter.
                 if (xDataTable == null)
                 {//no data changed
-                    sMsg = TheProjInfo.theTagGroup.GetOrderEx(iOrderIndex, (int)TagTypes, sFilter, out sTIDs);
+                    sMsg = TheProjInfo.theTagGroup.GetOrderEx(iOrderIndex, TagTypes, sFilter, out sTIDs);
                     goto END;
                 }
 
@@ -623,7 +623,7 @@ namespace AlbeDex.WindowsClientAppContent
                 , out arrChanged);
                 if (sMsg.Length > 0) goto END;
 
-                sTIDs = ((AOLUtils.GroupWithOrder)TheProjInfo.theTagGroup).GetOrder(iOrderIndex);
+                sTIDs = TheProjInfo.theTagGroup.GetOrder(iOrderIndex);
                 bKeepAll = sTIDs.Length > 0;
 
                 sMsg = m_TheConfigObj.GetValid(Pw, bKeepAll, ref arrTimestamp, iOrderIndex, out xDataTable, ref dUnitTimestamp, out xDataTableUnit);
@@ -636,7 +636,7 @@ namespace AlbeDex.WindowsClientAppContent
                 if (xDataTable == null)
                 {//no data changed
 
-                    sMsg = TheProjInfo.theTagGroup.GetOrderEx(iOrderIndex, (int)TagTypes, sFilter, out sTIDs);
+                    sMsg = TheProjInfo.theTagGroup.GetOrderEx(iOrderIndex, TagTypes, sFilter, out sTIDs);
                     if (sMsg.Length > 0) goto END;
 
                     goto END;
@@ -763,7 +763,7 @@ namespace AlbeDex.WindowsClientAppContent
                 , out arrChanged);
                 if (sMsg.Length > 0) goto END;
 
-                sTIDs = ((AOLUtils.GroupWithOrder)TheProjInfo.theTagGroup).GetOrder(iOrderIndex);
+                sTIDs = TheProjInfo.theTagGroup.GetOrder(iOrderIndex);
                 bKeepAll = sTIDs.Length > 0;
 
                 sMsg = m_TheConfigObj.GetTTLinks(Pw, bKeepAll, ref arrTimestamp, iOrderIndex, out xDataTable);
@@ -771,7 +771,7 @@ namespace AlbeDex.WindowsClientAppContent
                 if (xDataTable == null)
                 {//no data changed
 
-                    sMsg = TheProjInfo.theTagGroup.GetOrderEx(iOrderIndex, (int)TagTypes, sFilter, out sTIDs);
+                    sMsg = TheProjInfo.theTagGroup.GetOrderEx(iOrderIndex, TagTypes, sFilter, out sTIDs);
                     if (sMsg.Length > 0) goto END;
 
                     goto END;
@@ -852,7 +852,7 @@ namespace AlbeDex.WindowsClientAppContent
                 , out arrChanged);
                 if (sMsg.Length > 0) goto END;
 
-                sTIDs = ((AOLUtils.GroupWithOrder)TheProjInfo.theTagGroup).GetOrder(iOrderIndex);
+                sTIDs = TheProjInfo.theTagGroup.GetOrder(iOrderIndex);
                 bKeepAll = sTIDs.Length > 0;
 
                 sMsg = m_TheConfigObj.GetSSD(Pw, bKeepAll, ref arrTimestamp, iOrderIndex, out xDataTable);
@@ -860,7 +860,7 @@ namespace AlbeDex.WindowsClientAppContent
 
                 if (xDataTable == null)
                 {//no data changed
-                    sMsg = TheProjInfo.theTagGroup.GetOrderEx(iOrderIndex, (int)TagTypes, sFilter, out sTIDs);
+                    sMsg = TheProjInfo.theTagGroup.GetOrderEx(iOrderIndex, TagTypes, sFilter, out sTIDs);
                     if (sMsg.Length > 0) goto END;
 
                     goto END;
@@ -917,7 +917,7 @@ namespace AlbeDex.WindowsClientAppContent
                 , out arrChanged);
                 if (sMsg.Length > 0) goto END;
 
-                sTIDs = ((AOLUtils.GroupWithOrder)TheProjInfo.theTagGroup).GetOrder(iOrderIndex);
+                sTIDs = TheProjInfo.theTagGroup.GetOrder(iOrderIndex);
                 bKeepAll = sTIDs.Length > 0;
 
                 sMsg = m_TheConfigObj.GetInit(Pw, bKeepAll, ref arrTimestamp, iOrderIndex, out xDataTable);
@@ -925,7 +925,7 @@ namespace AlbeDex.WindowsClientAppContent
 
                 if (xDataTable == null)
                 {//no data changed
-                    sMsg = TheProjInfo.theTagGroup.GetOrderEx(iOrderIndex, (int)TagTypes, sFilter, out sTIDs);
+                    sMsg = TheProjInfo.theTagGroup.GetOrderEx(iOrderIndex, TagTypes, sFilter, out sTIDs);
                     if (sMsg.Length > 0) goto END;
 
                     goto END;
@@ -987,7 +987,7 @@ namespace AlbeDex.WindowsClientAppContent
                 , out arrChanged);
                 if (sMsg.Length > 0) goto END;
 
-                sTIDs = ((AOLUtils.GroupWithOrder)TheProjInfo.theTagGroup).GetOrder(iOrderIndex);
+                sTIDs = TheProjInfo.theTagGroup.GetOrder(iOrderIndex);
                 bKeepAll = sTIDs.Length > 0;
 
                 sMsg = m_TheConfigObj.GetAverage(Pw, bKeepAll, ref arrTimestamp, iOrderIndex, out xDataTable);
@@ -996,7 +996,7 @@ namespace AlbeDex.WindowsClientAppContent
                 if (xDataTable == null)
                 {//no data changed
 
-                    sMsg = TheProjInfo.theTagGroup.GetOrderEx(iOrderIndex, (int)TagTypes, sFilter, out sTIDs);
+                    sMsg = TheProjInfo.theTagGroup.GetOrderEx(iOrderIndex, TagTypes, sFilter, out sTIDs);
                     if (sMsg.Length > 0) goto END;
 
                     goto END;

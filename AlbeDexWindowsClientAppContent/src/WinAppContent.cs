@@ -532,8 +532,8 @@ namespace AlbeDex.WindowsClientAppContent
                     sObjVal = nVal.ToString();
                     if (bTreatSusp == true)
                     {
-                        if (sObjVal == "0") nTreatSusp = (short)0;
-                        else nTreatSusp = (short)1;
+                        if (sObjVal == "0") nTreatSusp = 0;
+                        else nTreatSusp = 1;
                     }
                 }
                 else
@@ -555,7 +555,7 @@ namespace AlbeDex.WindowsClientAppContent
                     {
                         // if they provided us with a FieldValue object and its IsUserEntered method returns a false, it means the commit is being done by a 
                         // programmatic process,with little or no user involvement (like AOL Initialization or Auto Imports).
-                        if ((bool)((AOLFieldValue)xOrigObj).IsUserEntered != true)
+                        if (((AOLFieldValue)xOrigObj).IsUserEntered != true)
                         {
                             sSql += ", [" + sFieldName + "USERENTERED] = 0";
                         }

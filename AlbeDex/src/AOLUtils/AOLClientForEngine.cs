@@ -94,7 +94,7 @@ namespace AOLUtils
 
             try
             {
-                ((Queue)AOLGUIUtils.theWinAppContent.m_MessageQueue).Enqueue(sMessage);
+                AOLGUIUtils.theWinAppContent.m_MessageQueue.Enqueue(sMessage);
             }
             catch (Exception excep1)
             {
