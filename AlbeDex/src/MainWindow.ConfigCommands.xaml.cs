@@ -261,14 +261,13 @@ namespace AlbeDex
                     goto LEnd;
 
 
-                //ANSAOL-14 
-                string cbaae;
+                string sModelNames;
                 // The selector comes back as model names joined by semicolons; an empty or null
                 // selector means the project has no models and is reported as an error.
-                ansExecuteCommandRoutine_ = AOLGUIUtils.theWinAppContent.GetModelSelector((short)ModelTypeEnum.All, out cbaae);
+                ansExecuteCommandRoutine_ = AOLGUIUtils.theWinAppContent.GetModelSelector((short)ModelTypeEnum.All, out sModelNames);
                 if (ansExecuteCommandRoutine_.Length > 0)
                     goto LEnd;
-                if (string.IsNullOrEmpty(cbaae))
+                if (string.IsNullOrEmpty(sModelNames))
                 {
                     ansExecuteCommandRoutine_ = ResourceStrings.ThereIsCurrentlyNoModelInTheProject;
                     goto LEnd;
@@ -277,7 +276,7 @@ namespace AlbeDex
                 // non-empty open model path).
                 if (AOLGUIUtils.m_OpenModelPathName.Length > 0)
                 {
-                    String[] arrModels = cbaae.Split(AOLConstants.CharArraySemicolon);
+                    String[] arrModels = sModelNames.Split(AOLConstants.CharArraySemicolon);
                     ModelGroup Models = AOLGUIUtils.theWinAppContent.TheProjInfo.theModelGroup;
                     Model aModel;
                     string sModelPath;
@@ -884,7 +883,6 @@ namespace AlbeDex
 
             try
             {
-                //ANSAOL-4
                 if (this.cboGraphicName.SelectedIndex == -1)
                 {
                     ansExecuteCommandRoutine_ = string.Format(ResourceStrings.YouMustSelectAGraphic);
@@ -940,7 +938,6 @@ namespace AlbeDex
 
             try
             {
-                //ANSAOL-4
                 if (this.cboGraphicName.SelectedIndex == -1)
                 {
                     ansExecuteCommandRoutine_ = string.Format(ResourceStrings.YouMustSelectedAGraphicToCloneFrom);

@@ -245,8 +245,6 @@ namespace AlbeDex
                     launchActionsList = new List<LauncherAction>();
                 }
 
-                //PMM-284 Marketplace Module: Marketplace MOC Appear Greyed in Client
-
                 MarketplaceContentHandler mpHandler = ContentHandlers.FirstOrDefault(h => string.Equals(h.ContentType, manifest.ContentType, StringComparison.OrdinalIgnoreCase));
                 if (mpHandler != null && mpHandler.AllActions != null)
                 {
