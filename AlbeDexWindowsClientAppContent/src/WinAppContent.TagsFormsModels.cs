@@ -95,16 +95,9 @@ namespace AlbeDex.WindowsClientAppContent
                     }
                 }
 
-                if (arrUserEntered == null)
-                {
-                    sCmd = "UPDATE Tags SET " + string.Join(", ", arrSets) + " WHERE TID = " + tid;
-                }
-                else
-                {
-                    // When arrUserEntered is given but no edited field has a UserEntered flag,
-                    // arrConditions is empty and only the field values are set.
-                    sCmd = "UPDATE Tags SET " + string.Join(", ", arrSets.Concat(arrConditions).ToArray()) + " WHERE TID = " + tid;
-                }
+                // Without arrUserEntered, or when no edited field has a UserEntered flag,
+                // arrConditions is empty and only the field values are set.
+                sCmd = "UPDATE Tags SET " + string.Join(", ", arrSets.Concat(arrConditions).ToArray()) + " WHERE TID = " + tid;
                 sErr = m_TheConfigObj.ExecuteCommand(Pw, sCmd, true, ref arrCfgTimeStampIndex, ref arrNewCfgTimeStamp);
                 if (sErr.Length > 0) goto EndRoutine;
 
