@@ -31,6 +31,7 @@ namespace AOLUtils
 
         public FieldValue SourceTag { get { return Fld("SourceTag"); } }
         public FieldValue AltSourceTag { get { return Fld("AltSourceTag"); } }
+        public FieldValue WeightTag { get { return Fld("WeightTag"); } }
         public FieldValue TargetTag { get { return Fld("TargetTag"); } }
         public FieldValue RTOResultsValue { get { return Fld("RTOResultsValue"); } }
         public FieldValue RTOResultsMove { get { return Fld("RTOResultsMove"); } }

@@ -624,6 +624,18 @@ namespace AlbeDex.WindowsClientAppContent
                             sVariableName = variable.Name.GetStringValue();
                             break;
                         }
+                        key = keyPrefixes[31] + varId;
+                        object valByKey31 = TheProjInfo.thePChangeGroup.GetValByKey(key);
+                        if (valByKey31 == null || valByKey31 == DBNull.Value)
+                            tagId = variable.WeightTag.GetIntValue();
+                        else
+                            tagId = Convert.ToInt32(valByKey31);
+                        if (tagId == iTID)
+                        {
+                            bUsed = true;
+                            sVariableName = variable.Name.GetStringValue();
+                            break;
+                        }
                     }
                 }
             }
