@@ -367,9 +367,9 @@ Cleanup:
                     tmpVar = TheProjInfo.theVarGroup.dicVar[sVID];
 
                     
-                    // MFilter 0 matches only variables whose MIDB is 0 once a name filter is also
-                    // given. The wildcard pattern match ignores case.
-                    if ((MFilter == tmpVar.MIDB) && (System.Text.RegularExpressions.Regex.IsMatch(tmpVar.Name.GetStringValue(), sPat, System.Text.RegularExpressions.RegexOptions.IgnoreCase)))
+                    // MFilter 0 matches the variables of every model, as in the shortcut above.
+                    // The wildcard pattern match ignores case.
+                    if ((MFilter == 0 || MFilter == tmpVar.MIDB) && (System.Text.RegularExpressions.Regex.IsMatch(tmpVar.Name.GetStringValue(), sPat, System.Text.RegularExpressions.RegexOptions.IgnoreCase)))
                     {
                         lstVIDs.Add(sVID);
                     }

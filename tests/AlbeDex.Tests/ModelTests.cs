@@ -155,6 +155,8 @@ namespace AlbeDex.Tests
             Assert.Equal("b", xVal);
             Assert.Equal("", W.GetVarListEx(iMID, "W*", out sVIDs));
             Assert.Equal(sW1 + ";" + sW2, sVIDs);
+            Assert.Equal("", W.GetVarListEx(0, "W*", out sVIDs)); // all models
+            Assert.Equal(W.GetVIDByName("W0", iOther) + ";" + sW1 + ";" + sW2, sVIDs);
         }
 
         [Fact]
@@ -186,6 +188,10 @@ namespace AlbeDex.Tests
             Assert.Equal("", W.TagRefByVar(iTID, out bUsed, out sBy));
             Assert.True(bUsed);
             Assert.Contains("L1", sBy);
+            int iWeight = m_x.AddTag("WEIGHT-TAG"); // the last link field
+            Assert.Equal("", W.CommitChange("Variables", "WeightTag", sVID, "", iWeight));
+            Assert.Equal("", W.TagRefByVar(iWeight, out bUsed, out sBy));
+            Assert.True(bUsed);
             int nT, nV;
             string[] arrTName, arrVName;
             int[] arrTID, arrVID;
