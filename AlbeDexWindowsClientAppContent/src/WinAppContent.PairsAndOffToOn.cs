@@ -1136,12 +1136,10 @@ namespace AlbeDex.WindowsClientAppContent
                // Unlike the other methods here, this one reports failure by throwing, not by
                // returning a message.
                if ((sErrMsg = SetConfigInfo(Pw, "Setup", "FTPassword", "", "", "", "", true, true,
-                  sNewFTPW, false)).Length > 0)
+                  sNewFTPW, out bRts)).Length > 0)
                {
                   goto errH;
                }
-
-               bRts = true;
             }
             catch (System.Exception e)
             {

@@ -926,10 +926,11 @@ namespace AlbeDex.WindowsClientAppContent
             bool        bSetTS,
             bool        bConfirm,
             string      sVal,
-            bool        bSuccessful
+            out bool    bSuccessful
             )
         {
             string      sErrorInfo  = "";
+            bSuccessful = false;
             string      sSQLCommit  = "";
             string      sSQLConfirm = "";
             string[]    sa          = null;
