@@ -162,12 +162,10 @@ namespace AlbeDex
                 // Initialize htmlHelpHelper for using help
                 string htmlExtractorLocation;
                 // GetRegValue returns an error text rather than throwing; an empty result means
-                // the help extractor location was read, and only then is the rest of the window
-                // set up.
+                // the help extractor location was read, and only then is the help system set up.
                 szMessage = AOLUtils.RegUtils.GetRegValue(AOLUtils.RegUtils.GetKeyPathAlbeDexInternalVersion(), "HtmlHelpExtractor", out htmlExtractorLocation);
-                // When the registry read fails, InitializeComponent, the title, the help binding
-                // and every event subscription are all skipped, so the window comes up without its
-                // XAML content and the message below is the only feedback.
+                // When the registry read fails, the window is set up without help, and the
+                // message below tells why.
                 if (!(szMessage.Length > 0))
                 {
                     _htmlHelpHelper = container.Resolve<IHtmlHelpHelper>();
@@ -181,46 +179,46 @@ namespace AlbeDex
                         htmlExtractorLocation,
                         false
                         );
-                    // InitializeComponent must run before any member that touches named elements
-                    // such as cboModelName; the tooltip properties below would fail if read
-                    // earlier.
-                    InitializeComponent();
-
-                    // if there is only one window initially, simulate the case where
-                    // the initial empty screen is closed by the user at startup 
-                    if (System.Windows.Application.Current.Windows.Count == 1)
-                    {
-                        // InitialScreenDisplayAction is only assigned when this is the first
-                        // window of the application, so a second MainWindow never runs
-                        // OnInitialScreenDisplay.
-                        this.InitialScreenDisplayAction = OnInitialScreenDisplay;
-                    }
-
-                    this.Title = AOLUtils.AppUtils.ProductFullNamePrettyEditionWithA1;
-                    this.CloseDocumentButtonVisibility = Visibility.Collapsed;
-                    // The close-document button is collapsed, but the command is still set so that
-                    // a close request from the shell reaches ExecuteCloseDocumentCommand.
-                    this.CloseDocumentCommand = new ActionCommand(ExecuteCloseDocumentCommand);
-
-                    // Binding ApplicationCommands.Help lets the standard F1 gesture reach
-                    // OnHelpExecuted, subject to OnHelpCanExecute.
-                    CommandBindings.Add(new CommandBinding(ApplicationCommands.Help, OnHelpExecuted, OnHelpCanExecute));
-                
-                    // Subscribe to events
-                    container.Resolve<IEventAggregator>().GetEvent<QueryCursorEvent>().Subscribe(OnQueryCusor);
-
-                    container.Resolve<IEventAggregator>().GetEvent<QueryPaletteEvent>().Subscribe(OnQueryPalette);
-
-                    container.Resolve<IEventAggregator>().GetEvent<ResetCursorEvent>().Subscribe(OnResetXflag);
-
-                    container.Resolve<IEventAggregator>().GetEvent<ObjectRenameEvent>().Subscribe(OnObjectRenameEvent);
-
-                    container.Resolve<IEventAggregator>().GetEvent<ObjectDeleteEvent>().Subscribe(OnObjectDeleteEvent);
-
-                    container.Resolve<IEventAggregator>().GetEvent<ObjectChangeEvent>().Subscribe(OnObjectChangeEvent);
-
-                    container.Resolve<IEventAggregator>().GetEvent<AOLUpdateModelNodeEvent>().Subscribe(UpdateUIForEOModels);
                 }
+                // InitializeComponent must run before any member that touches named elements
+                // such as cboModelName; the tooltip properties below would fail if read
+                // earlier.
+                InitializeComponent();
+
+                // if there is only one window initially, simulate the case where
+                // the initial empty screen is closed by the user at startup 
+                if (System.Windows.Application.Current.Windows.Count == 1)
+                {
+                    // InitialScreenDisplayAction is only assigned when this is the first
+                    // window of the application, so a second MainWindow never runs
+                    // OnInitialScreenDisplay.
+                    this.InitialScreenDisplayAction = OnInitialScreenDisplay;
+                }
+
+                this.Title = AOLUtils.AppUtils.ProductFullNamePrettyEditionWithA1;
+                this.CloseDocumentButtonVisibility = Visibility.Collapsed;
+                // The close-document button is collapsed, but the command is still set so that
+                // a close request from the shell reaches ExecuteCloseDocumentCommand.
+                this.CloseDocumentCommand = new ActionCommand(ExecuteCloseDocumentCommand);
+
+                // Binding ApplicationCommands.Help lets the standard F1 gesture reach
+                // OnHelpExecuted, subject to OnHelpCanExecute.
+                CommandBindings.Add(new CommandBinding(ApplicationCommands.Help, OnHelpExecuted, OnHelpCanExecute));
+            
+                // Subscribe to events
+                container.Resolve<IEventAggregator>().GetEvent<QueryCursorEvent>().Subscribe(OnQueryCusor);
+
+                container.Resolve<IEventAggregator>().GetEvent<QueryPaletteEvent>().Subscribe(OnQueryPalette);
+
+                container.Resolve<IEventAggregator>().GetEvent<ResetCursorEvent>().Subscribe(OnResetXflag);
+
+                container.Resolve<IEventAggregator>().GetEvent<ObjectRenameEvent>().Subscribe(OnObjectRenameEvent);
+
+                container.Resolve<IEventAggregator>().GetEvent<ObjectDeleteEvent>().Subscribe(OnObjectDeleteEvent);
+
+                container.Resolve<IEventAggregator>().GetEvent<ObjectChangeEvent>().Subscribe(OnObjectChangeEvent);
+
+                container.Resolve<IEventAggregator>().GetEvent<AOLUpdateModelNodeEvent>().Subscribe(UpdateUIForEOModels);
             }
             catch (Exception ex)
             {
