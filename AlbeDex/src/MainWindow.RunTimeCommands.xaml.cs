@@ -687,8 +687,8 @@ namespace AlbeDex
         }
 
         /// <summary>
-        /// Fills the backward and forward tools of the View tab's Window group from the active
-        /// navigation histories.
+        /// Adds item to the backward tool (CommandAdd) or to the forward tool (not CommandAdd) of
+        /// the View tab's Window group.
         /// </summary>
         private void AddScreenItems(ScreenNavigationHistoryItem item, bool CommandAdd)
         {
@@ -725,17 +725,7 @@ namespace AlbeDex
                                             {
                                                 if (CommandAdd)
                                                 {
-                                                    foreach (ScreenNavigationHistoryItem itm in ActiveBackwardNavigationHistory)
-                                                    {
-                                                        rGroup.NavigationHistory.Add(itm);
-                                                    }
-                                                }
-                                                else
-                                                {
-                                                    foreach (ScreenNavigationHistoryItem itm in ActiveBackwardNavigationHistory)
-                                                    {
-                                                        rGroup.NavigationHistory.Add(itm);
-                                                    }
+                                                    rGroup.NavigationHistory.Add(item);
                                                 }
 
                                             }
@@ -744,20 +734,10 @@ namespace AlbeDex
                                         {
                                             if (rGroup.Name == "PART_NavigateForwardTool")
                                             {
-                                                if (CommandAdd)
+                                                if (!CommandAdd)
                                                 {
-                                                    foreach (ScreenNavigationHistoryItem itm in ActiveForwardNavigationHistory)
-                                                    {
-                                                        rGroup.NavigationHistory.Add(itm);
-                                                    }
-                                                 }
-                                                else
-                                                {
-                                                    foreach (ScreenNavigationHistoryItem itm in ActiveForwardNavigationHistory)
-                                                    {
-                                                        rGroup.NavigationHistory.Add(itm);
-                                                    }
-                                               }
+                                                    rGroup.NavigationHistory.Add(item);
+                                                }
 
                                             }
                                         }
